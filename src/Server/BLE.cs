@@ -1,12 +1,10 @@
 using System;
-using Prism.Commands;
 using BLELib;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
 using System.Management;
 using System.Linq;
-using Upgrade_Programmer_GUI;
 using Server.Events;
 
 namespace Server

@@ -1,14 +1,9 @@
 using System.IO.Ports;
 using System.Threading;
-using static Server.Communication;
 using System.Collections.Generic;
 using System.Linq;
-using Server.Recipe_Tools;
-using Server.ServerExceptions;
 using System;
-using GlobalVariables;
-using Server.Manager_Events;
-using Utilities;
+using static Server.GlobalVariables;
 using System.Runtime.CompilerServices;
 using System.Management;
 

@@ -1,11 +1,9 @@
-using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 
 namespace Server
@@ -313,6 +311,32 @@ namespace Server
             RX_robot = 3,
             RK_robot = 4,
             RT_robot = 5,
+            Swift,
+            Generic_prober,
+            Dexter,
+            Dual_swift,
+        }
+
+        /// <summary>
+        /// Keys of RobotState.Robot_sensors_state, in the order of the navigation debug values.
+        /// </summary>
+        public enum RobotLasersDirectionType
+        {
+            Left,
+            Front_Left,
+            Front_Right,
+            Right,
+            Collision,
+            Lane,
+            Gps,
+            Rear,
+            Left_2,
+            Front_Left_2,
+            Front_Right_2,
+            Right_2,
+            Collision_2,
+            Lane_2,
+            Gps_2,
         }
 
         public enum RobotMessageType
@@ -438,6 +462,15 @@ namespace Server
             Robotools = 1,
             Brisalia = 2,
             Devtools = 3
+        }
+
+        /// <summary>
+        /// Results of a programmer run that are not the programmer's own m_result (1 running,
+        /// 2 success).
+        /// </summary>
+        public enum RoboToolsStatusCode
+        {
+            UART_HAL_ERROR = 3,
         }
 
         public enum ProcesState
@@ -587,7 +620,8 @@ namespace Server
             Auto,
             Single_command,
             Start_from,
-            Ignor_fail
+            Ignor_fail,
+            Normal
         }
 
         public enum CommandFunctions
@@ -608,6 +642,8 @@ namespace Server
             Docking_station,
             Mulitimeter,
             Gsm,
+            Robot_handler,
+            Tester,
         }
 
         public enum NextCommandType
@@ -1217,7 +1253,7 @@ namespace Server
             public double? Min_expected_value { get; set; }
             public double? Max_expected_value { get; set; }
             public List<int> Expected_values;
-            public object Result_values { get; set; }
+            public dynamic Result_values { get; set; }
             public ResultAnalizeFunction Analize_function;
             public int Sampling_time;
             public int Sampling_number;

@@ -1,30 +1,18 @@
 using System;
-using System.Xml;
 using System.IO;
 using System.Data;
-using System.Data.SqlClient;
 using System.Collections.Generic;
 
 
-using BLE;
-using COMMON;
 using Newtonsoft.Json;
 using Server.API;
-using Server.Persistence;
-using System.Management;
 using Server.Events;
 
-using STM;
-using MonitorFirmware;
 
-using Encryption = Server.Persistence.Encryption;
 
-using Server.Enums;
-using SharpAESCrypt;
 
 namespace Server
 {
-    using static GlobalEnums;
     using static GlobalVariables;
     public static partial class Manager
     {

@@ -3,30 +3,15 @@ namespace Server
 	using API;
 	using Data_History;
 	using Events;
-	using Jira;
-	using MessageBoxAPI;
-	using Microsoft.Win32;
 	using Newtonsoft.Json;
-	using Newtonsoft.Json.Serialization;
-	using ProjectHelper;
 	using Properties;
-	using SharpAESCrypt;
-	using STMSoftwareProgrammer;
-	using SwVersionLib;
 	using System;
 	using System.Collections.Generic;
 	using System.Data;
 	using System.Diagnostics;
-	using System.IO.Compression;
 	using System.Linq;
 	using System.Management;
-	using System.Security.Cryptography;
-	using System.Security.Principal;
 	using System.Threading;
-	using System.Windows;
-	using System.Windows.Forms;
-	using TranslationConvertor;
-	using View_Model;
 	using static GlobalVariables;
 
 	public static partial class Manager

@@ -1,16 +1,10 @@
-using BLELib;
-using Google.Protobuf;
-using Newtonsoft.Json.Linq;
 using Server.Events;
-using Software_Version_Programmer;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
-using System.Runtime;
 
 namespace Server
 {
@@ -323,7 +317,7 @@ namespace Server
                 {
                     // The temp file is moved, not copied. The next debug row therefore recreates
                     // it with a fresh header.
-                    Move_File(Application_local_folder_path + @"Temp\" + Start_application_date_time + ".txt", file_path + "\\" + file_name + ".txt");
+                    Move_File(Application_local_folder_path + @"Temp\" + Start_application_date_time + ".txt", file_path + "\\" + file_name + ".txt", true);
                     process_log = "Text File Saved";
                 }
                 else

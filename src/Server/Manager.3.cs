@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Reflection;
-using System.Data;
 using System.Windows.Forms;
-using Google.Protobuf;
-using BLELib;
-using Newtonsoft.Json;
 using System.IO;
 
 namespace Server
@@ -392,7 +388,7 @@ namespace Server
             // true is sent as byte 1, false as 0.
             if (Get_connection_type(GlobalVariables.DeviceType.Robot) == GlobalVariables.ConnectionType.Ble)
                 if (Robot_info.Robot_type == GlobalVariables.RobotType.RX_robot || Robot_info.Robot_type == GlobalVariables.RobotType.RT_robot)
-                    Robot_api.Robot_send_miscellaneous((int)GlobalVariables.MiscellaneousType.Enable_ble_debug, new List<byte> { Convert.ToByte(enable) }, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
+                    Robot_api.Robot_send_miscellaneous(Get_index_of_enum_value("MiscellaneousType", "Enable_ble_debug"), new List<byte> { Convert.ToByte(enable) }, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
 
         }
         /// <summary>
@@ -426,7 +422,7 @@ namespace Server
 
             // The type is looked up by enum name first, then as a number. If both fail, -1 is
             // passed on.
-            int misc_index = Get_index_of_enum_value(typeof(GlobalVariables.MiscellaneousType).Name, miscellaneous_type, "");
+            int misc_index = Get_index_of_enum_value("MiscellaneousType", miscellaneous_type, "");
             if ((misc_index == -1) && int.TryParse(miscellaneous_type, out int misc_val))
                 misc_index = misc_val;
             Boolean result = Robot_api.Robot_send_miscellaneous(misc_index, parameters, wait_for_ack, max_waiting_time);

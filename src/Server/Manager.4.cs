@@ -1,33 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Node;
-using System.Windows;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
-using System.IO.Ports;
 using System.Threading;
 using System.Diagnostics;
-using System.Windows.Forms;
-using STM_Software_Updater;
-using System.Security.Cryptography;
 using System.IO;
-using System.Net.Mail;
-using System.Management;
-using System.Net.Sockets;
-using System.Management.Instrumentation;
-using Server.API.ComSIM;
-using Server.API.Logging;
-using Server.Models;
 using Server.Events;
-using static Server.API.ComSIM.ComSIMAPI.CommandDictionary;
-using static Server.API.ComSIM.ComSIMAPI.LogFileDictionary;
-using static Server.Events.GeneralEvent;
 using static Server.GlobalVariables;
-using Server.Models.HutDialogBoxes;
-using AtlComSIM.Models;
-using Application = System.Windows.Application;
 
 namespace Server
 {

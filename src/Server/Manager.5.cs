@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Threading;
 using System.ComponentModel;
-using System.Windows.Forms;
 using System.Diagnostics;
 using System.IO.Ports;
 using System.Data;

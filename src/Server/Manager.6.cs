@@ -141,7 +141,7 @@ namespace Server
 
                 // The connection check is restarted unless it is already enabled with a 2000 ms
                 // interval.
-                if (!Robot_connection_enable || (Robot_Check_connection_time != 2000)) Robot_check_connection();
+                if (!Robot_connection_enable || (Robot_Check_connection_time != 2000)) Robot_check_connection(true);
 
                 robot_lost_connection = 0;
                 Search_robot_enable = false;
@@ -192,7 +192,7 @@ namespace Server
             App_version = version;
             Set_client_type(client_type);
             Project_id = project_id;
-            Robot_enable_periodic_communication();
+            Robot_enable_periodic_communication(true);
 
             // Wakes the code waiting on client start-up, after the client fields are set.
             Client_up_pause_event.Set();
@@ -514,9 +514,9 @@ namespace Server
             Publish(new EepromParameterResponseEvent((short)Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP", ""), (int)Get_debug_bitmap(), "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"));
             Robot_check_calibration_state();
             Robot_enable_telemetry();
-            Robot_check_connection();
-            Robot_enable_keep_alive();
-            Robot_reset_sleep_counter();
+            Robot_check_connection(true);
+            Robot_enable_keep_alive(true);
+            Robot_reset_sleep_counter(true);
             Robot_api.Robot_get_telemetry();
             Robot_get_user_messages_enable(true);
             Search_robot_enable = false;
@@ -611,7 +611,7 @@ namespace Server
             }
             else
             {
-                Robot_enable_periodic_communication();
+                Robot_enable_periodic_communication(true);
                 if (!Robot_api.Communication_device.Is_open())
                 {
 
@@ -863,7 +863,7 @@ namespace Server
             try
             {
                 Testing.Test_canceled = test_canceled;
-                if (Robot_api.Communication_device.Software_programmer_mode) Robot_enable_periodic_communication();
+                if (Robot_api.Communication_device.Software_programmer_mode) Robot_enable_periodic_communication(true);
                 if (send_stop_to_robot)
                 {
                     byte button_stop;

@@ -4,24 +4,15 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Management;
-using System.Resources;
 using static Server.GlobalVariables;
-using Server.CommonData;
-using Server.TestDefinition;
 using Server.Events;
 using Server.API;
 using Server.Properties;
-using Microsoft.Win32;
 
-using STM_Software_Programmer;
-using Software_version_programmer;
 
 namespace Server
 {
@@ -60,8 +51,8 @@ namespace Server
                 {
                     // When the list is empty, the first available port is stored. If none is
                     // available, COM1 is stored.
-                    if (Robot_api.Communication_device.Get_ports_name().Count > 0)
-                        Settings.Default.Last_used_com_ports.Add(Robot_api.Communication_device.Get_ports_name()[0].ToString()); // get the first available port
+                    if (System.IO.Ports.SerialPort.GetPortNames().Length > 0)
+                        Settings.Default.Last_used_com_ports.Add(System.IO.Ports.SerialPort.GetPortNames()[0]); // get the first available port
                     else
                         Settings.Default.Last_used_com_ports.Add("COM1");
                     Settings.Default.Save();

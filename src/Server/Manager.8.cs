@@ -1,21 +1,13 @@
-using CommunicationLib;
-using VeltevexUpdateDll;
-using Robot.Events;
-using Server.Communication;
 using Server.Events;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using System.Windows;
-using static GlobalVariables;
+using static Server.GlobalVariables;
 
 namespace Server
 {
@@ -352,7 +344,7 @@ namespace Server
         {
             switch (dealer_detail)
             {
-                case DealerDetails.Change_logo:
+                case DealerDetails.logo_path:
                     string file_name = Path.GetFileName(dealer_logo_path);
                     // The logo is copied into "Company Settings" only if no file of that name
                     // exists there, so a different image with the same name is not replaced.

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Data.OleDb;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -82,8 +79,7 @@ namespace Server
                         case GlobalVariables.RobotType.RK_robot:
                             return "Server.RkAPI";
                         case GlobalVariables.RobotType.RT_robot:
-                            // RT robots share the RxAPI type with RX robots.
-                            return "Server.RxAPI";
+                            return "Server.RtAPI";
                         default:
                             return "";
                     }
@@ -92,7 +88,7 @@ namespace Server
                 case GlobalVariables.DeviceType.Ate:
                     return "Server.AteAPI";
                 case GlobalVariables.DeviceType.Docking_station:
-                    return "Server.DockingStationApi";
+                    return "Server.DockingStationAPI";
                 case GlobalVariables.DeviceType.Gsm:
                     // An empty string means the device has no API type, and callers test for that
                     // value.
@@ -665,7 +661,7 @@ namespace Server
 
                         //Put robot in programming mode
                         System.Threading.Thread.Sleep(ROBOT_CHECK_CONNECTION_ROBOT_DISCONNECTED_DEFAULT_TIME);
-                        Robot_api.Robot_send_api_message((int)GlobalVariables.RobotApiMessages.ENETER_FIRMWARE_UPDATE, null, 0, 0, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
+                        Robot_api.Robot_send_api_message(Get_api_message_id("Enter_firmware_update"), null, 0, 0, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
                         System.Threading.Thread.Sleep(ROBOT_CHECK_CONNECTION_ROBOT_DISCONNECTED_DEFAULT_TIME);
                         Robot_api.Communication_device.Set_programmer_mode(true);
                         //Prepare programming
@@ -701,7 +697,7 @@ namespace Server
 
                         //Error handling
                         List<KeyValuePair<GlobalVariables.PackerFile.PackerTargetType, TalsaTec.TalsaTecResultType>> result =
-                            result_from_talsatec.ToList().FindAll(error => error.Value > TalsaTec.TalsaTecResultType.Burning_success);
+                            result_from_talsatec.ToList().FindAll(error => error.Value > TalsaTec.TalsaTecResultType.Version_is_current);
                         System.Threading.Thread.Sleep(2500);
                         if (result.Count > 0)
                         {

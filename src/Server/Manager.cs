@@ -1,29 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO.Ports;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Security.AccessControl;
-using System.Security.Principal;
 using System.Threading;
 using System.Diagnostics;
 using System.Linq;
-using System.Linq.Expressions;
 
 
 using Server.Events;
-using Google.Protobuf;
-using Atlassian.Jira;
-using Newtonsoft.Json;
-using Software_Version_Programmer;
-using STMFileProgrammer;
-using BLELib;
-using System.Management;
 using Prism.Events;
-using SharpAESCrypt;
-using System.Data.SqlClient;
-using Server.Protos;
 
 
 namespace Server
@@ -329,10 +315,8 @@ namespace Server
 
             Api_messages = new GlobalVariables.TwoKeyDictionary<GlobalVariables.DeviceType, GlobalVariables.RobotType, List<GlobalVariables.ApiMessageCommandType>>();
 
-            // The array length is the largest numeric value of DeviceType, and slots are indexed
-            // by casting a DeviceType to int. If the largest value were 3, the array would hold
-            // slots 0 to 2.
-            Devices = new DeviceTypeAPI[(int)Enum.GetValues(typeof(GlobalVariables.DeviceType)).Cast<int>().Max()];
+            // One slot for each DeviceType value, indexed by casting a DeviceType to int.
+            Devices = new DeviceTypeAPI[(int)Enum.GetValues(typeof(GlobalVariables.DeviceType)).Cast<int>().Max() + 1];
 
             Robot_info = new GlobalVariables.RobotInfoType();
 
@@ -346,9 +330,9 @@ namespace Server
 
             #region Init env
 
-            Check_for_user_setting_exist();
-
             Validate_local_Folders();
+
+            Check_for_user_setting_exist();
             Load_dealer_info();
 
             #endregion

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using SharpAESCrypt;
 using static Server.GlobalVariables;
 using static Server.GlobalFunctions;
 

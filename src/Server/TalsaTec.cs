@@ -1,19 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.IO.Ports;
-using System.Windows;
 using Server.Events;
-using System.Drawing;
-using Server.DfuProtobuf;
-using Server.DfuMessageEvents;
 using System.Threading;
-using Prism.Events;
-using System.IO.Compression;
-using SharpAESCrypt;
 using System.Runtime.InteropServices;
 using Google.Protobuf;
-using Google.Protobuf.Collections;
 
 
 
@@ -220,7 +211,7 @@ namespace Server
             {
             if (response_data.ElementAt(0).Value.Response != null)
             {
-                if (response_data.ElementAt(0).Value.Response.Val == Server.DfuMessageEvents.ResponseType.Error) Error = true;
+                if (response_data.ElementAt(0).Value.Response.Val == global::ResponseType.Error) Error = true;
             }
              }catch(Exception)
             {
@@ -702,7 +693,7 @@ namespace Server
                     }
                     else
                     {
-                        if (response_data.ElementAt(0).Value.Response != null && response_data.ElementAt(0).Value.Response.Val == Server.DfuMessageEvents.ResponseType.Error) return TalsaTecResultType.Download_to_target_failed;
+                        if (response_data.ElementAt(0).Value.Response != null && response_data.ElementAt(0).Value.Response.Val == global::ResponseType.Error) return TalsaTecResultType.Download_to_target_failed;
                         return TalsaTecResultType.No_response;
                     }
                 }

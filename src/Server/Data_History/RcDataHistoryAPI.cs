@@ -1,0 +1,12 @@
+namespace Server.Data_History
+{
+    /// <summary>
+    /// Operation history of an RC robot.
+    /// </summary>
+    public class RcDataHistoryAPI : DataHistoryAPI
+    {
+        public RcDataHistoryAPI(string robot_serial_number) : base(robot_serial_number)
+        {
+        }
+    }
+}
