@@ -69,6 +69,7 @@ namespace Server
         private const bool    DTR_ENABLE = false;
         private const int     WRITE_TIMEOUT = 5000;
         private const int     MAX_CONNECTION_RETRY = 5;
+        private static readonly bool Is_mono = Type.GetType("Mono.Runtime") != null;
         #endregion
 
         public ComPort(AutoResetEvent incoming_byte_auto_reset_event)
@@ -94,8 +95,10 @@ namespace Server
 
             /* Set communication parameters */
             Serial_port.WriteTimeout = WRITE_TIMEOUT;
-            // A threshold of 1 raises DataReceived as soon as a single byte arrives.
-            Serial_port.ReceivedBytesThreshold = 1;
+            // A threshold of 1 raises DataReceived as soon as a single byte arrives. Mono implements
+            // neither (the setter throws): there Open starts Mono_reader instead.
+            if (!Is_mono)
+                Serial_port.ReceivedBytesThreshold = 1;
             // Every byte received after this point is copied into Incomming_buffer by
             // Incoming_Handler.
             Serial_port.DataReceived += new SerialDataReceivedEventHandler(Incoming_Handler);
@@ -132,15 +135,10 @@ namespace Server
             foreach (ManagementObject queryObj in searcher.Get())
                 if (queryObj["Caption"] != null)
                 {
-                    if (queryObj["Caption"].ToString().Contains("(COM"))
-                    {
-                        // The caption ends with the port in brackets, e.g. "USB Serial Device
-                        // (COM3)". Cutting from the last "COM" gives "COM3)", and dropping the
-                        // final character leaves "COM3".
-                        string comm_port = queryObj["Caption"].ToString().Substring(queryObj["Caption"].ToString().LastIndexOf("COM"));
-                        comm_port = comm_port.Remove(comm_port.Length - 1);
+                    // The caption ends with the port in brackets, e.g. "USB Serial Device (COM3)".
+                    string comm_port = Caption_port_name(queryObj["Caption"].ToString());
+                    if (comm_port != null)
                         PC_comports.Add(comm_port);
-                    }
 
                 }
             try
@@ -173,6 +171,20 @@ namespace Server
                 Manager.Catch_exception(e, "Available_ports");
             }
 
+        }
+
+        /// <summary>
+        /// The port in a WMI caption's last brackets: "COM3" in "USB Serial Device (COM3)",
+        /// "/dev/ttyUSB0" in "USB Serial Port (/dev/ttyUSB0)"; null when the caption names no port.
+        /// </summary>
+        protected static string Caption_port_name(string caption)
+        {
+            int start = caption.LastIndexOf('(');
+            int end = caption.LastIndexOf(')');
+            if (start < 0 || end < start)
+                return null;
+            string port = caption.Substring(start + 1, end - start - 1);
+            return port.StartsWith("COM") || port.StartsWith("/dev/") ? port : null;
         }
 
         private void RaisePortsChangedIfNecessary(EventType eventType, EventArrivedEventArgs event_args)
@@ -316,6 +328,28 @@ namespace Server
             }
         }
 
+        /// <summary>
+        /// Mono never raises DataReceived: while the port stays open on the stream it was opened
+        /// with, this thread hands the waiting bytes to Incoming_Handler.
+        /// </summary>
+        private void Mono_reader(object stream)
+        {
+            try
+            {
+                while (Serial_port.IsOpen && Serial_port.BaseStream == stream)
+                {
+                    if (Serial_port.BytesToRead > 0)
+                        Incoming_Handler(Serial_port, null);
+                    else
+                        Thread.Sleep(1);
+                }
+            }
+            catch (Exception)
+            {
+                // The port was closed under the reader.
+            }
+        }
+
         public override bool Try_open()
         {
             if (Is_open()) return true;
@@ -350,6 +384,8 @@ namespace Server
 
                 
                     Serial_port.Open();
+                    if (Is_mono && Serial_port.IsOpen)
+                        new Thread(Mono_reader) { IsBackground = true, Name = "ComPort reader" }.Start(Serial_port.BaseStream);
                     /* Return if port opens, otherwise retry.  */
                     return Serial_port.IsOpen;
                 }
@@ -373,8 +409,15 @@ namespace Server
                     if (Serial_port.PortName != "None")
                     {
                         // Unread input is dropped before closing, so stale bytes cannot be read
-                        // after the next open.
-                        Serial_port.DiscardInBuffer();
+                        // after the next open. A port whose device has gone (Mono: EIO) is closed
+                        // all the same.
+                        try
+                        {
+                            Serial_port.DiscardInBuffer();
+                        }
+                        catch (System.IO.IOException)
+                        {
+                        }
                         Serial_port.Close();
                         if (!Serial_port.IsOpen)
                             return Serial_port.IsOpen;

@@ -178,10 +178,10 @@ namespace Server
             bit = 0;
 
             //Send request for Get debug param
+            Robot_api.Eeprom_params_received.Reset();
             Get_robot_debug_misc_bitmap();
 
             //Wait for response or 1 second
-            Robot_api.Eeprom_params_received.Reset();
             if (Robot_api.Eeprom_params_received.WaitOne(LONG_TIME_FOR_ROBOT_RESPONSE))
             {
                 //Normal case

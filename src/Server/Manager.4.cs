@@ -903,6 +903,7 @@ namespace Server
                 // thread then resets the event and sleeps until the next wake-up.
                 while (Renew_communication_retry < 12)
                 {
+                    Run_background_thread_states();
                     await Task.Delay(5000);
                     Renew_communication_retry +=1;
                     // The network counts as available when the local folder path is not empty;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Threading;
@@ -427,6 +428,39 @@ namespace Server
             local_sql_db.Create_table(Database_api, stored_procedure_name, DataBaseItemType.STORED_PROCEDURE, false);
 
             Remote_sql_server_stored_procedures_to_backup.Remove(Remote_sql_server_stored_procedures_to_backup.First());
+        }
+
+        /// <summary>
+        /// The work of each background state, in the order the states are visited.
+        /// </summary>
+        static readonly Dictionary<GlobalVariables.BackgroundThreadState, Action> Background_thread_state_work = new Dictionary<GlobalVariables.BackgroundThreadState, Action>
+        {
+            { GlobalVariables.BackgroundThreadState.Search_robot_configuration, () => Robot_info.Robot_configuration_recived = Find_robot_configuration() },
+            { GlobalVariables.BackgroundThreadState.Get_settings, () => Get_robot_settings() },
+        };
+
+        /// <summary>
+        /// Runs each state's work for as long as its check says it is due, up to the check's retry
+        /// count, then ends at Finish.
+        /// </summary>
+        static void Run_background_thread_states()
+        {
+            foreach (var state in Background_thread_state_work)
+            {
+                try
+                {
+                    while (Backgrownd_thread_state_is_vaild(state.Key))
+                    {
+                        Background_thread_state = state.Key;
+                        state.Value();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Catch_exception(ex, "Background " + state.Key);
+                }
+            }
+            Background_thread_state = GlobalVariables.BackgroundThreadState.Finish;
         }
 
         static bool Backgrownd_thread_state_is_vaild(GlobalVariables.BackgroundThreadState requsted_state)

@@ -52,7 +52,7 @@ namespace Server
 
         static List<GlobalVariables.BackgroundThreadState> Un_handeled_background_thread_state;
 
-        static int Backgrownd_thread_state_max_retry;
+        static int Backgrownd_thread_state_max_retry = 20;
 
         static string Start_application_date_time;
 
@@ -634,11 +634,11 @@ namespace Server
             bool return_valid = false;
             while (!return_valid && max_retries > 0)
             {
+                Robot_api.Eeprom_params_received.Reset();
                 if (get_default)
                     Robot_api.Robot_get_eeprom_default_param(param_index);
                 else
                     Robot_api.Robot_get_eeprom_param(param_index);
-                Robot_api.Eeprom_params_received.Reset();
                 if (Robot_api.Eeprom_params_received.WaitOne(TIME_FOR_ROBOT_RESPONSE))
                 {
                     string param_name = Get_robot_eeprom_param_names().ContainsKey(param_index) ? Get_robot_eeprom_param_names()[param_index] : string.Empty;
@@ -662,13 +662,13 @@ namespace Server
 
             Add_line_to_log_file("Get EEprom Param", "Start, get default = " + get_default_params.ToString());
             // -1 asks the robot how many parameters it has. If there is no answer within 500 ms,
-            // the largest EepromParameterId value is used instead, and Number_of_eeproms_in_robot
-            // is left as it was.
+            // the number of ids up to the largest EepromParameterId value is used instead, and
+            // Number_of_eeproms_in_robot is left as it was.
             if (last_param_index == -1)
             {
-                Robot_api.Api_params_returned.Reset();
-                Robot_miscellaneous("eeprom_param_id_number", null);
-                if (Robot_api.Api_params_returned.WaitOne(SHORT_TIME_FOR_ROBOT_RESPONSE))
+                // Waits for the answer to this request itself: the shared Api_params_returned is
+                // also released by the periodic telemetry answers.
+                if (Robot_miscellaneous("eeprom_param_id_number", null, true, SHORT_TIME_FOR_ROBOT_RESPONSE))
                 {
                     // The count sits in the Miscellaneous response at the index of
                     // eeprom_param_number.
@@ -678,7 +678,7 @@ namespace Server
                 }
                 else
                 {
-                    number_of_params_to_get = (short)Get_max_value_of_enum("EepromParameterId");
+                    number_of_params_to_get = (short)(Get_max_value_of_enum("EepromParameterId") + 1);
                 }
             }
             int api_message_id = Get_api_message_id("eeprom_params_get");
@@ -686,16 +686,15 @@ namespace Server
             {
                 api_message_id = Get_api_message_id("eeprom_default_params_get");
             }
-            // Loop until one more than (total - first) values have arrived or the retries run out.
-            // With first 0 and a total of 100 it needs 101. A timeout or a short reply each cost
-            // one retry.
-            while ((number_of_params_received < number_of_params_to_get - first_param_index + 1) && (n_retry != 0))
+            // Loop until (total - first) values have arrived or the retries run out. A timeout or a
+            // short reply each cost one retry.
+            while ((number_of_params_received < number_of_params_to_get - first_param_index) && (n_retry != 0))
             {
                 // The third argument is a running upper bound capped at the total, not a batch
                 // size. For a total of 100 it goes 35, 70, 100 as full batches arrive.
                 short number_of_params_requested = (short)Math.Min(number_of_params_received + 35, number_of_params_to_get);
-                Robot_api.Robot_get_eeprom_params(api_message_id, (short)(first_param_index + number_of_params_received), number_of_params_requested, get_default_params, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
                 Robot_api.Eeprom_params_received.Reset();
+                Robot_api.Robot_get_eeprom_params(api_message_id, (short)(first_param_index + number_of_params_received), number_of_params_requested, get_default_params, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
                 if (Robot_api.Eeprom_params_received.WaitOne(LONG_TIME_FOR_ROBOT_RESPONSE))
                 {
                     // In the reply, api_parameters[0] holds how many values follow, and the values
@@ -745,9 +744,8 @@ namespace Server
                 }
             }
 
-            // Same bound as the loop: success needs more than (total - first) values, e.g. at
-            // least 101 for first 0 and a total of 100.
-            if (number_of_params_received > (number_of_params_to_get - first_param_index))
+            // Same bound as the loop: success needs (total - first) values.
+            if (number_of_params_received >= (number_of_params_to_get - first_param_index))
                 valid = true;
             else valid = false;
             Add_line_to_log_file("Get EEprom String", "Get Param Finish - " + valid.ToString());

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Diagnostics;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using static Server.GlobalVariables;
 
@@ -65,6 +67,36 @@ namespace Server
         protected AutoResetEvent Incoming_byte_auto_reset_event;
 
         /// <summary>
+        /// ApiMessageId value to name, of the concrete class.
+        /// </summary>
+        protected readonly Dictionary<int, string> Api_message_names;
+
+        /// <summary>
+        /// How long the receive loop sleeps at most between looks at the link's buffer.
+        /// </summary>
+        private const int RECEIVE_POLL_TIME = 50;
+
+        /// <summary>
+        /// Number of answers stored per API message id; guarded by answer_lock, which is pulsed
+        /// on every answer.
+        /// </summary>
+        private readonly int[] answers_received;
+        private readonly object answer_lock = new object();
+
+        private readonly object receive_lock = new object();
+        private Thread receive_thread;
+
+        /// <summary>
+        /// Keeps the bytes of one packet together when several threads send.
+        /// </summary>
+        private readonly object write_lock = new object();
+
+        /// <summary>
+        /// Last sequence number sent (indication 1); the next message takes the following one.
+        /// </summary>
+        private int sequence_number = -1;
+
+        /// <summary>
         /// Creates the link for the connection type and names its port (null or empty leaves the
         /// port unset); the port is not opened.
         /// </summary>
@@ -78,11 +110,13 @@ namespace Server
             Debug_Raw_data_filter = string.Empty;
             Debug_Raw_data_index_filter = new List<bool>();
 
-            Response_info = new ResponseInfoType[Get_enum_names("ApiMessageId").Keys.DefaultIfEmpty(0).Max() + 1];
+            Api_message_names = Get_enum_names("ApiMessageId");
+            Response_info = new ResponseInfoType[Api_message_names.Keys.DefaultIfEmpty(0).Max() + 1];
             for (int i = 0; i < Response_info.Length; i++)
             {
                 Response_info[i] = new ResponseInfoType();
             }
+            answers_received = new int[Response_info.Length];
 
             Use_connection(connection_type, port);
         }
@@ -125,6 +159,22 @@ namespace Server
                     Communication_device = null;
                     break;
             }
+            Start_receive();
+        }
+
+        /// <summary>
+        /// Moves the link of the robot API used before to this one, so that a robot found through
+        /// another robot class keeps its open port; the previous API is left without a link.
+        /// </summary>
+        protected void Take_link_of(RobotAPI previous)
+        {
+            if (previous == null || previous == this || previous.Communication_device == null)
+                return;
+
+            Communication_device = previous.Communication_device;
+            Connection_type = previous.Connection_type;
+            previous.Communication_device = null;
+            Start_receive();
         }
 
         /// <summary>
@@ -160,6 +210,16 @@ namespace Server
         {
             Telemetry_data_dictionary = Get_enum_names("TelemetryIndex").ToDictionary(x => x.Value, x => x.Key);
             Eeprom_string_dictionary = Get_enum_names("EepromStringId").ToDictionary(x => x.Value, x => x.Key);
+
+            // The parameter list (and the values received into it) is kept while it has this
+            // robot's parameters; the user settings are all the named parameters.
+            Dictionary<int, string> param_names = Get_eeprom_param_names();
+            if (Eeprom_param_values == null || !Eeprom_param_values.Select(x => x.Parameter_id).SequenceEqual(param_names.Keys)
+                || !Eeprom_param_values.Select(x => x.Parameter_name).SequenceEqual(param_names.Values))
+            {
+                Eeprom_param_values = param_names.Select(x => new APIEepromParameterType(x.Value, x.Key)).ToList();
+                User_settings_dictionary = param_names.Select(x => new UserSettingType(x.Key, x.Value, 0)).ToList();
+            }
         }
 
         #endregion
@@ -191,21 +251,70 @@ namespace Server
         #region Robot link
 
         /// <summary>
-        /// Looks for the robot on the port; None when no robot answers.
+        /// Looks for the robot on the port (a serial link is pointed at it; BLE and HTTP links
+        /// use their current device) and returns the type it answers; None when no robot
+        /// answers or the port does not open. A port opened here is closed again when no robot
+        /// answers.
         /// </summary>
         public virtual RobotType Find_robot(string port)
         {
-            throw new NotImplementedException();
+            CommunicationType link = Communication_device;
+            if (link == null)
+                return RobotType.None;
+
+            bool opened_here = false;
+            try
+            {
+                if (link is ComPort && !string.IsNullOrEmpty(port) && link.Get_port_name() != port)
+                {
+                    link.Close("Find_robot");
+                    link.Update_port_name(port);
+                }
+                if (!link.Is_open())
+                {
+                    if (!link.Open())
+                        return RobotType.None;
+                    opened_here = true;
+                }
+
+                RobotType robot_type = Robot_get_type(true, Math.Max(Manager.SHORT_TIME_FOR_ROBOT_RESPONSE, link.Robot_get_configuration_wait_time));
+                if (robot_type == RobotType.None && opened_here)
+                    link.Close("Find_robot");
+                return robot_type;
+            }
+            catch (Exception e)
+            {
+                Manager.Catch_exception(e, "Find_robot");
+                if (opened_here)
+                    link.Close("Find_robot");
+                return RobotType.None;
+            }
         }
 
+        /// <summary>
+        /// Asks the robot for its configuration. With wait_for_ack the type it answers within
+        /// max_waiting_time (None when it does not answer); without, the type of the last answer.
+        /// </summary>
         public virtual RobotType Robot_get_type(bool wait_for_ack, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            if (Send_api_message("Robot_configuration", null, wait_for_ack, max_waiting_time) != 0)
+                return RobotType.None;
+            return (RobotType)Response_info[Api_message_id("Robot_configuration")].api_parameters[0].parameter;
         }
 
+        /// <summary>
+        /// Writes a whole packet, as built by the caller, to the link.
+        /// </summary>
         public virtual void Robot_packet_send(byte[] packet)
         {
-            throw new NotImplementedException();
+            CommunicationType link = Communication_device;
+            if (link == null)
+                return;
+            Start_receive();
+            lock (write_lock)
+            {
+                link.Write(packet, 0, packet.Length);
+            }
         }
 
         public virtual byte[] Robot_send_api_message(int api_message_id, List<byte> parameters, int parameter_id, byte bitmap, bool wait_for_ack, int max_waiting_time)
@@ -227,72 +336,112 @@ namespace Server
 
         #region Periodic requests
 
+        /// <summary>
+        /// Keeps the robot's connector awake for COMMUNICATION_CONNECTOR_KEEP_ALIVE_TIME seconds;
+        /// waits for the robot's ack when max_waiting_time is above 0.
+        /// </summary>
         public virtual void Robot_connector_keep_alive(int max_waiting_time = 0)
         {
-            throw new NotImplementedException();
+            Send_api_message("Acknowledge", new List<byte> { COMMUNICATION_CONNECTOR_KEEP_ALIVE_TIME }, max_waiting_time > 0, max_waiting_time);
         }
 
+        /// <summary>
+        /// Restarts the robot's sleep counter; waits for the robot's ack when max_waiting_time is
+        /// above 0.
+        /// </summary>
         public virtual void Robot_reset_sleep_counter(int max_waiting_time = 0)
         {
-            throw new NotImplementedException();
+            Send_api_message("Sleep", new List<byte> { 0 }, max_waiting_time > 0, max_waiting_time);
         }
 
         public virtual void Robot_get_telemetry()
         {
-            throw new NotImplementedException();
+            Send_api_message("Telemetry", null, false, 0);
         }
 
         public virtual void Robot_get_user_messages()
         {
-            throw new NotImplementedException();
+            Send_api_message("user_message", null, false, 0);
         }
 
         public virtual void Robot_get_analog_data()
         {
-            throw new NotImplementedException();
+            Send_api_message("A2d", null, false, 0);
         }
 
         #endregion
 
         #region EEPROM
 
+        /// <summary>
+        /// The answer goes to Requested_eeprom_param_value and Eeprom_param_values and sets
+        /// Eeprom_params_received.
+        /// </summary>
         public virtual void Robot_get_eeprom_param(int param_id)
         {
-            throw new NotImplementedException();
+            Send_api_message("Eeprom_param_get", GlobalFunctions.Convert_short_value_to_byte_array((short)param_id), false, 0);
         }
 
         public virtual void Robot_get_eeprom_default_param(int param_id)
         {
-            throw new NotImplementedException();
+            Send_api_message("Eeprom_param_get_default", GlobalFunctions.Convert_short_value_to_byte_array((short)param_id), false, 0);
         }
 
         /// <summary>
-        /// Asks for the parameters from first_param_id up to params_upper_bound with the given
-        /// API message (eeprom_params_get or eeprom_default_params_get).
+        /// Asks for the parameters from first_param_id up to params_upper_bound (exclusive) with
+        /// the given API message (eeprom_params_get or eeprom_default_params_get, so get_default
+        /// adds nothing). The answer holds the count in api_parameters[0] and the values from 1,
+        /// and sets Eeprom_params_received.
         /// </summary>
         public virtual void Robot_get_eeprom_params(int api_message_id, short first_param_id, short params_upper_bound, bool get_default, bool wait_for_ack, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            List<byte> payload = new List<byte>(GlobalFunctions.Convert_short_value_to_byte_array(first_param_id));
+            payload.AddRange(GlobalFunctions.Convert_short_value_to_byte_array(params_upper_bound));
+            Send_api_message(api_message_id, payload, wait_for_ack, max_waiting_time);
         }
 
+        /// <summary>
+        /// The answer goes to Response_info[Eeprom_string_get].api_parameters[string_id]
+        /// .parameter_string and Received_string_id.
+        /// </summary>
         public virtual void Robot_get_eeprom_string(int string_id, bool wait_for_ack, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            Send_api_message("Eeprom_string_get", new List<byte> { (byte)string_id }, wait_for_ack, max_waiting_time);
         }
 
+        /// <summary>
+        /// With wait_for_ack, true only when the robot acks within max_waiting_time; without,
+        /// true once the message is sent.
+        /// </summary>
         public virtual bool Robot_set_eeprom_param(int param_id, uint param_value, bool wait_for_ack, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            List<byte> payload = new List<byte>(GlobalFunctions.Convert_short_value_to_byte_array((short)param_id));
+            payload.AddRange(GlobalFunctions.Convert_long_value_to_byte_array(param_value));
+            return Send_api_message("Eeprom_param_set", payload, wait_for_ack, max_waiting_time) == 0;
         }
 
+        /// <summary>
+        /// True when the robot acks within LONG_TIME_FOR_ROBOT_RESPONSE.
+        /// </summary>
         public virtual bool Robot_set_eeprom_string(int string_id, string value)
         {
-            throw new NotImplementedException();
+            List<byte> payload = new List<byte> { (byte)string_id };
+            payload.AddRange(Encoding.ASCII.GetBytes(value ?? string.Empty));
+            return Send_api_message("eeprom_string_set", payload, true, Manager.LONG_TIME_FOR_ROBOT_RESPONSE) == 0;
         }
 
+        /// <summary>
+        /// Sets the robot's clock (null sets it to now).
+        /// </summary>
         public virtual void Set_robot_date_time(DateTime? date_time)
         {
-            throw new NotImplementedException();
+            DateTime time = date_time ?? DateTime.Now;
+            List<byte> parameters = new List<byte>
+            {
+                (byte)time.Second, (byte)time.Minute, (byte)time.Hour, (byte)time.Day, (byte)time.Month, (byte)(time.Year - 2000),
+            };
+            int set_date_time = Get_enum_names("MiscellaneousType").FirstOrDefault(x => x.Value == "set_date_time").Key;
+            Robot_send_miscellaneous(set_date_time, parameters, false, 0);
         }
 
         #endregion
@@ -304,9 +453,13 @@ namespace Server
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Reads EEPROM parameter API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP (answer as
+        /// Robot_get_eeprom_param).
+        /// </summary>
         public virtual void Robot_get_debug_misc_bitmap()
         {
-            throw new NotImplementedException();
+            Robot_get_eeprom_param(Get_eeprom_param_names().FirstOrDefault(x => x.Value == "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP").Key);
         }
 
         public virtual void Robot_set_debug_misc_bitmap(uint bitmap, int max_waiting_time)
@@ -318,9 +471,17 @@ namespace Server
 
         #region Commands
 
+        /// <summary>
+        /// Sends a Miscellaneous sub-command with its parameters (null for none). With
+        /// wait_for_ack, true only when the robot acks within max_waiting_time; without, true once
+        /// the message is sent. The answer stays in Response_info[Miscellaneous].
+        /// </summary>
         public virtual bool Robot_send_miscellaneous(int miscellaneous_type, List<byte> parameters, bool wait_for_ack, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            List<byte> payload = new List<byte> { (byte)miscellaneous_type };
+            if (parameters != null)
+                payload.AddRange(parameters);
+            return Send_api_message("Miscellaneous", payload, wait_for_ack, max_waiting_time) == 0;
         }
 
         public virtual bool Factory_default_performe(FactoryDefaultType factory_default_type, bool wait_for_ack, int max_waiting_time)
@@ -384,11 +545,20 @@ namespace Server
         }
 
         /// <summary>
-        /// Calibration name to whether the robot has it done.
+        /// Calibration name to whether the robot has it done: the Miscellaneous calibration_state
+        /// answer is a bitmap with one bit per CalibrationType member. Empty when the robot does not
+        /// answer.
         /// </summary>
         public virtual Dictionary<string, bool> Get_calibrations_state()
         {
-            throw new NotImplementedException();
+            Dictionary<string, bool> state = new Dictionary<string, bool>();
+            int calibration_state = Get_enum_names("MiscellaneousType").FirstOrDefault(x => x.Value == "calibration_state").Key;
+            if (!Robot_send_miscellaneous(calibration_state, null, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE))
+                return state;
+            long bitmap = Response_info[Api_message_id("Miscellaneous")].api_parameters[0].parameter;
+            foreach (KeyValuePair<int, string> calibration in Get_enum_names("CalibrationType"))
+                state[calibration.Value] = (bitmap & (1L << calibration.Key)) != 0;
+            return state;
         }
 
         public virtual void Robot_start_bit(byte test_type, int test_id, Dictionary<int, string> params_to_change, bool wait_for_ack, int max_waiting_time, int max_retries)
@@ -458,6 +628,432 @@ namespace Server
         public virtual bool Send_lawn_options_info(LawnOptionsAlternativeInfo lawn_options_alternative_info)
         {
             throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region Framing
+
+        /// <summary>
+        /// Index of the first payload byte of a short frame.
+        /// </summary>
+        private const int COM_PACKET_INDEX_START_DATA = COM_PACKET_INDEX_INDICATION_2 + 1;
+
+        /// <summary>
+        /// Value of the ApiMessageId member of that name; -1 when this API has none.
+        /// </summary>
+        protected int Api_message_id(string name)
+        {
+            foreach (KeyValuePair<int, string> api_message in Api_message_names)
+            {
+                if (api_message.Value == name)
+                    return api_message.Key;
+            }
+            return -1;
+        }
+
+        protected int Send_api_message(string api_message_name, IList<byte> payload, bool wait_for_answer, int max_waiting_time)
+        {
+            return Send_api_message(Api_message_id(api_message_name), payload, wait_for_answer, max_waiting_time);
+        }
+
+        /// <summary>
+        /// Sends an API message with the next sequence number. Without wait_for_answer: 0 once the
+        /// link took it. With it: the status of the robot's answer to it within max_waiting_time
+        /// (0 done, 1 refused). -1 when nothing was sent or no answer came.
+        /// </summary>
+        protected int Send_api_message(int api_message_id, IList<byte> payload, bool wait_for_answer, int max_waiting_time)
+        {
+            CommunicationType link = Communication_device;
+            if (link == null || api_message_id < 0 || api_message_id >= Response_info.Length)
+                return -1;
+            Start_receive();
+
+            byte sequence = (byte)Interlocked.Increment(ref sequence_number);
+            byte[] packet = Build_packet(api_message_id, sequence, payload ?? new byte[0]);
+            int answers_before;
+            lock (answer_lock)
+            {
+                answers_before = answers_received[api_message_id];
+            }
+
+            lock (write_lock)
+            {
+                if (!link.Write(packet, 0, packet.Length))
+                    return -1;
+            }
+            if (!wait_for_answer)
+                return 0;
+            return Wait_for_answer(api_message_id, sequence, answers_before, max_waiting_time);
+        }
+
+        /// <summary>
+        /// A short frame when it fits in 255 bytes, else a long frame.
+        /// </summary>
+        protected byte[] Build_packet(int api_message_id, byte sequence, IList<byte> payload)
+        {
+            int length = COM_PACKET_INDEX_START_DATA + payload.Count + 1;
+            byte[] packet;
+            if (length <= byte.MaxValue)
+            {
+                packet = new byte[length];
+                packet[COM_PACKET_INDEX_START_BYTE] = API_MSG_PREAMBLE;
+                packet[COM_PACKET_INDEX_MESSAGE_SIZE] = (byte)length;
+                packet[COM_PACKET_INDEX_MESSAGE_TYPE] = API_MSG_TYPE_UART;
+                packet[COM_PACKET_INDEX_MESSAGE_ID] = (byte)api_message_id;
+                packet[COM_PACKET_INDEX_INDICATION_1] = sequence;
+                packet[COM_PACKET_INDEX_INDICATION_2] = 0;
+                payload.CopyTo(packet, COM_PACKET_INDEX_START_DATA);
+                packet[length - 1] = GlobalFunctions.Check_sum(packet, (byte)length);
+                return packet;
+            }
+
+            length = COM_LONG_PACKET_INDEX_START_DATA + payload.Count + 1;
+            packet = new byte[length];
+            packet[COM_LONG_PACKET_INDEX_START_BYTE] = API_MSG_PREAMBLE;
+            packet[COM_LONG_PACKET_INDEX_MESSAGE_FORMAT] = 0;
+            packet[COM_LONG_PACKET_INDEX_MESSAGE_SIZE_1] = (byte)(length & 0xFF);
+            packet[COM_LONG_PACKET_INDEX_MESSAGE_SIZE_2] = (byte)(length >> 8);
+            packet[COM_LONG_PACKET_INDEX_DEVICE_TYPE] = (byte)Device_type;
+            packet[COM_LONG_PACKET_INDEX_MESSAGE_ID] = (byte)api_message_id;
+            packet[COM_LONG_PACKET_INDEX_INDICATION_1] = sequence;
+            packet[COM_LONG_PACKET_INDEX_INDICATION_2] = 0;
+            payload.CopyTo(packet, COM_LONG_PACKET_INDEX_START_DATA);
+            packet[length - 1] = Long_packet_check_sum(packet, length);
+            return packet;
+        }
+
+        /// <summary>
+        /// Low byte of the sum of the bytes before the checksum, leaving out indication 2.
+        /// </summary>
+        private static byte Long_packet_check_sum(byte[] packet, int length)
+        {
+            int sum = 0;
+            for (int i = 0; i < length - 1; i++)
+            {
+                if (i != COM_LONG_PACKET_INDEX_INDICATION_2)
+                    sum += packet[i];
+            }
+            return (byte)(sum & 0xFF);
+        }
+
+        /// <summary>
+        /// Waits for an answer to the message of that id and sequence number that came after
+        /// answers_before answers of that id; its status, or -1 on timeout.
+        /// </summary>
+        private int Wait_for_answer(int api_message_id, byte sequence, int answers_before, int max_waiting_time)
+        {
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            lock (answer_lock)
+            {
+                while (true)
+                {
+                    ResponseInfoType response = Response_info[api_message_id];
+                    if (answers_received[api_message_id] != answers_before && response.packet_id[0] == sequence)
+                        return response.packet_id[1];
+
+                    int remaining = max_waiting_time - (int)stopwatch.ElapsedMilliseconds;
+                    if (remaining <= 0)
+                        return -1;
+                    Monitor.Wait(answer_lock, remaining);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Receive
+
+        /// <summary>
+        /// Starts the receive loop when there is a link and the loop is not running.
+        /// </summary>
+        protected void Start_receive()
+        {
+            lock (receive_lock)
+            {
+                if (receive_thread != null || Communication_device == null)
+                    return;
+                receive_thread = new Thread(Receive_loop) { IsBackground = true, Name = GetType().Name + " receive" };
+                receive_thread.Start();
+            }
+        }
+
+        /// <summary>
+        /// Follows the link's cyclic buffer from its write index, cuts frames out of the bytes and
+        /// stores the answers. Ends when the API has no link any more. Bytes that arrive while a
+        /// firmware programmer owns the link are skipped.
+        /// </summary>
+        private void Receive_loop()
+        {
+            CommunicationType link = null;
+            int read_index = 0;
+            List<byte> pending = new List<byte>();
+
+            while (true)
+            {
+                CommunicationType current = Communication_device;
+                if (current == null)
+                {
+                    lock (receive_lock)
+                    {
+                        if (Communication_device == null)
+                        {
+                            receive_thread = null;
+                            return;
+                        }
+                    }
+                    continue;
+                }
+                if (current != link)
+                {
+                    link = current;
+                    read_index = link.Receive_buffer_cyclic_index;
+                    pending.Clear();
+                }
+
+                if (link.Incoming_byte_auto_reset_event != null)
+                    link.Incoming_byte_auto_reset_event.WaitOne(RECEIVE_POLL_TIME);
+                else
+                    Thread.Sleep(RECEIVE_POLL_TIME);
+
+                byte[] buffer = link.Incomming_buffer;
+                if (buffer == null)
+                    continue;
+                int write_index = link.Receive_buffer_cyclic_index;
+                while (read_index != write_index)
+                {
+                    pending.Add(buffer[read_index]);
+                    read_index = (read_index + 1) % buffer.Length;
+                }
+
+                if (link.Software_programmer_mode)
+                {
+                    pending.Clear();
+                    continue;
+                }
+
+                try
+                {
+                    Read_frames(pending);
+                }
+                catch (Exception e)
+                {
+                    pending.Clear();
+                    Manager.Catch_exception(e, "Receive_loop");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes every whole frame from the start of pending. Bytes before a preamble are
+        /// dropped; a frame with an impossible length or a wrong checksum drops only its preamble,
+        /// so the search goes on at the next one. An unfinished frame stays for the next bytes.
+        /// </summary>
+        private void Read_frames(List<byte> pending)
+        {
+            while (true)
+            {
+                int start = pending.IndexOf((byte)API_MSG_PREAMBLE);
+                if (start < 0)
+                {
+                    pending.Clear();
+                    return;
+                }
+                pending.RemoveRange(0, start);
+                if (pending.Count <= COM_PACKET_INDEX_MESSAGE_SIZE)
+                    return;
+
+                bool long_frame = pending[COM_PACKET_INDEX_MESSAGE_SIZE] == 0;
+                int length;
+                if (long_frame)
+                {
+                    if (pending.Count <= COM_LONG_PACKET_INDEX_MESSAGE_SIZE_2)
+                        return;
+                    length = pending[COM_LONG_PACKET_INDEX_MESSAGE_SIZE_1] | (pending[COM_LONG_PACKET_INDEX_MESSAGE_SIZE_2] << 8);
+                }
+                else
+                {
+                    length = pending[COM_PACKET_INDEX_MESSAGE_SIZE];
+                }
+
+                int min_length = long_frame ? COM_LONG_PACKET_INDEX_START_DATA + 1 : COM_PACKET_INDEX_START_DATA + 1;
+                if (length < min_length)
+                {
+                    pending.RemoveAt(0);
+                    continue;
+                }
+                if (pending.Count < length)
+                    return;
+
+                byte[] frame = pending.GetRange(0, length).ToArray();
+                byte check_sum = long_frame ? Long_packet_check_sum(frame, length) : GlobalFunctions.Check_sum(frame, (byte)length);
+                if (check_sum != frame[length - 1])
+                {
+                    pending.RemoveAt(0);
+                    continue;
+                }
+                pending.RemoveRange(0, length);
+
+                if (long_frame)
+                {
+                    Store_answer(frame[COM_LONG_PACKET_INDEX_MESSAGE_ID], frame[COM_LONG_PACKET_INDEX_INDICATION_1], frame[COM_LONG_PACKET_INDEX_INDICATION_2],
+                        frame.Skip(COM_LONG_PACKET_INDEX_START_DATA).Take(length - COM_LONG_PACKET_INDEX_START_DATA - 1).ToArray());
+                }
+                else if (frame[COM_PACKET_INDEX_MESSAGE_TYPE] == API_MSG_TYPE_UART)
+                {
+                    Store_answer(frame[COM_PACKET_INDEX_MESSAGE_ID], frame[COM_PACKET_INDEX_INDICATION_1], frame[COM_PACKET_INDEX_INDICATION_2],
+                        frame.Skip(COM_PACKET_INDEX_START_DATA).Take(length - COM_PACKET_INDEX_START_DATA - 1).ToArray());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Stores an answer in Response_info[id] (sequence in packet_id[0], status in
+        /// packet_id[1]). A done answer (status 0) also stores its values and sets
+        /// Eeprom_params_received (EEPROM parameter reads) or Api_params_returned (all others); a
+        /// refused one stores only its status.
+        /// </summary>
+        private void Store_answer(int api_message_id, byte sequence, byte status, byte[] payload)
+        {
+            if (api_message_id >= Response_info.Length)
+                return;
+
+            ResponseInfoType response = Response_info[api_message_id];
+            bool eeprom_param_answer = false;
+            if (status == 0)
+            {
+                string api_message_name;
+                Api_message_names.TryGetValue(api_message_id, out api_message_name);
+                switch (api_message_name)
+                {
+                    case "A2d":
+                        Store_a2d(response, payload);
+                        break;
+                    case "Eeprom_param_get":
+                    case "Eeprom_param_get_default":
+                        Store_values(response, payload, 0);
+                        Store_eeprom_param(response, api_message_name == "Eeprom_param_get_default");
+                        eeprom_param_answer = true;
+                        break;
+                    case "eeprom_params_get":
+                    case "eeprom_default_params_get":
+                        Store_values(response, payload, 0);
+                        eeprom_param_answer = true;
+                        break;
+                    case "Eeprom_param_set":
+                        Store_values(response, payload, 0);
+                        Store_eeprom_param_set(response);
+                        break;
+                    case "Eeprom_string_get":
+                        Store_eeprom_string(response, payload);
+                        break;
+                    case "eeprom_string_set":
+                        if (payload.Length > 0)
+                            response.api_parameters[0].parameter = payload[0];
+                        break;
+                    case "Robot_configuration":
+                        Store_values(response, payload, 0);
+                        if (Device_type == DeviceType.Robot && payload.Length >= 16)
+                        {
+                            Manager.Robot_info.Mainboard_version = (int)response.api_parameters[2].parameter;
+                            Manager.Robot_info.Api_version = (int)response.api_parameters[3].parameter;
+                        }
+                        break;
+                    default:
+                        Store_values(response, payload, 0);
+                        break;
+                }
+            }
+
+            lock (answer_lock)
+            {
+                response.api_message_id = api_message_id;
+                response.packet_id[0] = sequence;
+                response.packet_id[1] = status;
+                answers_received[api_message_id]++;
+                Monitor.PulseAll(answer_lock);
+            }
+
+            if (status != 0)
+                return;
+            if (eeprom_param_answer)
+                Eeprom_params_received.Set();
+            else
+                Api_params_returned.Set();
+        }
+
+        /// <summary>
+        /// The payload from offset as little-endian 32-bit values into api_parameters[0..].
+        /// </summary>
+        private static void Store_values(ResponseInfoType response, byte[] payload, int offset)
+        {
+            for (int i = 0; offset + 4 * i + 4 <= payload.Length && i < response.api_parameters.Length; i++)
+            {
+                int start = offset + 4 * i;
+                response.api_parameters[i].parameter = payload[start] | (payload[start + 1] << 8) | (payload[start + 2] << 16) | (payload[start + 3] << 24);
+            }
+        }
+
+        /// <summary>
+        /// Count byte, then the readings; each reading is named "A2d_index" in
+        /// Analog_data_dictionary.
+        /// </summary>
+        private static void Store_a2d(ResponseInfoType response, byte[] payload)
+        {
+            int count = payload.Length > 0 ? payload[API_MSG_TYPE_A2D_INDEX_A2D_READING_NUMBER - COM_PACKET_INDEX_START_DATA] : 0;
+            count = Math.Min(count, (payload.Length - 1) / 4);
+            Store_values(response, payload.Take(1 + 4 * count).ToArray(), API_MSG_TYPE_A2D_INDEX_A2D_READINGS - COM_PACKET_INDEX_START_DATA);
+            Analog_data_dictionary = Enumerable.Range(0, count).ToDictionary(i => "A2d_" + i, i => i);
+        }
+
+        /// <summary>
+        /// [value, parameter id] of a single parameter read.
+        /// </summary>
+        private static void Store_eeprom_param(ResponseInfoType response, bool default_value)
+        {
+            long value = response.api_parameters[0].parameter;
+            int param_id = (int)response.api_parameters[1].parameter;
+            Requested_eeprom_param_value = value;
+
+            APIEepromParameterType param = Eeprom_param_values?.Find(x => x.Parameter_id == param_id);
+            if (param == null)
+                return;
+            if (default_value)
+                param.Parameter_default_value = value;
+            else
+                param.Parameter_value = value;
+        }
+
+        /// <summary>
+        /// [parameter id, value] of an acked parameter write.
+        /// </summary>
+        private static void Store_eeprom_param_set(ResponseInfoType response)
+        {
+            int param_id = (int)response.api_parameters[0].parameter;
+            APIEepromParameterType param = Eeprom_param_values?.Find(x => x.Parameter_id == param_id);
+            if (param != null)
+                param.Parameter_value = response.api_parameters[1].parameter;
+        }
+
+        /// <summary>
+        /// String id byte, then the text (one character per byte).
+        /// </summary>
+        private void Store_eeprom_string(ResponseInfoType response, byte[] payload)
+        {
+            if (payload.Length == 0)
+                return;
+
+            int string_id = payload[0];
+            string text = new string(payload.Skip(1).Select(x => (char)x).ToArray());
+            response.api_parameters[string_id].parameter_string = text;
+            Received_string_id = string_id;
+
+            string string_name;
+            if (Device_type == DeviceType.Robot && Get_eeprom_string_names().TryGetValue(string_id, out string_name)
+                && string_name == "API_EEPROM_STRING_ID_MAINBOARD_SERIAL_NUMBER")
+            {
+                Manager.Robot_info.Mainboard_serial_number = text;
+            }
         }
 
         #endregion

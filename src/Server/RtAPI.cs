@@ -93,6 +93,18 @@ namespace Server
             final_test_beep,
             audio_test,
             Enable_ble_debug,
+            set_date_time,
+            calibration_state,
+        }
+
+        /// <summary>
+        /// Bit of each calibration in the Miscellaneous calibration_state answer.
+        /// </summary>
+        public enum CalibrationType
+        {
+            Wire_left,
+            Wire_right,
+            Battery_current,
         }
 
         /// <summary>
@@ -150,16 +162,18 @@ namespace Server
 
         /// <summary>
         /// The RtAPI the Manager uses now (Manager.Robot_api), set to this connection and port, or
-        /// a new one when it uses another; the robot's telemetry and EEPROM string names become
-        /// the global ones.
+        /// a new one that takes over the link of the API used before; the robot's telemetry,
+        /// EEPROM string and EEPROM parameter names become the global ones.
         /// </summary>
         public static RtAPI Instance(ConnectionType connection_type, string port)
         {
             RtAPI api = Manager.Robot_api as RtAPI;
             if (api == null)
-                api = new RtAPI(connection_type, port);
-            else
-                api.Use_connection(connection_type, port);
+            {
+                api = new RtAPI(ConnectionType.No_connection, null);
+                api.Take_link_of(Manager.Robot_api);
+            }
+            api.Use_connection(connection_type, port);
             api.Set_robot_dictionaries();
             return api;
         }

@@ -39,13 +39,10 @@ namespace Server
 
             foreach (ManagementObject queryObj in searcher.Get())
             {
-                if (queryObj["Caption"].ToString().Contains("STMicro"))
-                {
-                    // Takes the caption from its last "COM" onward and removes the last character,
-                    // so "Device (COM5)" becomes "COM5".
-                    last = queryObj["Caption"].ToString().Substring(queryObj["Caption"].ToString().LastIndexOf("COM"));
-                    res.Add(last.Remove(last.Length - 1));
-                }
+                // Takes the port from the caption's last brackets, so "Device (COM5)" becomes "COM5".
+                last = Caption_port_name(queryObj["Caption"].ToString());
+                if (queryObj["Caption"].ToString().Contains("STMicro") && last != null)
+                    res.Add(last);
             }
             Ports_name = res.Distinct().ToList();
             Manager.Publish(new Events.ServerSettingEvent() { All_ports = new Dictionary<string, GlobalVariables.ConnectionType>(Ports_name.ToDictionary(x => x, x => GlobalVariables.ConnectionType.Usb)) });

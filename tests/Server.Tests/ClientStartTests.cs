@@ -3,6 +3,7 @@ using System.Linq;
 using Server;
 using Xunit;
 
+[Collection("Manager")]
 public class ClientStartTests
 {
     [Fact]

@@ -1,10 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
 
 namespace Server.API
 {
     /// <summary>
-    /// Robot records in the Priority ERP web service. Answers are "key=value" texts.
+    /// Robot records in the Priority ERP web service (address: setting Priority_server_url). Each
+    /// call is a GET of "<address><procedure>?<arguments>"; the answer is one "key=value" per
+    /// line, the first line the service's status ("Status=200"). A failed request answers its
+    /// error text alone.
     /// </summary>
     public static class PriorityAPI
     {
@@ -16,12 +22,15 @@ namespace Server.API
             Mainboard_replacement
         }
 
+        private const int DEFAULT_TIMEOUT = 100000;
+
         /// <summary>
         /// Runs the procedure for the robot and returns its answer text.
         /// </summary>
         public static string Update_priority_parameters(string robot_serial_number, int robot_type, int mainboard_version, string mainboard_serial_number, PriorityUpadateParamsProcedure procedure)
         {
-            throw new NotImplementedException();
+            return string.Join(Environment.NewLine, Request(procedure.ToString(), DEFAULT_TIMEOUT,
+                "serial", robot_serial_number, "robot_type", robot_type.ToString(), "mainboard_version", mainboard_version.ToString(), "mainboard_serial", mainboard_serial_number));
         }
 
         /// <summary>
@@ -29,7 +38,8 @@ namespace Server.API
         /// </summary>
         public static string Update_priority_mainboard_version(string robot_serial_number, int robot_type, string mainboard_serial_number, int mainboard_version)
         {
-            throw new NotImplementedException();
+            return string.Join(Environment.NewLine, Request("Update_mainboard_version", DEFAULT_TIMEOUT,
+                "serial", robot_serial_number, "robot_type", robot_type.ToString(), "mainboard_serial", mainboard_serial_number, "mainboard_version", mainboard_version.ToString()));
         }
 
         /// <summary>
@@ -37,16 +47,37 @@ namespace Server.API
         /// </summary>
         public static string[] Check_stolen_robot_flag(string robot_serial_number)
         {
-            throw new NotImplementedException();
+            return Request("Check_stolen_robot", DEFAULT_TIMEOUT, "serial", robot_serial_number).ToArray();
         }
 
         /// <summary>
         /// Entry 0 is the request status, the rest the robot's "key=value" fields.
         /// </summary>
         /// <param name="timeout">Request timeout in milliseconds (default as a web request's)</param>
-        public static List<string> Get_all_robot_data_from_priority(string robot_serial_number, int timeout = 100000)
+        public static List<string> Get_all_robot_data_from_priority(string robot_serial_number, int timeout = DEFAULT_TIMEOUT)
         {
-            throw new NotImplementedException();
+            return Request("Get_robot_data", timeout, "serial", robot_serial_number);
+        }
+
+        /// <param name="arguments">Names and values, in turn.</param>
+        private static List<string> Request(string procedure, int timeout, params string[] arguments)
+        {
+            try
+            {
+                string query = string.Join("&", Enumerable.Range(0, arguments.Length / 2)
+                    .Select(i => arguments[2 * i] + "=" + Uri.EscapeDataString(arguments[2 * i + 1] ?? string.Empty)));
+                var request = WebRequest.Create(Properties.Settings.Default.Priority_server_url + procedure + "?" + query);
+                request.Timeout = timeout;
+                using (var response = request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    return reader.ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                }
+            }
+            catch (Exception ex)
+            {
+                return new List<string> { ex.Message };
+            }
         }
     }
 }

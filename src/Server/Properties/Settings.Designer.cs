@@ -261,5 +261,17 @@ namespace Server.Properties {
                 this["Traslation_jason"] = value;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://testersmain.vendor.example/priority/")]
+        public string Priority_server_url {
+            get {
+                return ((string)(this["Priority_server_url"]));
+            }
+            set {
+                this["Priority_server_url"] = value;
+            }
+        }
     }
 }

@@ -1,0 +1,431 @@
+#!/usr/bin/env python3
+"""Stand-in for the devices the Server library talks to: the robots RS, RC, RX, RT and RK.
+
+One process is one device. It answers the robot API frames on a loopback data port (socat
+bridges it to a pty that the library opens as a serial port) from its own state, and takes
+test commands on a text control port. The contract is the robot API link protocol page.
+
+    python3 devices.py robot --type RS --port 5100 --control 5101 [--serial RS0000123]
+"""
+import argparse
+import datetime
+import signal
+import socket
+import socketserver
+import struct
+import sys
+import threading
+
+PREAMBLE = 0xAA
+PACKET_TYPE_UART = 30
+DEVICE_TYPE_ROBOT = 0
+
+
+def check_sum(frame, status_index):
+    """Low byte of the sum of all bytes but the last, leaving out the status byte."""
+    return (sum(frame[:-1]) - frame[status_index]) & 0xFF
+
+
+def build_frame(message_id, sequence, status, payload, device_type, bad):
+    """A short frame when it fits in 255 bytes, else a long frame."""
+    length = 7 + len(payload)
+    if length <= 255:
+        frame = bytearray([PREAMBLE, length, PACKET_TYPE_UART, message_id, sequence, status])
+        status_index = 5
+    else:
+        length = 9 + len(payload)
+        frame = bytearray([PREAMBLE, 0, length & 0xFF, length >> 8, device_type, message_id,
+                           sequence, status])
+        status_index = 7
+    frame += payload + b"\0"
+    frame[-1] = (check_sum(frame, status_index) + (1 if bad else 0)) & 0xFF
+    return bytes(frame)
+
+
+def i32s(*values):
+    return struct.pack("<%di" % len(values), *values)
+
+
+class Device:
+    """Data link, frame parsing and the control port shared by every device kind."""
+
+    device_type = DEVICE_TYPE_ROBOT
+
+    def __init__(self, name):
+        self.name = name
+        self.lock = threading.Lock()
+        self.write_lock = threading.Lock()
+        self.client = None
+        self.paused = False
+        self.bad_answers = 0
+        self.counts = {}
+        self.bad_frames = 0
+
+    # Data link
+
+    def serve_data(self, connection):
+        self.client = connection
+        buffer = bytearray()
+        try:
+            while True:
+                data = connection.recv(4096)
+                if not data:
+                    break
+                if self.paused:
+                    continue
+                buffer += data
+                for frame in self.take_frames(buffer):
+                    self.on_frame(frame)
+        except OSError:
+            pass
+        finally:
+            self.client = None
+
+    def take_frames(self, buffer):
+        """Cuts the complete frames off the buffer; drops bad ones and resynchronises."""
+        while True:
+            start = buffer.find(PREAMBLE)
+            if start < 0:
+                buffer.clear()
+                return
+            del buffer[:start]
+            if len(buffer) < 2:
+                return
+            long_frame = buffer[1] == 0
+            if long_frame:
+                if len(buffer) < 4:
+                    return
+                length = buffer[2] | buffer[3] << 8
+                minimum = 9
+            else:
+                length = buffer[1]
+                minimum = 7
+            if length < minimum:
+                del buffer[:1]
+                continue
+            if len(buffer) < length:
+                return
+            frame = bytes(buffer[:length])
+            if check_sum(frame, 7 if long_frame else 5) != frame[-1]:
+                with self.lock:
+                    self.bad_frames += 1
+                del buffer[:1]
+                continue
+            del buffer[:length]
+            yield frame
+
+    def on_frame(self, frame):
+        if frame[1] == 0:
+            packet_type, message_id, sequence, payload = PACKET_TYPE_UART, frame[5], frame[6], frame[8:-1]
+        else:
+            packet_type, message_id, sequence, payload = frame[2], frame[3], frame[4], frame[6:-1]
+        with self.lock:
+            self.counts[message_id] = self.counts.get(message_id, 0) + 1
+            if packet_type != PACKET_TYPE_UART:
+                return
+            answer = self.handle(message_id, payload)
+            if answer is None:
+                return
+            status, answer_payload = answer
+            bad = self.bad_answers > 0
+            if bad:
+                self.bad_answers -= 1
+        self.write(build_frame(message_id, sequence, status, answer_payload, self.device_type, bad))
+
+    def write(self, data):
+        connection = self.client
+        if connection is None:
+            return False
+        with self.write_lock:
+            try:
+                connection.sendall(data)
+            except OSError:
+                return False
+        return True
+
+    def handle(self, message_id, payload):
+        """(status, answer payload) for a request, or None for no answer."""
+        raise NotImplementedError
+
+    # Control port
+
+    def control(self, line):
+        words = line.split(" ", 2)
+        command = words[0]
+        if command == "pause" or command == "resume":
+            self.paused = command == "pause"
+            return "ok"
+        if command == "bad_checksum" and len(words) == 2 and words[1].isdigit():
+            with self.lock:
+                self.bad_answers = int(words[1])
+            return "ok"
+        if command == "send" and len(words) > 1:
+            try:
+                data = bytes.fromhex(line[5:])
+            except ValueError:
+                return "error bad hex bytes"
+            return "ok" if self.write(data) else "error no data client"
+        if command == "get" and len(words) == 2:
+            with self.lock:
+                value = self.get_value(words[1])
+            return "error unknown key " + words[1] if value is None else value
+        if command == "set" and len(words) >= 2:
+            with self.lock:
+                try:
+                    known = self.set_value(words[1], words[2] if len(words) == 3 else "")
+                except (ValueError, OverflowError, struct.error) as error:
+                    return "error bad value: %s" % error
+            return "ok" if known else "error unknown key " + words[1]
+        return "error unknown command"
+
+    def get_value(self, key):
+        if key == "count.bad":
+            return str(self.bad_frames)
+        if key.startswith("count.") and key[6:].isdigit():
+            return str(self.counts.get(int(key[6:]), 0))
+        return None
+
+    def set_value(self, key, value):
+        if key == "count.bad":
+            self.bad_frames = int(value)
+            return True
+        if key.startswith("count.") and key[6:].isdigit():
+            self.counts[int(key[6:])] = int(value)
+            return True
+        return False
+
+
+def indexed(key, prefix, items):
+    """The index of 'prefix.<i>' in items, or None."""
+    if key.startswith(prefix + ".") and key[len(prefix) + 1:].isdigit():
+        index = int(key[len(prefix) + 1:])
+        if index < len(items):
+            return index
+    return None
+
+
+def check_i32(value):
+    struct.pack("<i", value)
+    return value
+
+
+class Robot(Device):
+    """An RS, RC, RX, RK or RT robot."""
+
+    TYPES = {"RS": 1, "RC": 2, "RX": 3, "RK": 4, "RT": 5}
+    # ApiMessageId values: 1..34 for every robot, RK adds Enter_firmware_update = 35.
+    A2D, TELEMETRY, ACKNOWLEDGE = 1, 2, 4
+    PARAM_GET, PARAM_SET, FACTORY_DEFAULT, STRING_GET = 6, 7, 8, 9
+    PARAM_GET_DEFAULT, CONFIGURATION, SLEEP, MISCELLANEOUS = 12, 15, 16, 22
+    STRING_SET, PARAMS_GET, USER_MESSAGE, DEFAULT_PARAMS_GET = 23, 25, 27, 30
+    # MiscellaneousType: eeprom_param_id_number = 0 .. Enable_ble_debug = 6; set_date_time has
+    # no member in the enum, it takes the next value.
+    MISC_PARAM_NUMBER, MISC_LAST, MISC_SET_DATE_TIME, MISC_CALIBRATION_STATE = 0, 6, 7, 8
+
+    # Per type: robot serial, mainboard serial, mainboard version name, mainboard version,
+    # configuration, api version, software version, robot model id, parameter count,
+    # telemetry (battery mV, battery state, mainboard temperature C, software version test id),
+    # a2d count.
+    SETUP = {
+        "RS": ("RS0000123", "MBS2210457", "RS-MB-3.1", 31, 1, 7, 30512, 101, 12, (25300, 2, 36, 0), 8),
+        "RC": ("RC0000456", "MBC2208113", "RC-MB-2.4", 24, 3, 7, 20907, 201, 14, (25100, 1, 39, 0), 8),
+        "RX": ("RX0000789", "MBX2301882", "RX-MB-4.0", 40, 5, 8, 40201, 301, 16, (28800, 2, 34, 0), 10),
+        "RK": ("RK0000321", "MBK2305090", "RK-MB-1.2", 12, 2, 9, 10403, 401, 13, (18500, 3, 41, 0), 6),
+        "RT": ("RT0000654", "MBT2111376", "RT-MB-2.0", 20, 4, 6, 21118, 501, 11, (32400, 2, 37, 0), 8),
+    }
+    # Defaults of the parameters after SOFTWARE_VERSION, ROBOT_MODEL_ID, DEBUG_MISC_BITMAP and
+    # ENABLE_GSM: blade height mm, mowing speed %, wire signal type, rain delay min, edge mode,
+    # max slope deg, charge current mA, pin code, language, zone count, beep volume, sleep s.
+    MORE_DEFAULTS = (40, 80, 1, 60, 1, 20, 2000, 0, 0, 1, 5, 300)
+
+    def __init__(self, kind, serial):
+        super().__init__(kind)
+        (robot_serial, mainboard_serial, mainboard_name, self.mainboard_version, self.configuration,
+         self.api_version, software, model, count, telemetry, a2d_count) = self.SETUP[kind]
+        self.robot_type = self.TYPES[kind]
+        self.strings = [serial or robot_serial, mainboard_serial, mainboard_name,
+                        "%s_%s" % (kind, (serial or robot_serial)[-4:])]
+        gsm = 1 if kind in ("RX", "RK") else 0
+        self.defaults = ([software, model, 0, gsm] + list(self.MORE_DEFAULTS))[:count]
+        self.params = list(self.defaults)
+        self.params[4] += 5 * self.robot_type   # blade height set by the user
+        self.params[7] = 30 + 15 * self.robot_type   # rain delay set by the user
+        self.telemetry = list(telemetry)
+        self.a2d = [(1000 + 337 * i * self.robot_type) % 4096 for i in range(a2d_count)]
+        self.clock_offset = datetime.timedelta()
+        self.user_messages = []
+        # Calibration bitmap: bit 0 wire left, 1 wire right, 2 battery current.
+        self.calibrations = 0b011
+        self.last_id = 35 if kind == "RK" else 34
+
+    def now(self):
+        return datetime.datetime.now().replace(microsecond=0) + self.clock_offset
+
+    def handle(self, message_id, payload):
+        if not 1 <= message_id <= self.last_id:
+            return 1, b""
+        try:
+            return self.answer(message_id, payload)
+        except (IndexError, struct.error, ValueError):
+            return 1, b""
+
+    def answer(self, message_id, payload):
+        ok, refused = 0, (1, b"")
+        if message_id == self.CONFIGURATION:
+            return ok, i32s(self.robot_type, self.configuration, self.mainboard_version, self.api_version)
+        if message_id == self.TELEMETRY:
+            return ok, i32s(*self.telemetry)
+        if message_id == self.A2D:
+            return ok, bytes([len(self.a2d)]) + i32s(*self.a2d)
+        if message_id in (self.PARAM_GET, self.PARAM_GET_DEFAULT):
+            (param_id,) = struct.unpack_from("<H", payload)
+            if param_id >= len(self.params):
+                return refused
+            values = self.params if message_id == self.PARAM_GET else self.defaults
+            return ok, i32s(values[param_id], param_id)
+        if message_id in (self.PARAMS_GET, self.DEFAULT_PARAMS_GET):
+            first, upper = struct.unpack_from("<HH", payload)
+            values = self.params if message_id == self.PARAMS_GET else self.defaults
+            chosen = values[first:min(upper, len(values))]
+            return ok, i32s(len(chosen), *chosen)
+        if message_id == self.PARAM_SET:
+            param_id, value = struct.unpack_from("<Hi", payload)
+            if param_id >= len(self.params):
+                return refused
+            self.params[param_id] = value
+            return ok, i32s(param_id, value)
+        if message_id == self.FACTORY_DEFAULT:
+            self.params = list(self.defaults)
+            return ok, b""
+        if message_id == self.STRING_GET:
+            string_id = payload[0]
+            if string_id >= len(self.strings):
+                return refused
+            return ok, bytes([string_id]) + self.strings[string_id].encode("ascii", "replace")
+        if message_id == self.STRING_SET:
+            string_id = payload[0]
+            if string_id >= len(self.strings):
+                return refused
+            self.strings[string_id] = payload[1:].decode("ascii", "replace")
+            return ok, bytes([string_id])
+        if message_id == self.MISCELLANEOUS:
+            return self.miscellaneous(payload[0], payload[1:])
+        if message_id == self.USER_MESSAGE:
+            return ok, i32s(*self.user_messages)
+        # Acknowledge (keep-alive), Sleep (reset sleep counter) and the commands without an
+        # answer of their own (buttons, motors, reset, tests ...) get an empty ack.
+        return ok, b""
+
+    def miscellaneous(self, sub_type, data):
+        if sub_type == self.MISC_PARAM_NUMBER:
+            return 0, i32s(len(self.params))
+        if sub_type == self.MISC_SET_DATE_TIME:
+            second, minute, hour, day, month, year = data[:6]
+            robot_time = datetime.datetime(2000 + year, month, day, hour, minute, second)
+            self.clock_offset = robot_time - datetime.datetime.now().replace(microsecond=0)
+            return 0, i32s(sub_type)
+        if sub_type == self.MISC_CALIBRATION_STATE:
+            return 0, i32s(self.calibrations)
+        if sub_type <= self.MISC_LAST:
+            return 0, i32s(sub_type)
+        return 1, b""
+
+    def get_value(self, key):
+        if key == "type":
+            names = {number: name for name, number in self.TYPES.items()}
+            return names.get(self.robot_type, str(self.robot_type))
+        if key == "datetime":
+            return self.now().strftime("%Y-%m-%d %H:%M:%S")
+        if key == "user_messages":
+            return ",".join(str(m) for m in self.user_messages)
+        if key == "calibrations":
+            return str(self.calibrations)
+        for prefix, items in (("param", self.params), ("default", self.defaults),
+                              ("string", self.strings), ("telemetry", self.telemetry), ("a2d", self.a2d)):
+            index = indexed(key, prefix, items)
+            if index is not None:
+                return str(items[index])
+        return super().get_value(key)
+
+    def set_value(self, key, value):
+        if key == "type":
+            self.robot_type = self.TYPES[value] if value in self.TYPES else check_i32(int(value))
+            return True
+        if key == "datetime":
+            robot_time = datetime.datetime.strptime(value, "%Y-%m-%d %H:%M:%S")
+            self.clock_offset = robot_time - datetime.datetime.now().replace(microsecond=0)
+            return True
+        if key == "user_messages":
+            self.user_messages = [check_i32(int(m)) for m in value.split(",") if m.strip()]
+            return True
+        if key == "calibrations":
+            self.calibrations = check_i32(int(value))
+            return True
+        index = indexed(key, "string", self.strings)
+        if index is not None:
+            value.encode("ascii")
+            self.strings[index] = value
+            return True
+        for prefix, items in (("param", self.params), ("default", self.defaults),
+                              ("telemetry", self.telemetry), ("a2d", self.a2d)):
+            index = indexed(key, prefix, items)
+            if index is not None:
+                items[index] = check_i32(int(value))
+                return True
+        return super().set_value(key, value)
+
+
+def serve(device, port, control_port):
+    class DataHandler(socketserver.BaseRequestHandler):
+        def handle(self):
+            device.serve_data(self.request)
+
+    class ControlHandler(socketserver.StreamRequestHandler):
+        def handle(self):
+            for raw in self.rfile:
+                line = raw.decode("utf-8", "replace").rstrip("\r\n")
+                self.wfile.write((device.control(line) + "\n").encode("utf-8"))
+                self.wfile.flush()
+
+    socketserver.TCPServer.allow_reuse_address = True
+    # The data server is not threading: one client at a time, the next is accepted when it goes.
+    data_server = socketserver.TCPServer(("127.0.0.1", port), DataHandler)
+    control_server = socketserver.ThreadingTCPServer(("127.0.0.1", control_port), ControlHandler)
+    control_server.daemon_threads = True
+    for server in (data_server, control_server):
+        threading.Thread(target=server.serve_forever, daemon=True).start()
+
+    stop = threading.Event()
+    signal.signal(signal.SIGTERM, lambda *_: stop.set())
+    signal.signal(signal.SIGINT, lambda *_: stop.set())
+    print("ready %s data=%d control=%d" % (device.name, port, control_port), flush=True)
+    while not stop.wait(0.5):
+        pass
+    connection = device.client
+    if connection is not None:
+        try:
+            connection.shutdown(socket.SHUT_RDWR)
+        except OSError:
+            pass
+    for server in (data_server, control_server):
+        server.shutdown()
+        server.server_close()
+
+
+def main():
+    parser = argparse.ArgumentParser(description="Stand-in for the devices of the Server library.")
+    kinds = parser.add_subparsers(dest="kind", required=True)
+    robot = kinds.add_parser("robot", help="an RS, RC, RX, RK or RT robot")
+    robot.add_argument("--type", required=True, choices=sorted(Robot.TYPES))
+    robot.add_argument("--port", required=True, type=int, help="data link port")
+    robot.add_argument("--control", required=True, type=int, help="control port")
+    robot.add_argument("--serial", help="robot serial number (EEPROM string 0)")
+    args = parser.parse_args()
+    if args.kind == "robot":
+        device = Robot(args.type, args.serial)
+    serve(device, args.port, args.control)
+    return 0
+
+
+if __name__ == "__main__":
+    sys.exit(main())
