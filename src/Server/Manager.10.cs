@@ -40,10 +40,9 @@ namespace Server
                 {
                     DataRow row1 = ClientTestResult_table.NewRow();
                     row1["TestID"] = test.Test_id;
-                    // "hh" is the 12-hour clock with no AM/PM marker, so 14:05 and 02:05 give the
-                    // same text, e.g. "2024-01-01 02:05:07:123". The value is stored as a string,
-                    // not a DateTime.
-                    row1["ResultDate"] = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss:fff");
+                    // The 24-hour clock, e.g. "2024-01-01 14:05:07:123". The value is stored as a
+                    // string, not a DateTime.
+                    row1["ResultDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff");
                     row1["Result"] = test.Test_state;
                     row1["ClientVersion"] = App_version;
                     row1["StationName"] = test.Station_name;

@@ -43,8 +43,8 @@ namespace Server
                                 db_handler.Get_last_updated_date_time(_db_name.Table_name, DataBaseItemType.TABLE),
                                 _db_name.Update);
 
-                                // The upload list is only appended to here and never cleared, so
-                                // calling this again adds the same tables again.
+                                // A table queued by an earlier check is replaced, not queued twice.
+                                Local_sql_server_tables_to_upload.RemoveAll(x => x.Table_name == item.Table_name);
                                 Local_sql_server_tables_to_upload.Add(item);
                             }
                         }
@@ -271,9 +271,10 @@ namespace Server
                     {
                         command.Device_id = (int)row["TestDeviceID"];
                         // Devices must be loaded before commands. The TestDeviceID must match a
-                        // device of the same test. If none does, Device_type is null, the next
-                        // line throws, and the remaining command rows are not loaded.
+                        // device of the same test; a command whose device is not found is skipped.
                         command.Device_type = Test_list.Find(test => test.Test_id == command.Test_id).Devices.Find(device => device.Test_device_id == command.Device_id);
+                        if (command.Device_type == null)
+                            continue;
                         command.Device_name = command.Device_type.Device_name;
                     }
 
@@ -348,10 +349,8 @@ namespace Server
                     if (data_table.Columns.Contains("MaxRetry") && !(row["MaxRetry"] == DBNull.Value)) test_command_param.Max_retry = (int)row["MaxRetry"];
 
                     // Commands must be loaded first. The param attaches to the command with the
-                    // same Command_id and Loop_id. The ?. only covers a missing test: if no
-                    // command matches, Find returns null, the call throws and the rest of the
-                    // table is not loaded.
-                    Test_list.Find(test => test.Test_id == test_command_param.Test_id)?.Test_commands.Find(command => command.Command_id == test_command_param.Command_id && command.Loop_id == test_command_param.Loop_id).Test_param_list.Add(test_command_param);
+                    // same Command_id and Loop_id; a param with no such command is not attached.
+                    Test_list.Find(test => test.Test_id == test_command_param.Test_id)?.Test_commands.Find(command => command.Command_id == test_command_param.Command_id && command.Loop_id == test_command_param.Loop_id)?.Test_param_list.Add(test_command_param);
 
                     #endregion
 

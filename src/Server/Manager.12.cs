@@ -254,7 +254,8 @@ namespace Server
 						double font_size = row["Font Size"] != DBNull.Value ? (double)row["Font Size"] : -1;
 						int english_validation = row["English Validation"] != DBNull.Value ? (bool)row["English Validation"] ? 1 : 0 : -1;
 						GlobalVariables.TranslationRowType key = new GlobalVariables.TranslationRowType(source, controller_name, max_width, font_weight, font_family, font_style, font_stretch, font_size, index);
-						if (!Languages_dictionary.ContainsKey(key))
+						// Keys compare by reference: the row's English text and controller name identify it.
+						if (!Languages_dictionary.Keys.Any(k => k.Source_string == source && k.Controller_name == controller_name))
 						{
 							Languages_dictionary.Add(key, target);
 						}
@@ -299,14 +300,15 @@ namespace Server
 		}
 
 		/// <summary>
-		/// If english key exist on server database, update traslations control data.
+		/// If the english key exists with the same controller, update its traslations control data.
 		/// </summary>
 		/// <param name="new_translation_key"></param>
 		private static void Update_traslation_data_base(GlobalVariables.TranslationRowType new_translation_key)
 		{
 			try
 			{
-				if (Languages_dictionary.Keys.FirstOrDefault(key => key.Source_string == new_translation_key.Source_string) != null)
+				GlobalVariables.TranslationRowType old_key = Languages_dictionary.Keys.FirstOrDefault(key => key.Source_string == new_translation_key.Source_string && key.Controller_name == new_translation_key.Controller_name);
+				if (old_key != null)
 				{
 					Database_api.Database_initial_catalog = "SW_ROBOTOOLS";
 					string max_width = (!Double.IsInfinity(new_translation_key.Max_witdh) && !Double.IsNaN(new_translation_key.Max_witdh) && new_translation_key.Max_witdh != 0) ? new_translation_key.Max_witdh.ToString() : "";
@@ -315,7 +317,10 @@ namespace Server
 					List<string> update_condition_cell = new List<string> { LanguagesType.English.ToString(), "Controller Name" };
 					List<string> update_condition_value = new List<string> { new_translation_key.Source_string, new_translation_key.Controller_name };
 					Database_api.Update_row("Translations", new_updated_cell, new_updated_value, update_condition_cell, update_condition_value);
-					Languages_dictionary.Add(new_translation_key, "");
+					// The updated key replaces the old one and keeps its translation.
+					string translation = Languages_dictionary[old_key];
+					Languages_dictionary.Remove(old_key);
+					Languages_dictionary.Add(new_translation_key, translation);
 				}
 			}
 			catch (Exception)
@@ -325,56 +330,56 @@ namespace Server
 
 		public static void Get_language_table(string columns = "*", string condition = "")
 		{
-			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_ROBOTOOLS].[dbo].[Translations]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_ROBOTOOLS].[dbo].[Translations]" + " " + condition);
 			Publish(new LanguageTableEvent(data_table, null, null));
 		}
 
 		public static void Get_stop_reasons_table(string columns = "*", string condition = "")
 		{
-			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Stop Reasons]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Stop Reasons]" + " " + condition);
 			Publish(new LanguageTableEvent(null, null, null, data_table));
 		}
 
 		public static void Get_robot_messages_table(string columns = "*", string condition = "")
 		{
-			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_ROBOTOOLS].[dbo].[Robot Messages]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_ROBOTOOLS].[dbo].[Robot Messages]" + " " + condition);
 			Publish(new LanguageTableEvent(null, null, null, null, null, data_table));
 		}
 
 		public static void Get_edge_near_wire_end_reasons_table(string columns = "*", string condition = "")
 		{
-			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Edge Near Wire End Reasons]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Edge Near Wire End Reasons]" + " " + condition);
 			Publish(new LanguageTableEvent(null, null, null, null, null, null, null, data_table));
 		}
 
 		public static void Get_edge_end_reasons_table(string columns = "*", string condition = "")
 		{
-			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Edge End Reasons]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Edge End Reasons]" + " " + condition);
 			Publish(new LanguageTableEvent(null, null, null, null, null, null, data_table));
 		}
 
 		public static void Get_departure_disable_reasons_table(string columns = "*", string condition = "")
 		{
-			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Departure Disable Reasons]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Departure Disable Reasons]" + " " + condition);
 			Publish(new LanguageTableEvent(null, null, null, null, data_table));
 		}
 
 		public static void Get_operation_stop_states_table(string columns = "*", string condition = "")
 		{
-			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Operation Stop States]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Operation Stop States]" + " " + condition);
 			Publish(new LanguageTableEvent(null, null, null, null, null, null, null, null, data_table));
 		}
 
 		public static void Get_operation_stop_event_types_table(string columns = "*", string condition = "")
 		{
-			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Operation Stop Event Types]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [SW_DATA_GENERAL].[dbo].[Operation Stop Event Types]" + " " + condition);
 			Publish(new LanguageTableEvent(null, null, null, null, null, null, null, null, null, data_table));
 		}
 
 		public static void Get_software_version_table(string columns = "*", string condition = "")
 		{
 			Database_api.Database_initial_catalog = "SW_ROBOTOOLS";
-			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [Software Versions Beta]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT " + columns + " FROM [Software Versions Beta]" + " " + condition);
 			Publish(new ServerSettingEvent(data_table));
 		}
 
@@ -383,14 +388,14 @@ namespace Server
 			int top_count;
 			if (!int.TryParse(num_of_result, out top_count)) top_count = 10;
 			string table_suffix = (robot_type ?? string.Empty).Replace("]", "]]");
-			DataTable data_table = Database_api.Send_query("SELECT TOP " + top_count + "  * FROM [SW_ROBOT_OPERATION_DATA].[dbo].[OperationData_" + table_suffix + "]" + condition);
+			DataTable data_table = Database_api.Send_query("SELECT TOP " + top_count + "  * FROM [SW_ROBOT_OPERATION_DATA].[dbo].[OperationData_" + table_suffix + "] " + condition);
 			Publish(new ServerSettingEvent(null, null, data_table));
 		}
 
 		public static void Get_robot_opreation_data_per_robot_type_table(string robot_type)
 		{
 			string robot_type_value = (robot_type ?? string.Empty).Replace("'", "''");
-			DataTable data_table = Database_api.Send_query("SELECT * FROM [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type]" + "Where [Robot Type] = '" + robot_type_value + "'");
+			DataTable data_table = Database_api.Send_query("SELECT * FROM [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type]" + " Where [Robot Type] = '" + robot_type_value + "'");
 			Publish(new ServerSettingEvent(null, null, null, data_table));
 		}
 
@@ -707,7 +712,8 @@ namespace Server
 					watcher.EventArrived += new EventArrivedEventHandler(Install_com0com_event);
 					watcher.Start();    // Start listening for events.
 				});
-				thread.Start();    // Start listening for events.
+				// Not aborted: the thread ends once its watcher has started, and the watcher runs until Install_com0com_event stops it.
+				thread.Start();
 
 				Process p = new Process();
 				p.StartInfo.FileName = "cmd.exe";
@@ -719,11 +725,10 @@ namespace Server
 				p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				p.Start();
 
-				p.StandardInput.WriteLine("\"C:\\Contoso_Tools\\Robotools\\Project\\Files\\Robotools Ble\\com0com\\setupc.exe\" --silent install PortName=COM101 PortName=COM102");
+				p.StandardInput.WriteLine("\"C:\\Contoso_Tools\\Robotools\\Project\\Files\\Robotools Ble\\com0com\\setupc.exe\" --silent install PortName=" + BLE.BLE_FIXED_COMPORT + " PortName=COM102");
 				p.StandardInput.Flush();
 				p.StandardInput.Close();
 				p.Close();
-				thread.Abort();
 			}
 			catch (Exception ex)
 			{

@@ -1,4 +1,7 @@
 using System;
+using System.Data;
+using System.IO.Ports;
+using System.Linq;
 using System.Management;
 
 namespace Server
@@ -22,27 +25,51 @@ namespace Server
         public static UserTableType User_table = new UserTableType();
 
         /// <summary>
-        /// Opens the connection to the main database.
+        /// The tips table of SW_ROBOTOOLS, as Get_tips_table last read it.
+        /// </summary>
+        public static DataTable Tips_table;
+
+        /// <summary>
+        /// Opens the connection to the main database: probes the servers (Check_network_connection
+        /// picks Database_api), creates the missing local SQL Express files when mirroring, and
+        /// checks for a new client version once connected.
         /// </summary>
         public static void Main_database_start_connection()
         {
-            throw new NotImplementedException();
+            Check_network_connection();
+
+            if (Remote_sql_server_connection && GlobalVariables.IsWorkingWithSQLExpress)
+                CreateLocalDBFiles();
+
+            if (Network_connection)
+                Check_for_new_version(Client_type);
         }
 
         /// <summary>
-        /// Takes the chosen data from the server database.
+        /// Takes the chosen data from the server database (remote, or local when working offline):
+        /// the client type's tables through their loaders, then the dates of its table types and
+        /// stored procedures, for the local mirror.
         /// </summary>
         public static void Get_data_from_server_database(API.Database.DataBaseSyncOption sync_option)
         {
-            throw new NotImplementedException();
+            if (!Remote_sql_server_connection && !Work_offline)
+                return;
+
+            Sql_server_get_tables(Database_api);
+            if (sync_option == API.Database.DataBaseSyncOption.all)
+            {
+                Sql_server_get_user_defined_tables(Database_api);
+                Sql_server_get_stored_procedures(Database_api);
+            }
         }
 
         /// <summary>
-        /// Loads the tips table.
+        /// Loads the tips table into Tips_table.
         /// </summary>
         public static void Get_tips_table()
         {
-            throw new NotImplementedException();
+            Database_api.Database_initial_catalog = "SW_ROBOTOOLS";
+            Tips_table = Database_api.Get_table("Tips");
         }
 
         /// <summary>
@@ -65,11 +92,16 @@ namespace Server
         }
 
         /// <summary>
-        /// Device change seen while the com0com driver installs.
+        /// Device change seen while the com0com driver installs: once the BLE pseudo port is there,
+        /// the driver counts as installed and the watcher stops.
         /// </summary>
         public static void Install_com0com_event(object sender, EventArrivedEventArgs e)
         {
-            throw new NotImplementedException();
+            if (SerialPort.GetPortNames().Contains(BLE.BLE_FIXED_COMPORT))
+            {
+                Set_Com0com_driver_install_flag(true);
+                ((ManagementEventWatcher)sender).Stop();
+            }
         }
     }
 }

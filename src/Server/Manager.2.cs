@@ -46,6 +46,12 @@ namespace Server
                         list.Add(bit.ToString());
                     }
                     break;
+                case GlobalVariables.RobotType.RK_robot:
+                    foreach (RkAPI.BitNormalType bit in Enum.GetValues(typeof(RkAPI.BitNormalType)))
+                    {
+                        list.Add(bit.ToString());
+                    }
+                    break;
                 default:
                     break;
             }

@@ -356,15 +356,16 @@ namespace Server
         {
             UInt32 enable_flag = gsm_enable ? 1u : 0u;
             Int16 eeprom_param_id = (short)Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_ENABLE_GSM");
-            // Each attempt writes the flag, waits 400 ms and then reads it back. Success is
-            // reported only when the value read back matches the value written.
+            // Each attempt writes the flag, waits 400 ms and then reads it back, waiting for the
+            // answer. Success is reported only when the value read back matches the value written.
             for (int retry = 0; retry < max_retry; retry++)
             {
                 Robot_api.Robot_set_eeprom_param(eeprom_param_id, enable_flag, false, LONG_TIME_FOR_ROBOT_RESPONSE);
                 Thread.Sleep(400);
 
+                Robot_api.Eeprom_params_received.Reset();
                 Robot_api.Robot_get_eeprom_param(eeprom_param_id);
-                if (RobotAPI.Requested_eeprom_param_value == enable_flag)
+                if (Robot_api.Eeprom_params_received.WaitOne(LONG_TIME_FOR_ROBOT_RESPONSE) && RobotAPI.Requested_eeprom_param_value == enable_flag)
                     return true;
             }
 
@@ -392,9 +393,8 @@ namespace Server
             }
 
             int api_message_id = Get_api_message_id("rom_memory_test");
-            // The CRC is read from the last stored response even if all three requests failed, so
-            // on failure it can be a stale or default value.
-            int calculated_crc = (int)Robot_api.Response_info[api_message_id].api_parameters[0].parameter;
+            // The CRC is read only when a request succeeded; on failure it is 0.
+            int calculated_crc = rom_success ? (int)Robot_api.Response_info[api_message_id].api_parameters[0].parameter : 0;
 
             if (!rom_success)
                 Publish(new RomCrcTestEvent(false, calculated_crc, "No Connection to Robot", rom_success), false);
@@ -524,15 +524,15 @@ namespace Server
 
         #region SERVER API
 
-        public static async void Wait_for_robot_response(bool publish_response = true, int max_waiting_time = -1)
+        public static void Wait_for_robot_response(bool publish_response = true, int max_waiting_time = -1)
         {
             Stopwatch waiting_time = new Stopwatch();
             waiting_time.Restart();
             // The loop polls until the robot answers or max_waiting_time passes; -1 means no time
-            // limit. Because the method is async void, callers cannot wait for it to finish.
+            // limit. The call returns when the loop ends.
             while (!Robot_dummy(SHORT_TIME_FOR_ROBOT_RESPONSE) && (max_waiting_time == -1 || waiting_time.ElapsedMilliseconds < max_waiting_time))
             {
-                await Task.Delay(10);
+                Thread.Sleep(10);
             }
             waiting_time.Stop();
 
@@ -553,14 +553,14 @@ namespace Server
             Robot_api.Erase_operation_log();
             // EEPROM parameters are reloaded after the erase, so the published log tables reflect
             // the robot's state after erasing.
-            Get_robot_eeprom_parameters(false, 0, -1, -1, 200);
+            Get_robot_eeprom_parameters(false, 0, -1, 20, 200);
             Publish(new OperationLogResponseEvent(Robot_api.Get_operation_events_log_table(), Robot_api.Get_battery_run_time_log_table()), false);
         }
 
         public static void Erase_battery_run_time_log_data()
         {
             Robot_api.Erase_battery_run_time_log();
-            Get_robot_eeprom_parameters(false, 0, -1, -1, 200);
+            Get_robot_eeprom_parameters(false, 0, -1, 20, 200);
             Publish(new OperationLogResponseEvent(Robot_api.Get_operation_events_log_table(), Robot_api.Get_battery_run_time_log_table()), false);
         }
 

@@ -12,8 +12,20 @@ namespace Server
 {
     public static partial class Manager
     {
+        /// <summary>
+        /// The watcher Install_BLE_Driver leaves waiting for the dongle.
+        /// </summary>
+        static ManagementEventWatcher Ble_driver_insert_watcher;
+
+        /// <summary>
+        /// While the CSR8510 A10 driver is missing, waits for the dongle (a "Generic Bluetooth Radio")
+        /// and runs its driver installer. Each retry of the background state calls again: one watcher waits.
+        /// </summary>
         static void Install_BLE_Driver()
         {
+            if (Ble_driver_insert_watcher != null)
+                return;
+
             SelectQuery query = new SelectQuery("Win32_SystemDriver");
             query.Condition = "Description = 'CSR8510 A10'";
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
@@ -28,6 +40,7 @@ namespace Server
                                         "WHERE TargetInstance ISA 'Win32_PnPEntity'");
 
                 ManagementEventWatcher insertWatcher = new ManagementEventWatcher(wqlInsertEventQuery);
+                Ble_driver_insert_watcher = insertWatcher;
                 insertWatcher.EventArrived += (object s, EventArrivedEventArgs e) =>
                     {
                         try
@@ -49,7 +62,7 @@ namespace Server
                                     p.Start();
 
                                     //instalation driver
-                                    p.StandardInput.WriteLine("\"" + GlobalVariables.ROBOTOOLS_LOCAL_FOLDER + "USBdriver.exe");
+                                    p.StandardInput.WriteLine("\"" + GlobalVariables.ROBOTOOLS_LOCAL_FOLDER + "USBdriver.exe\"");
                                     p.StandardInput.Flush();
                                     p.StandardInput.Close();
                                     p.Close();
@@ -158,9 +171,9 @@ namespace Server
 
         static void Upload_Local_Tables_To_Remote_DB()
         {
-            DataTable client_test_result = Local_sql_server_tables_to_upload.Where(x => x.Table_name == "ClientTestResult").ToList()[0].Table;
-            DataTable client_test_result_details = Local_sql_server_tables_to_upload.Where(x => x.Table_name == "ClientTestResultDetails").ToList()[0].Table;
-            DataTable bit_test_result = Local_sql_server_tables_to_upload.Where(x => x.Table_name == "BITTestResult").ToList()[0].Table;
+            DataTable client_test_result = Local_sql_server_tables_to_upload.FirstOrDefault(x => x.Table_name == "ClientTestResult")?.Table ?? new DataTable();
+            DataTable client_test_result_details = Local_sql_server_tables_to_upload.FirstOrDefault(x => x.Table_name == "ClientTestResultDetails")?.Table ?? new DataTable();
+            DataTable bit_test_result = Local_sql_server_tables_to_upload.FirstOrDefault(x => x.Table_name == "BITTestResult")?.Table ?? new DataTable();
 
             try
             {
@@ -175,7 +188,7 @@ namespace Server
                     foreach (DataColumn col in sql_tables.TVP_client_test_result.Columns)
                     {
                         if (client_test_result.Columns[col.ColumnName].DataType == typeof(DateTime))
-                            sql_tables.TVP_client_test_result.Rows[0][col.ColumnName] = ((DateTime)client_test_result.Rows[0][col.ColumnName]).ToString("yyyy-MM-dd hh:mm:ss:fff");
+                            sql_tables.TVP_client_test_result.Rows[0][col.ColumnName] = ((DateTime)client_test_result.Rows[0][col.ColumnName]).ToString("yyyy-MM-dd HH:mm:ss:fff");
                         else
                             sql_tables.TVP_client_test_result.Rows[0][col.ColumnName] = client_test_result.Rows[0][col.ColumnName];
                     }
@@ -190,7 +203,7 @@ namespace Server
                             foreach (DataColumn col in sql_tables.TVP_client_test_result_details.Columns)
                             {
                                 if (client_test_result_details.Columns[col.ColumnName].DataType == typeof(DateTime))
-                                    sql_tables.TVP_client_test_result_details.Rows[sql_tables.TVP_client_test_result_details.Rows.Count - 1][col.ColumnName] = ((DateTime)detail[col.ColumnName]).ToString("yyyy-MM-dd hh:mm:ss:fff");
+                                    sql_tables.TVP_client_test_result_details.Rows[sql_tables.TVP_client_test_result_details.Rows.Count - 1][col.ColumnName] = ((DateTime)detail[col.ColumnName]).ToString("yyyy-MM-dd HH:mm:ss:fff");
                                 else
                                     sql_tables.TVP_client_test_result_details.Rows[sql_tables.TVP_client_test_result_details.Rows.Count - 1][col.ColumnName] = detail[col.ColumnName];
                             }
@@ -205,7 +218,7 @@ namespace Server
                                     foreach (DataColumn col in sql_tables.TVP_bit_test_result.Columns)
                                     {
                                         if (bit_test_result.Columns[col.ColumnName].DataType == typeof(DateTime))
-                                            sql_tables.TVP_bit_test_result.Rows[sql_tables.TVP_bit_test_result.Rows.Count - 1][col.ColumnName] = ((DateTime)test[col.ColumnName]).ToString("yyyy-MM-dd hh:mm:ss:fff");
+                                            sql_tables.TVP_bit_test_result.Rows[sql_tables.TVP_bit_test_result.Rows.Count - 1][col.ColumnName] = ((DateTime)test[col.ColumnName]).ToString("yyyy-MM-dd HH:mm:ss:fff");
                                         else
                                             sql_tables.TVP_bit_test_result.Rows[sql_tables.TVP_bit_test_result.Rows.Count - 1][col.ColumnName] = test[col.ColumnName];
                                     }
@@ -437,7 +450,27 @@ namespace Server
         {
             { GlobalVariables.BackgroundThreadState.Search_robot_configuration, () => Robot_info.Robot_configuration_recived = Find_robot_configuration() },
             { GlobalVariables.BackgroundThreadState.Get_settings, () => Get_robot_settings() },
+            // Each attempt counts against RENEW_COMMUNICATION_RETRY_MAX.
+            { GlobalVariables.BackgroundThreadState.Renew_network_connection, () => { Renew_communication_retry++; Check_network_connection(); } },
+            { GlobalVariables.BackgroundThreadState.Insert_new_traslations, Insert_next_translation_key },
+            { GlobalVariables.BackgroundThreadState.Update_remote_sql_data, Upload_Local_Tables_To_Remote_DB },
+            { GlobalVariables.BackgroundThreadState.Update_loacl_db, () => { CreateLocalDBFiles(); Backup_To_SQL_Express(); } },
+            { GlobalVariables.BackgroundThreadState.Install_ble_drivers, Install_com0com_driver },
+            { GlobalVariables.BackgroundThreadState.Install_dongle_drivers, Install_BLE_Driver },
         };
+
+        /// <summary>
+        /// Sends the oldest queued translation key: a changed key updates its row, a new one is added.
+        /// </summary>
+        static void Insert_next_translation_key()
+        {
+            GlobalVariables.TranslationRowType key = GlobalVariables.New_translation_keys[0];
+            GlobalVariables.New_translation_keys.RemoveAt(0);
+            if (key.Is_update)
+                Update_traslation_data_base(key);
+            else
+                Insert_new_traslations(key);
+        }
 
         /// <summary>
         /// Runs each state's work for as long as its check says it is due, up to the check's retry
@@ -602,7 +635,7 @@ namespace Server
                         if (!Properties.Settings.Default.Com0com_driver_install && !Ble_dongle_driver_install)
                         {
                             // Create a new SerialPort object with default settings.
-                            SerialPort port = new SerialPort("COM101");
+                            SerialPort port = new SerialPort(BLE.BLE_FIXED_COMPORT);
 
                             if (!port.IsOpen)
                             {
@@ -620,7 +653,8 @@ namespace Server
                     }
                     catch (Exception ex)
                     {
-                        if (ex.Message == "The port 'COM101' does not exist.")
+                        // Absent port: judged by the port list, not by the exception's text.
+                        if (!SerialPort.GetPortNames().Contains(BLE.BLE_FIXED_COMPORT))
                         {
                             if (Background_thread_state == requsted_state)
                                 Backgrownd_thread_state_max_retry--;

@@ -241,6 +241,7 @@ namespace Server
                 else Remote_files_server_connection = true;
 
                 Ftp_server_folder_path = string.Empty;
+                var ftp_connection = Ftp_server_dns_list.Count == 0;
                 // The first server that answers wins. Its path is used and the rest are not tried.
                 foreach (var dns in Ftp_server_dns_list)
                 {
@@ -248,12 +249,17 @@ namespace Server
                     {
                         Ftp_server_folder_path = dns.Dns_path;
                         path += dns.Message;
-                        Remote_files_server_connection = true;
+                        ftp_connection = true;
                         break;
                     }
                 }
 
-                if (!Remote_files_server_connection) path += "Remote server FTP connection test fail." + Environment.NewLine;
+                // The file servers count as connected only when the FTP check passes too.
+                if (!ftp_connection)
+                {
+                    path += "Remote server FTP connection test fail." + Environment.NewLine;
+                    Remote_files_server_connection = false;
+                }
             }
             catch (Exception)
             {

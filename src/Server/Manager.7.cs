@@ -245,6 +245,7 @@ namespace Server
                 settings.Last_used_com_ports = stringCollection.ToList();
                 settings.distance_format_feet = Settings.Default.distance_format_feet;
                 settings.time_format_twelve_hours = Settings.Default.time_format_twelve_hours;
+                settings.Dealer_logo_image_path = Settings.Default.Dealer_logo_image_path;
 
                 return settings;
             }

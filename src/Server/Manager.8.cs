@@ -277,8 +277,9 @@ namespace Server
             try
             {
                 StreamReader reader;
+                // Without a path the newest file is loaded: the keys are yyyy.MM.dd_HH.mm.ss times.
                 if (path == null)
-                    reader = new StreamReader(File.OpenRead(Get_robot_settings_List().Last().Value));
+                    reader = new StreamReader(File.OpenRead(Get_robot_settings_List().OrderBy(x => x.Key, StringComparer.Ordinal).Last().Value));
                 else
                 {
                     reader = new StreamReader(File.OpenRead(path));
@@ -338,7 +339,8 @@ namespace Server
         static void Load_dealer_info()
         {
             Dealer_info = new DealerInfoType();
-            Dealer_info.Logo_image_path = @"\Icons\Veltevex Logo.png";
+            // The saved dealer logo, else the default icon.
+            Dealer_info.Logo_image_path = string.IsNullOrEmpty(Properties.Settings.Default.Dealer_logo_image_path) ? @"\Icons\Veltevex Logo.png" : Properties.Settings.Default.Dealer_logo_image_path;
         }
         public static void Set_dealer_info(DealerDetails dealer_detail, string dealer_logo_path)
         {
@@ -353,6 +355,8 @@ namespace Server
                     // The stored path is the source path given, not the copied file's path.
                     Dealer_info.Logo_image_path = dealer_logo_path;
                     Properties.Settings.Default.Dealer_logo_image_path = dealer_logo_path;
+                    // Kept in the server settings too, so that Set_server_settings(Get_server_settings()) keeps it.
+                    if (Server_settings != null) Server_settings.Dealer_logo_image_path = dealer_logo_path;
                     break;
 
                 // Any other detail returns before saving settings, so nothing is persisted.
@@ -507,15 +511,15 @@ namespace Server
 
         public static void Check_for_local_files()
         {
-            if (!Directory.Exists(@"C:\RenbeLio\STM Software Programmer\"))
+            if (!Directory.Exists(SOFTWARE_PROGRAMER_FOLDER))
             {
                 Stm_files_exist = false;
             }
-            else if (Directory.GetFiles(@"C:\RenbeLio\STM Software Programmer\",
+            else if (Directory.GetFiles(SOFTWARE_PROGRAMER_FOLDER,
             "*", SearchOption.AllDirectories).Sum(t => (new FileInfo(t).Length)) != 7352572)
             {
                 Stm_files_exist = false;
-                ForceDeleteDirectory(@"C:\RenbeLio\STM Software Programmer\");
+                ForceDeleteDirectory(SOFTWARE_PROGRAMER_FOLDER);
             }
         }
 

@@ -130,7 +130,8 @@ namespace Server
         /// <returns></returns>
         public static string Get_Robot_edge_end_reasons(int id)
         {
-            GlobalVariables.RobotEdgeEndReasonType edge_end_reason = GlobalVariables.Robot_edge_end_reasons.Find(reason => reason.Id == id);
+            // Empty also before the reasons table is loaded.
+            GlobalVariables.RobotEdgeEndReasonType edge_end_reason = GlobalVariables.Robot_edge_end_reasons?.Find(reason => reason.Id == id);
             return edge_end_reason != null ? edge_end_reason.Edge_end_reason : string.Empty;
         }
         #endregion
@@ -216,8 +217,9 @@ namespace Server
                     Database_initial_catalog = "SW_ROBOTOOLS"
                 };
 
-                // The FTP timeout value is reused as the SQL connect timeout.
-                bool ret = api.Connect(Check_ftp_connection_timeout.ToString(), false);
+                // The FTP timeout value is reused as the SQL connect timeout, at least 1 s (0
+                // before the first network check would wait without end).
+                bool ret = api.Connect(Math.Max(Check_ftp_connection_timeout, 1).ToString(), false);
 
                 api.Disconnect();
 
@@ -400,7 +402,7 @@ namespace Server
         {
             Dictionary<int, int> programming_result = new Dictionary<int, int>();
             // Key 0 holds the overall status and starts as UNKNOWN. For RK robots, one extra entry
-            // is added per firmware target.
+            // is added per firmware target, under target + 1.
             programming_result[0] = (int)RsAPI.RsErrCode.UNKNOWN;
 
             // The chosen baud rate is stored in the user settings before burning starts, so it is
@@ -427,9 +429,7 @@ namespace Server
                     System.Threading.Thread.Sleep(50);
                 }
 
-                // The string returned by Replace is discarded, so path reaches the programmer
-                // exactly as it was passed in.
-                path.Replace("\\\\", "\\");
+                path = path.Replace("\\\\", "\\");
 
                 update_version_data[0] = verify.ToString();
                 update_version_data[1] = path;
@@ -617,9 +617,9 @@ namespace Server
                             // The packer writes rks_temp.rks into the temp folder. Its base name,
                             // "rks_temp", is passed as the package name, and the file is read back
                             // in full right after.
-                            Packer.Packer_rks_file(packer_files, DirectoryHelper.TempPath + @"\\" + rks_file_name, rks_file_name.Split(new char[] { '.' })[0], "");
+                            Packer.Packer_rks_file(packer_files, DirectoryHelper.TempPath + @"\" + rks_file_name, rks_file_name.Split(new char[] { '.' })[0], "");
 
-                            file_byte_data = System.IO.File.ReadAllBytes(DirectoryHelper.TempPath + @"\\" + rks_file_name).ToList();
+                            file_byte_data = System.IO.File.ReadAllBytes(DirectoryHelper.TempPath + @"\" + rks_file_name).ToList();
 
                         }
                         // Option 2 : Check rks file type.
@@ -645,7 +645,7 @@ namespace Server
                             System.Threading.Thread.Sleep(LONG_TIME_FOR_ROBOT_RESPONSE);
                         }
 
-                        TalsaTec softwareProgrammer = new TalsaTec(ref Robot_api.Communication_device);
+                        TalsaTec softwareProgrammer = TalsaTec.Instance(ref Robot_api.Communication_device);
 
                         List<Packer.Fw_file> fw_info = Packer.Unpack_fw_info(file_byte_data.ToArray());
                         if (fw_info.Count == 0)
@@ -684,13 +684,12 @@ namespace Server
 
                         foreach (Packer.Fw_file fw_file in fw_info)
                         {
-                            // Download_to_flash_buffer is called once for each of the two
-                            // dictionaries, so every target is written to flash twice. Both calls
-                            // use Add, so a second fw_file with the same target throws, and a
-                            // target of 0 collides with the overall status key 0 in
-                            // programming_result.
-                            result_from_talsatec.Add((GlobalVariables.PackerFile.PackerTargetType)fw_file.target, softwareProgrammer.Download_to_flash_buffer(fw_file, file_byte_data.ToArray(), force, true));
-                            programming_result.Add(fw_file.target, (int)softwareProgrammer.Download_to_flash_buffer(fw_file, file_byte_data.ToArray(), force, true));
+                            // Each target is written once; its result is kept under target + 1, since
+                            // key 0 is the overall status. A second fw_file with the same target
+                            // throws.
+                            TalsaTec.TalsaTecResultType target_result = softwareProgrammer.Download_to_flash_buffer(fw_file, file_byte_data.ToArray(), force, true);
+                            result_from_talsatec.Add((GlobalVariables.PackerFile.PackerTargetType)fw_file.target, target_result);
+                            programming_result.Add(fw_file.target + 1, (int)target_result);
                         }
                        
                         softwareProgrammer.Finish_dfu();
@@ -699,6 +698,7 @@ namespace Server
                         List<KeyValuePair<GlobalVariables.PackerFile.PackerTargetType, TalsaTec.TalsaTecResultType>> result =
                             result_from_talsatec.ToList().FindAll(error => error.Value > TalsaTec.TalsaTecResultType.Version_is_current);
                         System.Threading.Thread.Sleep(2500);
+                        programming_result[0] = (int)(result.Count > 0 ? Result.NOK : Result.OK);
                         if (result.Count > 0)
                         {
                             Publish(new Events.BurningResponseEvent(false, softwareProgrammer.Prepare_user_result_info(result_from_talsatec)), false);
@@ -734,12 +734,13 @@ namespace Server
         /// <param name="robot_type">Robot type</param>
         /// <param name="client_type">Client type</param>
         /// <param name="client_test_result_id">Client test result id if i's in mode client else - default value.</param>
-        public static void Run_get_test_results_stored_procedure(int test_id, GlobalVariables.RobotType robot_type, GlobalVariables.ClientType client_type = GlobalVariables.ClientType.None, int? client_test_result_id = null)
+        public static Dictionary<string, object> Run_get_test_results_stored_procedure(int test_id, GlobalVariables.RobotType robot_type, GlobalVariables.ClientType client_type = GlobalVariables.ClientType.None, int? client_test_result_id = null)
         {
-            // This runs only when a remote SQL server or SQL Express is available. Any failure is
-            // swallowed, and the procedure result is not used.
+            // This runs only when a remote SQL server or SQL Express is available. The result holds
+            // one table per result set; on failure it is null and the error is logged.
             if (Remote_sql_server_connection || GlobalVariables.IsWorkingWithSQLExpress)
             {
+                string catalog = Database_api.Database_initial_catalog;
                 try
                 {
                     if (client_type == GlobalVariables.ClientType.None)
@@ -747,7 +748,7 @@ namespace Server
 
                     if (!Database_api.Is_sql_express)
                     {
-                        // This changes the shared Database_api catalog for every later caller.
+                        // The shared Database_api catalog is set back when the call ends.
                         Database_api.Database_initial_catalog = "SW_TESTING";
                     }
                     
@@ -758,12 +759,18 @@ namespace Server
                     db_testing.Proc_parameters.Add("@ClientTestResultID", client_test_result_id);
                     db_testing.Stored_proc_output_param = new List<string> { "ClientTestResult", "ClientTestResultDetails", "TestCommandParams", "TestCommand", "Test" };
 
-                    Dictionary<string, object> result = ((API.SqlAPI)Database_api).Run_mars_stored_procedure("dbo.usp_GetTestResults", db_testing.Proc_parameters, db_testing.Stored_proc_output_param);
+                    return ((API.SqlAPI)Database_api).Run_mars_stored_procedure("dbo.usp_GetTestResults", db_testing.Proc_parameters, db_testing.Stored_proc_output_param);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Catch_exception(ex, "Run_get_test_results_stored_procedure");
+                }
+                finally
+                {
+                    Database_api.Database_initial_catalog = catalog;
                 }
             }
+            return null;
         }
 
         #endregion

@@ -64,9 +64,8 @@ namespace Server
                 File.Delete(output_rks_file);
                 int file_count = packer_files.Count;
                 string current_date;
-                // The date chars are picked by position, which assumes a dd/MM/yyyy form; another
-                // culture's short date gives different digits or an index error.
-                current_date = DateTime.Now.Date.ToString();
+                // The date chars are picked by position from a fixed dd/MM/yyyy form.
+                current_date = DateTime.Now.Date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 List<char> header = new List<char>();
                 header.Add((char)' ');
                 header.Add((char)(' ')); //header size

@@ -141,6 +141,22 @@ namespace Server
             button_down,
         }
 
+        /// <summary>
+        /// Normal BIT tests of the robot, listed for the user.
+        /// </summary>
+        public enum BitNormalType
+        {
+            Battery,
+            Charger,
+            Drive_motors,
+            Mow_motors,
+            Wire_sensors,
+            Bumpers,
+            Lift_sensors,
+            Tilt_sensor,
+            Buzzer,
+        }
+
         public RkAPI(ConnectionType connection_type, string com_port)
             : base(connection_type, com_port, DeviceType.Robot, RobotType.RK_robot)
         {

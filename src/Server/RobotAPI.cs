@@ -81,6 +81,15 @@ namespace Server
         /// on every answer.
         /// </summary>
         private readonly int[] answers_received;
+        /// <summary>
+        /// Per id, the sequence number of the last request sent that the Manager waits for through
+        /// Api_params_returned or Eeprom_params_received, until its answer comes; -1 for none.
+        /// </summary>
+        private readonly int[] answers_awaited;
+        /// <summary>
+        /// Last answer frame per API message id, as received; guarded by answer_lock.
+        /// </summary>
+        private readonly byte[][] answer_frames;
         private readonly object answer_lock = new object();
 
         private readonly object receive_lock = new object();
@@ -117,6 +126,8 @@ namespace Server
                 Response_info[i] = new ResponseInfoType();
             }
             answers_received = new int[Response_info.Length];
+            answers_awaited = Enumerable.Repeat(-1, Response_info.Length).ToArray();
+            answer_frames = new byte[Response_info.Length][];
 
             Use_connection(connection_type, port);
         }
@@ -311,15 +322,47 @@ namespace Server
             if (link == null)
                 return;
             Start_receive();
+            if (packet.Length > COM_PACKET_INDEX_MESSAGE_ID && packet[COM_PACKET_INDEX_MESSAGE_SIZE] != 0 && packet[COM_PACKET_INDEX_MESSAGE_ID] < answers_awaited.Length)
+            {
+                lock (answer_lock)
+                {
+                    answers_awaited[packet[COM_PACKET_INDEX_MESSAGE_ID]] = packet[COM_PACKET_INDEX_INDICATION_1];
+                }
+            }
             lock (write_lock)
             {
                 link.Write(packet, 0, packet.Length);
             }
         }
 
+        /// <summary>
+        /// Sends any API message: the EEPROM parameter messages take parameter_id as their first
+        /// two bytes, a bitmap other than 0 follows as one byte, then the parameters (null for
+        /// none). With wait_for_ack the whole answer frame (its status at indication 2), null when
+        /// none came within max_waiting_time; without, the frame sent, null when not sent.
+        /// </summary>
         public virtual byte[] Robot_send_api_message(int api_message_id, List<byte> parameters, int parameter_id, byte bitmap, bool wait_for_ack, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            List<byte> payload = new List<byte>();
+            string api_message_name;
+            Api_message_names.TryGetValue(api_message_id, out api_message_name);
+            if (api_message_name == "Eeprom_param_get" || api_message_name == "Eeprom_param_get_default" || api_message_name == "Eeprom_param_set")
+                payload.AddRange(GlobalFunctions.Convert_short_value_to_byte_array((short)parameter_id));
+            if (bitmap != 0)
+                payload.Add(bitmap);
+            if (parameters != null)
+                payload.AddRange(parameters);
+
+            byte[] sent;
+            int status = Send_api_message(api_message_id, payload, wait_for_ack, max_waiting_time, out sent);
+            if (!wait_for_ack)
+                return status == 0 ? sent : null;
+            if (status < 0)
+                return null;
+            lock (answer_lock)
+            {
+                return answer_frames[api_message_id];
+            }
         }
 
         public virtual bool Wait_for_ble_connection(int max_waiting_time)
@@ -484,64 +527,103 @@ namespace Server
             return Send_api_message("Miscellaneous", payload, wait_for_ack, max_waiting_time) == 0;
         }
 
+        /// <summary>
+        /// With wait_for_ack, true only when the robot acks within max_waiting_time; without, true
+        /// once the message is sent.
+        /// </summary>
         public virtual bool Factory_default_performe(FactoryDefaultType factory_default_type, bool wait_for_ack, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            return Send_api_message("Factory_default", new List<byte> { (byte)factory_default_type }, wait_for_ack, max_waiting_time) == 0;
         }
 
+        /// <summary>
+        /// Restarts the robot; the result as Factory_default_performe.
+        /// </summary>
         public virtual bool Reset(bool wait_for_ack, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            return Send_api_message("Reset", null, wait_for_ack, max_waiting_time) == 0;
         }
 
+        /// <summary>
+        /// True when the robot acks an empty message within max_waiting_time.
+        /// </summary>
         public virtual bool Dummy(int max_waiting_time)
         {
-            throw new NotImplementedException();
+            return Send_api_message("Dummy", null, true, max_waiting_time) == 0;
         }
 
         public virtual void Final_test_enable()
         {
-            throw new NotImplementedException();
+            Send_api_message("Final_test_enable", null, false, 0);
         }
 
+        /// <summary>
+        /// True when the robot acks the button within max_waiting_time.
+        /// </summary>
         public virtual bool Robot_fake_button_press(byte button, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            return Send_api_message("Fake_button_press", new List<byte> { button }, true, max_waiting_time) == 0;
         }
 
+        /// <summary>
+        /// Runs the mow motors for time seconds (0: until the next command).
+        /// </summary>
         public virtual void Mow_motors_enable(short time, byte left_pwm, byte right_pwm, byte left_direction, byte right_direction)
         {
-            throw new NotImplementedException();
+            List<byte> payload = new List<byte>(GlobalFunctions.Convert_short_value_to_byte_array(time));
+            payload.AddRange(new[] { left_pwm, right_pwm, left_direction, right_direction });
+            Send_api_message("Mow_motor", payload, false, 0);
         }
 
         public virtual void Drive_motors_enable(byte left_direction, byte right_direction, byte left_pwm, byte right_pwm)
         {
-            throw new NotImplementedException();
+            Robot_set_drive_pwm(left_pwm, right_pwm, left_direction, right_direction);
         }
 
+        /// <summary>
+        /// Bitmap: bit 0 mow, 1 down, 2 up, 3 right, 4 left.
+        /// </summary>
         public virtual void Remote_control_enable(bool mow, bool down, bool up, bool right, bool left)
         {
-            throw new NotImplementedException();
+            bool[] keys = { mow, down, up, right, left };
+            byte bitmap = 0;
+            for (int i = 0; i < keys.Length; i++)
+            {
+                if (keys[i])
+                    bitmap |= (byte)(1 << i);
+            }
+            Send_api_message("remote_control", new List<byte> { bitmap }, false, 0);
         }
 
+        /// <summary>
+        /// Both mow motors at pwm percent in the direction, until the next command.
+        /// </summary>
         public virtual void Robot_set_mow_pwm(double pwm, int direction)
         {
-            throw new NotImplementedException();
+            byte pwm_byte = (byte)Math.Round(pwm);
+            Mow_motors_enable(0, pwm_byte, pwm_byte, (byte)direction, (byte)direction);
         }
 
         public virtual void Robot_set_drive_pwm(byte left_pwm, byte right_pwm, byte left_direction, byte right_direction)
         {
-            throw new NotImplementedException();
+            Send_api_message("drive_motor", new List<byte> { left_pwm, right_pwm, left_direction, right_direction }, false, 0);
         }
 
+        /// <summary>
+        /// Byte 0: 0 stops the robot's automatic operation, 1 starts it.
+        /// </summary>
         public virtual void Robot_automatic_operation(List<byte> parameters)
         {
-            throw new NotImplementedException();
+            Send_api_message("Automatic_operation", parameters, false, 0);
         }
 
+        /// <summary>
+        /// Asks the robot for the CRC of its program memory; it stays in
+        /// Response_info[rom_memory_test].api_parameters[0]. The result as Factory_default_performe.
+        /// </summary>
         public virtual bool Robot_get_rom_crc(bool wait_for_ack, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            return Send_api_message("rom_memory_test", null, wait_for_ack, max_waiting_time) == 0;
         }
 
         /// <summary>
@@ -570,64 +652,310 @@ namespace Server
 
         #region SD card, logs, lawn options
 
+        /// <summary>
+        /// The robot's clock counts seconds from here.
+        /// </summary>
+        private static readonly DateTime ROBOT_TIME_ORIGIN = new DateTime(2000, 1, 1);
+
+        private const byte OPERATION_EVENTS_LOG = 0;
+        private const byte BATTERY_RUN_TIME_LOG = 1;
+        private const byte LOG_READ = 0;
+        private const byte LOG_ERASE = 1;
+
+        private const byte LAWN_OPTIONS = 0;
+        private const byte LAWN_OPTIONS_ALTERNATIVE = 1;
+        private const byte LAWN_ZONE_AREAS = 2;
+
+        /// <summary>
+        /// Sd_files becomes the robot's file list (name, size, time); unchanged when the robot does
+        /// not answer.
+        /// </summary>
         public virtual void Get_sd_card_files_name()
         {
-            throw new NotImplementedException();
+            byte[] answer = Request("external_data", new List<byte> { (byte)SdCardCommand.Get_files_name }, Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
+            if (answer == null)
+                return;
+
+            List<SdFileType> files = new List<SdFileType>();
+            for (int offset = 1; offset + 9 <= answer.Length; offset += 9 + answer[offset + 8])
+            {
+                files.Add(new SdFileType
+                {
+                    Id = files.Count,
+                    Size = (uint)Int32_at(answer, offset),
+                    Datetime = ROBOT_TIME_ORIGIN.AddSeconds((uint)Int32_at(answer, offset + 4)),
+                    Name = Encoding.ASCII.GetString(answer, offset + 9, answer[offset + 8]),
+                });
+            }
+            Sd_files = files;
         }
 
+        /// <summary>
+        /// Reads each file chunk by chunk into the Content of its Sd_files entry (added when
+        /// missing) and marks it read; a file the robot does not give whole is skipped.
+        /// </summary>
         public virtual void Get_sd_card_files_content(List<string> files_name)
         {
-            throw new NotImplementedException();
+            foreach (string file_name in files_name)
+            {
+                List<byte> content = new List<byte>();
+                int size = -1;
+                byte[] answer;
+                do
+                {
+                    List<byte> request = new List<byte> { (byte)SdCardCommand.Get_file_content };
+                    request.AddRange(GlobalFunctions.Convert_long_value_to_byte_array((uint)content.Count));
+                    request.AddRange(Encoding.ASCII.GetBytes(file_name));
+                    answer = Request("external_data", request, Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
+                    if (answer == null)
+                        break;
+                    size = Int32_at(answer, 5);
+                    content.AddRange(answer.Skip(9));
+                }
+                while (content.Count < size && answer.Length > 9);
+                if (content.Count != size)
+                    continue;
+
+                if (Sd_files == null)
+                    Sd_files = new List<SdFileType>();
+                SdFileType file = Sd_files.Find(x => x.Name == file_name);
+                if (file == null)
+                {
+                    file = new SdFileType { Id = Sd_files.Count, Name = file_name };
+                    Sd_files.Add(file);
+                }
+                file.Content = new string(content.Select(x => (char)x).ToArray());
+                file.Size = size;
+                file.Is_read = true;
+            }
         }
 
+        /// <summary>
+        /// Deletes the files one by one; a file the robot deleted leaves Sd_files.
+        /// </summary>
         public virtual void Delete_sd_card_file(List<string> files_name)
         {
-            throw new NotImplementedException();
+            foreach (string file_name in files_name)
+            {
+                List<byte> request = new List<byte> { (byte)SdCardCommand.Delete_file };
+                request.AddRange(Encoding.ASCII.GetBytes(file_name));
+                if (Request("external_data", request, Manager.LONG_TIME_FOR_ROBOT_RESPONSE) != null)
+                    Sd_files?.RemoveAll(x => x.Name == file_name);
+            }
         }
 
         public virtual void Erase_operation_log()
         {
-            throw new NotImplementedException();
+            Request("robot_operation_information_get", new List<byte> { OPERATION_EVENTS_LOG, LOG_ERASE }, Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
         }
 
         public virtual void Erase_battery_run_time_log()
         {
-            throw new NotImplementedException();
+            Request("robot_operation_information_get", new List<byte> { BATTERY_RUN_TIME_LOG, LOG_ERASE }, Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
         }
 
+        /// <summary>
+        /// One row per logged event, oldest first; null when the robot does not answer.
+        /// </summary>
         public virtual DataTable Get_operation_events_log_table()
         {
-            throw new NotImplementedException();
+            List<int[]> entries = Log_entries(OPERATION_EVENTS_LOG, 4);
+            if (entries == null)
+                return null;
+
+            DataTable table = new DataTable("Operation events log");
+            table.Columns.Add("Date", typeof(DateTime));
+            table.Columns.Add("Event", typeof(string));
+            table.Columns.Add("Stop reason", typeof(int));
+            table.Columns.Add("Zone", typeof(string));
+            foreach (int[] entry in entries)
+                table.Rows.Add(ROBOT_TIME_ORIGIN.AddSeconds((uint)entry[0]), Name_at(Operation_stop_reason_type_name, entry[1]), entry[2], Name_at(Zone_name, entry[3]));
+            return table;
         }
 
+        /// <summary>
+        /// One row per battery run, oldest first; null when the robot does not answer.
+        /// </summary>
         public virtual DataTable Get_battery_run_time_log_table()
         {
-            throw new NotImplementedException();
+            List<int[]> entries = Log_entries(BATTERY_RUN_TIME_LOG, 3);
+            if (entries == null)
+                return null;
+
+            DataTable table = new DataTable("Battery run time log");
+            table.Columns.Add("Date", typeof(DateTime));
+            table.Columns.Add("Run time (min)", typeof(int));
+            table.Columns.Add("Battery voltage (mV)", typeof(int));
+            foreach (int[] entry in entries)
+                table.Rows.Add(ROBOT_TIME_ORIGIN.AddSeconds((uint)entry[0]), entry[1], entry[2]);
+            return table;
         }
 
+        /// <summary>
+        /// One row per zone that has an area; null when the robot does not answer.
+        /// </summary>
         public virtual DataTable Get_lawn_options_table()
         {
-            throw new NotImplementedException();
+            int[] areas = Lawn_options_get(LAWN_ZONE_AREAS);
+            if (areas == null)
+                return null;
+
+            DataTable table = new DataTable("Lawn options");
+            table.Columns.Add("Zone", typeof(string));
+            table.Columns.Add("Area (m2)", typeof(int));
+            for (int zone = 0; zone < areas.Length; zone++)
+            {
+                if (areas[zone] != 0)
+                    table.Rows.Add(Name_at(Zone_name, zone), areas[zone]);
+            }
+            return table;
         }
 
         public virtual LawnOptionsInfo Get_lawn_options_info()
         {
-            throw new NotImplementedException();
+            int[] values = Lawn_options_get(LAWN_OPTIONS);
+            if (values == null || values.Length < 10)
+                return null;
+
+            return new LawnOptionsInfo
+            {
+                program_enable = values[0] != 0,
+                inactive_days = Bits(values[1], 7),
+                show_program_enable = values[2] != 0,
+                incative_time1_enable = values[3] != 0,
+                incative_time2_enable = values[4] != 0,
+                program_zones_enabled = Bits(values[5], 8),
+                inactive_hour_from_1 = TimeSpan.FromMinutes(values[6]),
+                inactive_hour_to_1 = TimeSpan.FromMinutes(values[7]),
+                inactive_hour_from_2 = TimeSpan.FromMinutes(values[8]),
+                inactive_hour_to_2 = TimeSpan.FromMinutes(values[9]),
+            };
         }
 
+        /// <summary>
+        /// The week schedule; mow times as "h:mm".
+        /// </summary>
         public virtual LawnOptionsAlternativeInfo Get_lawn_options_alternative_info()
         {
-            throw new NotImplementedException();
+            int[] values = Lawn_options_get(LAWN_OPTIONS_ALTERNATIVE);
+            if (values == null || values.Length < 23)
+                return null;
+
+            return new LawnOptionsAlternativeInfo
+            {
+                program_schedule_on_off = values[0] != 0,
+                active_days = Bits(values[1], 7),
+                departure_time = values.Skip(2).Take(7).Select(x => TimeSpan.FromMinutes(x)).ToArray(),
+                mow_time_required = values.Skip(9).Take(7).Select(x => (x / 60) + ":" + (x % 60).ToString("00")).ToArray(),
+                active_zones = values.Skip(16).Take(7).ToArray(),
+            };
         }
 
+        /// <summary>
+        /// True when the robot takes the options within LONG_TIME_FOR_ROBOT_RESPONSE.
+        /// </summary>
         public virtual bool Send_lawn_options_info(LawnOptionsInfo lawn_options_info)
         {
-            throw new NotImplementedException();
+            return Lawn_options_set(LAWN_OPTIONS, new[]
+            {
+                lawn_options_info.program_enable ? 1 : 0,
+                Bitmap(lawn_options_info.inactive_days),
+                lawn_options_info.show_program_enable ? 1 : 0,
+                lawn_options_info.incative_time1_enable ? 1 : 0,
+                lawn_options_info.incative_time2_enable ? 1 : 0,
+                Bitmap(lawn_options_info.program_zones_enabled),
+                (int)lawn_options_info.inactive_hour_from_1.TotalMinutes,
+                (int)lawn_options_info.inactive_hour_to_1.TotalMinutes,
+                (int)lawn_options_info.inactive_hour_from_2.TotalMinutes,
+                (int)lawn_options_info.inactive_hour_to_2.TotalMinutes,
+            });
         }
 
+        /// <summary>
+        /// As above; mow times "h:mm" (empty for 0).
+        /// </summary>
         public virtual bool Send_lawn_options_info(LawnOptionsAlternativeInfo lawn_options_alternative_info)
         {
-            throw new NotImplementedException();
+            List<int> values = new List<int>
+            {
+                lawn_options_alternative_info.program_schedule_on_off ? 1 : 0,
+                Bitmap(lawn_options_alternative_info.active_days),
+            };
+            values.AddRange(lawn_options_alternative_info.departure_time.Select(x => (int)x.TotalMinutes));
+            values.AddRange(lawn_options_alternative_info.mow_time_required.Select(Minutes_of));
+            values.AddRange(lawn_options_alternative_info.active_zones);
+            return Lawn_options_set(LAWN_OPTIONS_ALTERNATIVE, values);
+        }
+
+        /// <summary>
+        /// Entries of the log, values_per_entry i32 each; null when the robot does not answer.
+        /// </summary>
+        private List<int[]> Log_entries(byte log, int values_per_entry)
+        {
+            byte[] answer = Request("robot_operation_information_get", new List<byte> { log, LOG_READ }, Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
+            if (answer == null)
+                return null;
+
+            int count = Math.Min(Int32_at(answer, 0), (answer.Length - 4) / (4 * values_per_entry));
+            return Enumerable.Range(0, count)
+                .Select(entry => Enumerable.Range(0, values_per_entry).Select(value => Int32_at(answer, 4 + 4 * (entry * values_per_entry + value))).ToArray())
+                .ToList();
+        }
+
+        private int[] Lawn_options_get(byte kind)
+        {
+            byte[] answer = Request("special_information", new List<byte> { kind }, Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
+            if (answer == null)
+                return null;
+            return Enumerable.Range(0, answer.Length / 4).Select(i => Int32_at(answer, 4 * i)).ToArray();
+        }
+
+        private bool Lawn_options_set(byte kind, IEnumerable<int> values)
+        {
+            List<byte> payload = new List<byte> { kind };
+            foreach (int value in values)
+                payload.AddRange(GlobalFunctions.Convert_long_value_to_byte_array((uint)value));
+            return Request("special_information", payload, Manager.LONG_TIME_FOR_ROBOT_RESPONSE) != null;
+        }
+
+        private static int Int32_at(byte[] bytes, int offset)
+        {
+            return bytes[offset] | (bytes[offset + 1] << 8) | (bytes[offset + 2] << 16) | (bytes[offset + 3] << 24);
+        }
+
+        private static bool[] Bits(int bitmap, int count)
+        {
+            return Enumerable.Range(0, count).Select(i => (bitmap & (1 << i)) != 0).ToArray();
+        }
+
+        private static int Bitmap(bool[] bits)
+        {
+            int bitmap = 0;
+            for (int i = 0; i < bits.Length; i++)
+            {
+                if (bits[i])
+                    bitmap |= 1 << i;
+            }
+            return bitmap;
+        }
+
+        /// <summary>
+        /// Minutes of "h:mm" (or whole hours "h"); 0 for empty.
+        /// </summary>
+        private static int Minutes_of(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+                return 0;
+            string[] parts = text.Split(':');
+            return int.Parse(parts[0]) * 60 + (parts.Length > 1 ? int.Parse(parts[1]) : 0);
+        }
+
+        /// <summary>
+        /// The name at index, or the number when there is none.
+        /// </summary>
+        private static string Name_at(string[] names, int index)
+        {
+            return index >= 0 && index < names.Length ? names[index] : index.ToString();
         }
 
         #endregion
@@ -664,17 +992,29 @@ namespace Server
         /// </summary>
         protected int Send_api_message(int api_message_id, IList<byte> payload, bool wait_for_answer, int max_waiting_time)
         {
+            byte[] packet;
+            return Send_api_message(api_message_id, payload, wait_for_answer, max_waiting_time, out packet);
+        }
+
+        /// <summary>
+        /// As above; packet is the frame built (null when there is no link or no such id).
+        /// </summary>
+        private int Send_api_message(int api_message_id, IList<byte> payload, bool wait_for_answer, int max_waiting_time, out byte[] packet)
+        {
+            packet = null;
             CommunicationType link = Communication_device;
             if (link == null || api_message_id < 0 || api_message_id >= Response_info.Length)
                 return -1;
             Start_receive();
 
             byte sequence = (byte)Interlocked.Increment(ref sequence_number);
-            byte[] packet = Build_packet(api_message_id, sequence, payload ?? new byte[0]);
+            packet = Build_packet(api_message_id, sequence, payload ?? new byte[0]);
             int answers_before;
             lock (answer_lock)
             {
                 answers_before = answers_received[api_message_id];
+                if (!wait_for_answer)
+                    answers_awaited[api_message_id] = sequence;
             }
 
             lock (write_lock)
@@ -685,6 +1025,25 @@ namespace Server
             if (!wait_for_answer)
                 return 0;
             return Wait_for_answer(api_message_id, sequence, answers_before, max_waiting_time);
+        }
+
+        /// <summary>
+        /// Sends the message and waits for its answer: the answer's payload, or null when the robot
+        /// refused it or did not answer within max_waiting_time.
+        /// </summary>
+        private byte[] Request(string api_message_name, IList<byte> payload, int max_waiting_time)
+        {
+            int api_message_id = Api_message_id(api_message_name);
+            if (Send_api_message(api_message_id, payload, true, max_waiting_time) != 0)
+                return null;
+
+            byte[] frame;
+            lock (answer_lock)
+            {
+                frame = answer_frames[api_message_id];
+            }
+            int start = frame[COM_PACKET_INDEX_MESSAGE_SIZE] == 0 ? COM_LONG_PACKET_INDEX_START_DATA : COM_PACKET_INDEX_START_DATA;
+            return frame.Skip(start).Take(frame.Length - start - 1).ToArray();
         }
 
         /// <summary>
@@ -896,12 +1255,12 @@ namespace Server
 
                 if (long_frame)
                 {
-                    Store_answer(frame[COM_LONG_PACKET_INDEX_MESSAGE_ID], frame[COM_LONG_PACKET_INDEX_INDICATION_1], frame[COM_LONG_PACKET_INDEX_INDICATION_2],
+                    Store_answer(frame, frame[COM_LONG_PACKET_INDEX_MESSAGE_ID], frame[COM_LONG_PACKET_INDEX_INDICATION_1], frame[COM_LONG_PACKET_INDEX_INDICATION_2],
                         frame.Skip(COM_LONG_PACKET_INDEX_START_DATA).Take(length - COM_LONG_PACKET_INDEX_START_DATA - 1).ToArray());
                 }
                 else if (frame[COM_PACKET_INDEX_MESSAGE_TYPE] == API_MSG_TYPE_UART)
                 {
-                    Store_answer(frame[COM_PACKET_INDEX_MESSAGE_ID], frame[COM_PACKET_INDEX_INDICATION_1], frame[COM_PACKET_INDEX_INDICATION_2],
+                    Store_answer(frame, frame[COM_PACKET_INDEX_MESSAGE_ID], frame[COM_PACKET_INDEX_INDICATION_1], frame[COM_PACKET_INDEX_INDICATION_2],
                         frame.Skip(COM_PACKET_INDEX_START_DATA).Take(length - COM_PACKET_INDEX_START_DATA - 1).ToArray());
                 }
             }
@@ -909,11 +1268,11 @@ namespace Server
 
         /// <summary>
         /// Stores an answer in Response_info[id] (sequence in packet_id[0], status in
-        /// packet_id[1]). A done answer (status 0) also stores its values and sets
-        /// Eeprom_params_received (EEPROM parameter reads) or Api_params_returned (all others); a
-        /// refused one stores only its status.
+        /// packet_id[1]) and its frame in answer_frames. A done answer (status 0) also stores its values and, when it meets a
+        /// request the Manager waits for, sets Eeprom_params_received (EEPROM parameter reads) or
+        /// Api_params_returned (all others); a refused one stores only its status.
         /// </summary>
-        private void Store_answer(int api_message_id, byte sequence, byte status, byte[] payload)
+        private void Store_answer(byte[] frame, int api_message_id, byte sequence, byte status, byte[] payload)
         {
             if (api_message_id >= Response_info.Length)
                 return;
@@ -970,10 +1329,15 @@ namespace Server
                 response.api_message_id = api_message_id;
                 response.packet_id[0] = sequence;
                 response.packet_id[1] = status;
+                answer_frames[api_message_id] = frame;
                 answers_received[api_message_id]++;
                 Monitor.PulseAll(answer_lock);
+                // Only the answer to the request the Manager waits for releases its handle, so the
+                // answers to the periodic requests or to an earlier request do not end the wait.
+                if (answers_awaited[api_message_id] != sequence)
+                    return;
+                answers_awaited[api_message_id] = -1;
             }
-
             if (status != 0)
                 return;
             if (eeprom_param_answer)

@@ -44,6 +44,8 @@ namespace Server
         private static uint crc_offset;
         public CommunicationType Communication_device;
         public bool Error;
+        private int first_read_index;
+        private volatile bool link_changed;
 
         #endregion
 
@@ -54,15 +56,19 @@ namespace Server
         {
 
 
-            incoming_communication_buffer_handler_thread = new Thread(Incoming_communication_handler);
-            incoming_communication_buffer_handler_thread.Start();
             incoming_packet_auto_reset_event = new AutoResetEvent(false);
 
             communication_device.Incoming_byte_software_programmer_auto_reset_event = new AutoResetEvent(false);
             Incoming_auto_reset_event = communication_device.Incoming_byte_software_programmer_auto_reset_event;
 
             Communication_device = communication_device;
+            first_read_index = communication_device.Receive_buffer_cyclic_index;
+            link_changed = true;
             instance = this;
+            // Started once its fields are set; a background thread, so it does not keep the
+            // process alive.
+            incoming_communication_buffer_handler_thread = new Thread(Incoming_communication_handler) { IsBackground = true };
+            incoming_communication_buffer_handler_thread.Start();
         }
 
         public static TalsaTec Instance(ref CommunicationType communication_device)
@@ -84,8 +90,14 @@ namespace Server
             return instance;
         }
 
+        /// <summary>
+        /// Moves the programmer to another link: its programmer-mode bytes now wake the handler.
+        /// </summary>
         public void Set_Communication_Type(ref CommunicationType communication_device)
         {
+            first_read_index = communication_device.Receive_buffer_cyclic_index;
+            link_changed = true;
+            communication_device.Incoming_byte_software_programmer_auto_reset_event = Incoming_auto_reset_event;
             Communication_device = communication_device;
         }
 
@@ -104,6 +116,14 @@ namespace Server
                 if (Communication_device != null && Incoming_auto_reset_event != null)
                 {
                     Incoming_auto_reset_event.WaitOne();// auto reset event
+                    // Bytes that were in the link's buffer when it was handed over (robot API
+                    // traffic) are not DFU input.
+                    if (link_changed)
+                    {
+                        link_changed = false;
+                        read_index = first_read_index;
+                        _packet_stage = 0;
+                    }
                     while (Communication_device.Receive_buffer_cyclic_index != read_index)
                     {
                         recived_byte = Communication_device.Incomming_buffer[read_index];
@@ -202,21 +222,22 @@ namespace Server
         public void Analyze_incoming_communication_packet(byte[] data,List<byte> parameters) {
 
 
-            response_data = new Dictionary<DfuMessage.MessageTypeOneofCase, DfuMessage>();
-            DfuMessage dfu_message = DfuMessage.Parser.ParseFrom(parameters.ToArray());
-            response_data.Add(dfu_message.MessageTypeCase, dfu_message);
+            // A payload that is not a DfuMessage is dropped like a frame with a bad check.
+            DfuMessage dfu_message;
+            try
+            {
+                dfu_message = DfuMessage.Parser.ParseFrom(parameters.ToArray());
+            }
+            catch (InvalidProtocolBufferException)
+            {
+                return;
+            }
+            // Filled before it is published and Error set before the waiter is released, so the
+            // caller never reads an empty answer or misses an error.
+            response_data = new Dictionary<DfuMessage.MessageTypeOneofCase, DfuMessage> { { dfu_message.MessageTypeCase, dfu_message } };
+            if (dfu_message.Response != null && dfu_message.Response.Val == global::ResponseType.Error) Error = true;
 
             incoming_packet_auto_reset_event.Set();
-             try
-            {
-            if (response_data.ElementAt(0).Value.Response != null)
-            {
-                if (response_data.ElementAt(0).Value.Response.Val == global::ResponseType.Error) Error = true;
-            }
-             }catch(Exception)
-            {
-
-            }
         }
 
 
@@ -343,7 +364,6 @@ namespace Server
                 if (file.crc == response_data.ElementAt(0).Value.FwInfo.Crc && file.size == response_data.ElementAt(0).Value.FwInfo.Size)
                 {
                     version_is_current = true;
-                    force = false;// no need, so no update
                 }
             }
 
@@ -501,7 +521,7 @@ namespace Server
                         }
 
                         {
-                            if (fwXstatus.Offset < file.size || fwXstatus.CrcAtOffset != file.crc)
+                            if (fwXstatus.Offset < file.size)
                             {
 
                                 double percent = (double)(fwXstatus.Offset * 100) / file.size;
@@ -526,6 +546,11 @@ namespace Server
                                     Dfu_message.SetFwXstatus.Status.Offset = 0;
                                     if (fwXstatus.BlockSize > fwXstatus.Offset) Dfu_message.SetFwXstatus.Status.Offset = 0;
                                     else Dfu_message.SetFwXstatus.Status.Offset = fwXstatus.BlockSize * (fwXstatus.Offset / fwXstatus.BlockSize) - fwXstatus.BlockSize;
+                                    Dfu_message.SetFwXstatus.WhichFw = (FwType)file.target;
+                                    Dfu_message.SetFwXstatus.Type = TransferType.Fbuff;
+                                    Dfu_message.SetFwXstatus.Status.StartAddr = (uint)file.fbuff_offset;
+                                    Dfu_message.SetFwXstatus.Status.CrcAtOffset = uint.MaxValue;
+                                    Dfu_message.SetFwXstatus.Status.BlockSize = fwXstatus.BlockSize;
                                     command_success = false;
                                     for (int i = 0; i < 3; i++)
                                     {
@@ -546,11 +571,6 @@ namespace Server
 
                                     }
                                     else return TalsaTecResultType.No_response;
-                                    Dfu_message.SetFwXstatus.WhichFw = (FwType)file.target;
-                                    Dfu_message.SetFwXstatus.Type = TransferType.Fbuff;
-                                    Dfu_message.SetFwXstatus.Status.StartAddr = (uint)file.fbuff_offset;
-                                    Dfu_message.SetFwXstatus.Status.CrcAtOffset = uint.MaxValue;
-                                    Dfu_message.SetFwXstatus.Status.BlockSize = fwXstatus.BlockSize;
                                     command_success = false;
 
 
@@ -595,7 +615,8 @@ namespace Server
                                     }
                                   
                                     int file_ptr = 0;
-                                    long file_part_size_lz4 = file_part_size;
+                                    // Room for data that does not compress (the deflate bound).
+                                    long file_part_size_lz4 = file_part_size + file_part_size / 10 + 128;
 
                                     byte[] file_part_lz4_buffer = new byte[file_part_size_lz4];
                                     byte[] file_part_buffer = new byte[file_part_size];

@@ -1,8 +1,8 @@
 // Stands in for the in-house BLE library's BleAPI (Windows BLE radio). Devices are device stand-ins
 // listening on loopback TCP, listed in the environment variable BLE_STANDIN_DEVICES as
 // "name=127.0.0.1:port;...": discovery reports each listed device (its id is the address),
-// Connect opens a TCP connection to it, bytes that arrive raise DataReceived, and the static
-// payload is sent each time a writer fills it and clears Paused.
+// Connect opens a TCP connection to it, bytes that arrive raise DataReceived, and each packet a
+// writer sets as the static payload is sent in turn.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,15 +19,33 @@ namespace BLELib
         private const int RECEIVE_BUFFER_SIZE = 1024;
         private const int SEND_POLL_INTERVAL_MS = 1;
 
-        /// <summary>
-        /// The next packet to send; a writer replaces it with a new list and clears Paused. One BLE
-        /// link per process.
-        /// </summary>
-        public static List<byte> payload = new List<byte>();
+        private static readonly Queue<List<byte>> outgoing = new Queue<List<byte>>();
+        private static List<byte> last_payload = new List<byte>();
 
         /// <summary>
-        /// True while nothing is waiting to be sent; the sender sets it back once it has taken
-        /// payload.
+        /// The packet to send: each list a writer sets is queued and sent in turn, so packets set
+        /// in quick succession are not lost. One BLE link per process.
+        /// </summary>
+        public static List<byte> payload
+        {
+            get
+            {
+                lock (outgoing)
+                    return last_payload;
+            }
+            set
+            {
+                lock (outgoing)
+                {
+                    last_payload = value;
+                    if (value != null)
+                        outgoing.Enqueue(value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// True while nothing is waiting to be sent; a writer clears it after setting payload.
         /// </summary>
         public static bool Paused = true;
 
@@ -131,8 +149,8 @@ namespace BLELib
         }
 
         /// <summary>
-        /// Starts a receiver (raises DataReceived with each chunk read) and a sender (sends payload
-        /// whenever Paused is cleared) for the open connection.
+        /// Starts a receiver (raises DataReceived with each chunk read) and a sender (sends the
+        /// packets set as payload from now on) for the open connection.
         /// </summary>
         public void Start_Communication()
         {
@@ -140,6 +158,8 @@ namespace BLELib
             if (!connected || Start_communication)
                 return;
             Start_communication = true;
+            lock (outgoing)
+                outgoing.Clear();
 
             Thread receiver = new Thread(() => Receive(link)) { IsBackground = true, Name = "BleAPI receive" };
             Thread sender = new Thread(() => Send(link)) { IsBackground = true, Name = "BleAPI send" };
@@ -172,28 +192,29 @@ namespace BLELib
         }
 
         /// <summary>
-        /// Paused is set before payload is read, so a packet written meanwhile is sent on the next
-        /// round; the same list is never sent twice.
+        /// Sends the queued packets in order, and sets Paused once the queue is empty.
         /// </summary>
         private void Send(NetworkStream link)
         {
-            List<byte> last_sent = null;
             try
             {
                 while (Start_communication && stream == link)
                 {
-                    if (Paused)
+                    List<byte> data = null;
+                    lock (outgoing)
+                    {
+                        if (outgoing.Count > 0)
+                            data = outgoing.Dequeue();
+                        else
+                            Paused = true;
+                    }
+                    if (data == null)
                     {
                         Thread.Sleep(SEND_POLL_INTERVAL_MS);
                         continue;
                     }
-                    Paused = true;
-                    List<byte> data = payload;
-                    if (data == null || ReferenceEquals(data, last_sent))
-                        continue;
                     byte[] bytes = data.ToArray();
                     link.Write(bytes, 0, bytes.Length);
-                    last_sent = data;
                 }
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException)

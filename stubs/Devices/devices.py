@@ -15,6 +15,10 @@ import socketserver
 import struct
 import sys
 import threading
+import time
+import zlib
+
+import firmware
 
 PREAMBLE = 0xAA
 PACKET_TYPE_UART = 30
@@ -60,6 +64,8 @@ class Device:
         self.bad_answers = 0
         self.counts = {}
         self.bad_frames = 0
+        # While restarting (time.monotonic() below this) the device hears nothing.
+        self.silent_until = 0.0
 
     # Data link
 
@@ -71,9 +77,12 @@ class Device:
                 data = connection.recv(4096)
                 if not data:
                     break
-                if self.paused:
+                if self.paused or time.monotonic() < self.silent_until:
                     continue
                 buffer += data
+                # While a bootloader runs (firmware.py), it takes the link.
+                if firmware.take_link(self, buffer):
+                    continue
                 for frame in self.take_frames(buffer):
                     self.on_frame(frame)
         except OSError:
@@ -214,13 +223,25 @@ class Robot(Device):
 
     TYPES = {"RS": 1, "RC": 2, "RX": 3, "RK": 4, "RT": 5}
     # ApiMessageId values: 1..34 for every robot, RK adds Enter_firmware_update = 35.
-    A2D, TELEMETRY, ACKNOWLEDGE = 1, 2, 4
+    A2D, TELEMETRY, ACKNOWLEDGE, DUMMY = 1, 2, 4, 5
     PARAM_GET, PARAM_SET, FACTORY_DEFAULT, STRING_GET = 6, 7, 8, 9
-    PARAM_GET_DEFAULT, CONFIGURATION, SLEEP, MISCELLANEOUS = 12, 15, 16, 22
-    STRING_SET, PARAMS_GET, USER_MESSAGE, DEFAULT_PARAMS_GET = 23, 25, 27, 30
-    # MiscellaneousType: eeprom_param_id_number = 0 .. Enable_ble_debug = 6; set_date_time has
-    # no member in the enum, it takes the next value.
+    FAKE_BUTTON, PARAM_GET_DEFAULT, FINAL_TEST, RESET = 11, 12, 13, 14
+    CONFIGURATION, SLEEP, MOW_MOTOR, AUTOMATIC_OPERATION, MISCELLANEOUS = 15, 16, 19, 21, 22
+    STRING_SET, DRIVE_MOTOR, PARAMS_GET, REMOTE_CONTROL, USER_MESSAGE = 23, 24, 25, 26, 27
+    LAWN_OPTIONS, SD_CARD, DEFAULT_PARAMS_GET, LOGS, ROM_TEST = 28, 29, 30, 33, 34
+    # MiscellaneousType: eeprom_param_id_number = 0 .. Enable_ble_debug = 6, set_date_time = 7,
+    # calibration_state = 8.
     MISC_PARAM_NUMBER, MISC_LAST, MISC_SET_DATE_TIME, MISC_CALIBRATION_STATE = 0, 6, 7, 8
+    # Fake button codes: ok, cancel, up, down, stop.
+    BUTTONS = (0, 1, 2, 3, 50)
+    RESTART_SECONDS = 0.3
+    # SD card commands (get names, get content, delete file) and the content chunk size.
+    SD_NAMES, SD_CONTENT, SD_DELETE, SD_CHUNK = 1, 2, 3, 1024
+    # Logs (operation events, battery run time) and actions (read, erase).
+    OPERATION_LOG, BATTERY_LOG, LOG_READ, LOG_ERASE = 0, 1, 0, 1
+    # Lawn options kinds: options, alternative schedule, zone areas.
+    LAWN_INFO, LAWN_ALTERNATIVE, LAWN_ZONES = 0, 1, 2
+    TIME_ORIGIN = datetime.datetime(2000, 1, 1)
 
     # Per type: robot serial, mainboard serial, mainboard version name, mainboard version,
     # configuration, api version, software version, robot model id, parameter count,
@@ -257,12 +278,53 @@ class Robot(Device):
         # Calibration bitmap: bit 0 wire left, 1 wire right, 2 battery current.
         self.calibrations = 0b011
         self.last_id = 35 if kind == "RK" else 34
+        self.refused = set()
+        self.final_test = 0
+        self.buttons = []
+        self.mow = [0, 0, 0, 0, 0]
+        self.drive = [0, 0, 0, 0]
+        self.remote = 0
+        self.automatic = -1
+        self.misc = {}
+        program = ("%s program %d " % (kind, software)).encode("ascii") * 4096
+        self.rom_crc = struct.unpack("<i", struct.pack("<I", zlib.crc32(program)))[0]
+        self.lawn_defaults = {
+            # on, inactive days (Sunday), shown, time 1 on, time 2 off, zones main + A,
+            # inactive 20:00-23:59 and 00:00-06:00.
+            self.LAWN_INFO: [1, 0b0000001, 1, 1, 0, 0b011, 1200, 1439, 0, 360],
+            # off, Monday to Friday at 09:30 for 1:30 h in the main zone.
+            self.LAWN_ALTERNATIVE: [0, 0b0111110] + [570] * 7 + [0, 90, 90, 90, 90, 90, 0] + [1] * 7,
+        }
+        self.lawn = {kind_: list(values) for kind_, values in self.lawn_defaults.items()}
+        self.zone_areas = [300 + 150 * self.robot_type, 40 * self.robot_type, 0, 0, 0, 0, 0]
+        self.operation_log = self.history(self.OPERATION_LOG, 30)
+        self.battery_log = self.history(self.BATTERY_LOG, 12)
+        self.sd_files = {}
+        for name, lines in (("DEBUG001.SD", 60), ("OPERLOG.TXT", 3)):
+            text = "".join("T %d auto oper stop 1: zone %d reason %d\r\n" % (i * 60, i % 7, (7 * i) % 40)
+                           for i in range(lines))
+            self.sd_files[name] = (self.robot_seconds(), text.encode("ascii"))
+
+    def robot_seconds(self):
+        return int((self.now() - self.TIME_ORIGIN).total_seconds())
+
+    def history(self, log, count):
+        """count log entries of the robot's past, one an hour, oldest first."""
+        now = self.robot_seconds()
+        entries = []
+        for i in range(count):
+            at = now - 3600 * (count - i)
+            if log == self.OPERATION_LOG:
+                entries.append([at, 1 + i % 5, (7 * i) % 40, i % 7])
+            else:
+                entries.append([at, 40 + (13 * i) % 50, 24000 + (37 * i) % 4000])
+        return entries
 
     def now(self):
         return datetime.datetime.now().replace(microsecond=0) + self.clock_offset
 
     def handle(self, message_id, payload):
-        if not 1 <= message_id <= self.last_id:
+        if not 1 <= message_id <= self.last_id or message_id in self.refused:
             return 1, b""
         try:
             return self.answer(message_id, payload)
@@ -295,8 +357,53 @@ class Robot(Device):
             self.params[param_id] = value
             return ok, i32s(param_id, value)
         if message_id == self.FACTORY_DEFAULT:
-            self.params = list(self.defaults)
+            kind = payload[0]
+            if kind > 1:
+                return refused
+            first = 0 if kind == 1 else 4
+            self.params[first:] = self.defaults[first:]
+            self.lawn = {kind_: list(values) for kind_, values in self.lawn_defaults.items()}
+            if kind == 1:
+                self.operation_log, self.battery_log = [], []
+            return ok, i32s(kind)
+        if message_id == self.RESET:
+            self.silent_until = time.monotonic() + self.RESTART_SECONDS
             return ok, b""
+        if message_id == self.FINAL_TEST:
+            self.final_test = 1
+            return ok, b""
+        if message_id == self.FAKE_BUTTON:
+            if payload[0] not in self.BUTTONS:
+                return refused
+            self.buttons.append(payload[0])
+            return ok, b""
+        if message_id == self.MOW_MOTOR:
+            (run_time,) = struct.unpack_from("<h", payload)
+            settings = list(payload[2:6])
+            if len(settings) != 4 or not self.motor_settings_valid(settings):
+                return refused
+            self.mow = [run_time] + settings
+            return ok, b""
+        if message_id == self.DRIVE_MOTOR:
+            settings = list(payload[:4])
+            if len(settings) != 4 or not self.motor_settings_valid(settings):
+                return refused
+            self.drive = settings
+            return ok, b""
+        if message_id == self.REMOTE_CONTROL:
+            self.remote = payload[0]
+            return ok, b""
+        if message_id == self.AUTOMATIC_OPERATION:
+            self.automatic = payload[0]
+            return ok, b""
+        if message_id == self.ROM_TEST:
+            return ok, i32s(self.rom_crc)
+        if message_id == self.SD_CARD:
+            return self.sd_card(payload[0], payload[1:])
+        if message_id == self.LOGS:
+            return self.logs(payload[0], payload[1])
+        if message_id == self.LAWN_OPTIONS:
+            return self.lawn_options(payload[0], payload[1:])
         if message_id == self.STRING_GET:
             string_id = payload[0]
             if string_id >= len(self.strings):
@@ -316,6 +423,65 @@ class Robot(Device):
         # answer of their own (buttons, motors, reset, tests ...) get an empty ack.
         return ok, b""
 
+    @staticmethod
+    def motor_settings_valid(settings):
+        """left pwm, right pwm (0..100 %), left direction, right direction (0 or 1)."""
+        return settings[0] <= 100 and settings[1] <= 100 and settings[2] <= 1 and settings[3] <= 1
+
+    def sd_card(self, command, data):
+        if command == self.SD_NAMES:
+            answer = bytearray([command])
+            for name, (at, content) in self.sd_files.items():
+                encoded = name.encode("ascii")
+                answer += struct.pack("<IIB", len(content), at, len(encoded)) + encoded
+            return 0, bytes(answer)
+        if command == self.SD_CONTENT:
+            (offset,) = struct.unpack_from("<I", data)
+            name = data[4:].decode("ascii")
+            if name not in self.sd_files or offset > len(self.sd_files[name][1]):
+                return 1, b""
+            content = self.sd_files[name][1]
+            return 0, struct.pack("<BII", command, offset, len(content)) + content[offset:offset + self.SD_CHUNK]
+        if command == self.SD_DELETE:
+            name = data.decode("ascii")
+            if name not in self.sd_files:
+                return 1, b""
+            del self.sd_files[name]
+            return 0, bytes([command])
+        return 1, b""
+
+    def logs(self, log, action):
+        if log not in (self.OPERATION_LOG, self.BATTERY_LOG) or action not in (self.LOG_READ, self.LOG_ERASE):
+            return 1, b""
+        if action == self.LOG_ERASE:
+            if log == self.OPERATION_LOG:
+                self.operation_log = []
+            else:
+                self.battery_log = []
+            return 0, i32s(log)
+        entries = self.operation_log if log == self.OPERATION_LOG else self.battery_log
+        return 0, i32s(len(entries), *[value for entry in entries for value in entry])
+
+    def lawn_options(self, kind, data):
+        if kind == self.LAWN_ZONES and not data:
+            return 0, i32s(*self.zone_areas)
+        if kind not in self.lawn:
+            return 1, b""
+        if not data:
+            return 0, i32s(*self.lawn[kind])
+        count = len(self.lawn[kind])
+        if len(data) != 4 * count:
+            return 1, b""
+        values = list(struct.unpack("<%di" % count, data))
+        if kind == self.LAWN_INFO:
+            times, mow_times = values[6:10], []
+        else:
+            times, mow_times = values[2:9], values[9:16]
+        if any(not 0 <= t <= 1439 for t in times) or any(not 0 <= t <= 1440 for t in mow_times):
+            return 1, b""
+        self.lawn[kind] = values
+        return 0, i32s(kind)
+
     def miscellaneous(self, sub_type, data):
         if sub_type == self.MISC_PARAM_NUMBER:
             return 0, i32s(len(self.params))
@@ -327,8 +493,15 @@ class Robot(Device):
         if sub_type == self.MISC_CALIBRATION_STATE:
             return 0, i32s(self.calibrations)
         if sub_type <= self.MISC_LAST:
+            self.misc[sub_type] = bytes(data)
             return 0, i32s(sub_type)
         return 1, b""
+
+    def list_keys(self):
+        """The control keys whose values are comma lists."""
+        return {"buttons": self.buttons, "mow": self.mow, "drive": self.drive,
+                "lawn.options": self.lawn[self.LAWN_INFO], "lawn.alternative": self.lawn[self.LAWN_ALTERNATIVE],
+                "lawn.zones": self.zone_areas, "refuse": sorted(self.refused)}
 
     def get_value(self, key):
         if key == "type":
@@ -340,6 +513,21 @@ class Robot(Device):
             return ",".join(str(m) for m in self.user_messages)
         if key == "calibrations":
             return str(self.calibrations)
+        lists = self.list_keys()
+        if key in lists:
+            return ",".join(str(v) for v in lists[key])
+        if key in ("final_test", "remote", "automatic", "rom_crc"):
+            return str(getattr(self, key))
+        if key.startswith("misc.") and key[5:].isdigit():
+            return self.misc.get(int(key[5:]), b"").hex()
+        if key == "sd.files":
+            return ",".join(self.sd_files)
+        if key.startswith("sd.") and key[3:] in self.sd_files:
+            return self.sd_files[key[3:]][1].decode("latin-1")
+        if key == "log.operation":
+            return str(len(self.operation_log))
+        if key == "log.battery":
+            return str(len(self.battery_log))
         for prefix, items in (("param", self.params), ("default", self.defaults),
                               ("string", self.strings), ("telemetry", self.telemetry), ("a2d", self.a2d)):
             index = indexed(key, prefix, items)
@@ -360,6 +548,30 @@ class Robot(Device):
             return True
         if key == "calibrations":
             self.calibrations = check_i32(int(value))
+            return True
+        lists = self.list_keys()
+        if key in lists:
+            values = [check_i32(int(v)) for v in value.split(",") if v.strip()]
+            if key == "lawn.options":
+                self.lawn[self.LAWN_INFO] = values
+            elif key == "lawn.alternative":
+                self.lawn[self.LAWN_ALTERNATIVE] = values
+            elif key == "refuse":
+                self.refused = set(values)
+            else:
+                lists[key][:] = values
+            return True
+        if key in ("final_test", "remote", "automatic"):
+            setattr(self, key, check_i32(int(value)))
+            return True
+        if key.startswith("sd.") and key != "sd.files" and len(key) > 3:
+            self.sd_files[key[3:]] = (self.robot_seconds(), value.encode("latin-1"))
+            return True
+        if key == "log.operation":
+            self.operation_log = self.history(self.OPERATION_LOG, int(value))
+            return True
+        if key == "log.battery":
+            self.battery_log = self.history(self.BATTERY_LOG, int(value))
             return True
         index = indexed(key, "string", self.strings)
         if index is not None:

@@ -83,10 +83,13 @@ namespace Server.Tests
                 Manager.Robot_reset_sleep_counter(true, 100);
                 Manager.Robot_get_user_messages_enable(true, 100);
                 Manager.Robot_check_connection(true, 100);
-                TelemetryResponseEvent telemetry = ConnectedRobot.Wait_for<TelemetryResponseEvent>(e => true, () => Manager.Robot_enable_telemetry(true, 100));
-                Assert.Equal(27123, telemetry.Response_info[Manager.Get_api_message_id("Telemetry")].api_parameters[telemetry.Telemetry_data_dictionary["battery_voltage"]].parameter);
-                AnalogDataResponseEvent analog = ConnectedRobot.Wait_for<AnalogDataResponseEvent>(e => true, () => Manager.Robot_enable_analog_data(true, 100));
-                Assert.Equal(long.Parse(robot.Link.Control("get a2d.1")), analog.Response_info[Manager.Get_api_message_id("A2d")].api_parameters[analog.Analog_data_dictionary["A2d_1"]].parameter);
+                int telemetry_id = Manager.Get_api_message_id("Telemetry");
+                ConnectedRobot.Wait_for<TelemetryResponseEvent>(e => e.Response_info[telemetry_id].api_parameters[e.Telemetry_data_dictionary["battery_voltage"]].parameter == 27123,
+                    () => Manager.Robot_enable_telemetry(true, 100));
+                long a2d = long.Parse(robot.Link.Control("get a2d.1"));
+                int a2d_id = Manager.Get_api_message_id("A2d");
+                ConnectedRobot.Wait_for<AnalogDataResponseEvent>(e => e.Analog_data_dictionary != null && e.Analog_data_dictionary.ContainsKey("A2d_1")
+                    && e.Response_info[a2d_id].api_parameters[e.Analog_data_dictionary["A2d_1"]].parameter == a2d, () => Manager.Robot_enable_analog_data(true, 100));
 
                 ConnectedRobot.Wait_until(() => Count("Acknowledge") >= keep_alive + 3 && Count("Sleep") >= sleep + 3
                     && Count("user_message") >= messages + 3 && Count("Robot_configuration") >= check + 3, "the periodic messages");

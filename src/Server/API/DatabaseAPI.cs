@@ -41,7 +41,13 @@ namespace Server
         public bool Is_sql_express { get; protected set; }
 
         /// <summary>
-        /// Opens the connection; the timeout is in seconds.
+        /// Connect timeout in seconds of the connections each call opens; Connect sets it.
+        /// </summary>
+        protected int Connect_timeout = 15;
+
+        /// <summary>
+        /// Opens the connection (kept until Disconnect); the timeout, in seconds, is kept for the
+        /// connections later calls open. Throws when the database cannot be reached.
         /// </summary>
         public abstract bool Connect(string timeout, bool multiple_active_result_sets);
 
@@ -69,13 +75,26 @@ namespace Server
         /// </summary>
         public abstract int Get_current_identity(string table_name);
 
-        public abstract DataTable Send_query(string query, int timeout_seconds = 30);
+        public DataTable Send_query(string query, int timeout_seconds = 30)
+        {
+            return Send_query(query, null, timeout_seconds);
+        }
 
         /// <summary>
-        /// Inserts one row; key_columns_index names the columns that identify an existing row.
+        /// Runs the query with its parameters (name to value) and returns the rows it selects.
+        /// </summary>
+        public abstract DataTable Send_query(string query, Dictionary<string, object> parameters, int timeout_seconds = 30);
+
+        /// <summary>
+        /// Inserts one row (empty values as NULL); with skip_if_exists no row is added when a row
+        /// has the same values in the key columns (key_columns_index). True when a row was added.
         /// </summary>
         public abstract bool Add_row(string table_name, string[] columns, string[] values, bool identity_insert, bool skip_if_exists, List<int> key_columns_index);
 
+        /// <summary>
+        /// Sets the columns (empty values as NULL) of the rows that match every condition column;
+        /// true when a row changed.
+        /// </summary>
         public abstract bool Update_row(string table_name, string[] columns, string[] values, List<string> condition_columns, List<string> condition_values);
 
         /// <summary>
@@ -90,11 +109,15 @@ namespace Server
         public abstract void Delete_table(string name, DataBaseItemType item_type);
 
         /// <summary>
-        /// Creates here the table, type or procedure as defined in the source database; with
-        /// structure_only the table's rows are not copied.
+        /// Creates here the table (columns, identity, primary key), type or procedure as defined in
+        /// the source database. No rows are copied: Backup_sql_table_to_local_db writes them, and
+        /// structure_only marks a table whose rows stay local.
         /// </summary>
         public abstract void Create_table(DatabaseAPI source, string name, DataBaseItemType item_type, bool structure_only);
 
+        /// <summary>
+        /// Writes the rows into the table here; keep_identity keeps the source's identity values.
+        /// </summary>
         public abstract void Backup_sql_table_to_local_db(DataTable table, string table_name, bool keep_identity);
     }
 }

@@ -1,3 +1,5 @@
+using static Server.GlobalVariables;
+
 namespace Server.Data_History
 {
     /// <summary>
@@ -7,6 +9,11 @@ namespace Server.Data_History
     {
         public RsDataHistoryAPI(string robot_serial_number) : base(robot_serial_number)
         {
+        }
+
+        public override RobotType Robot_type
+        {
+            get { return RobotType.RS_robot; }
         }
     }
 }
