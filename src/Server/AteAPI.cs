@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using static Server.GlobalVariables;
 
 namespace Server
@@ -30,6 +31,7 @@ namespace Server
             Switch_high_amper_relays,
             Open_leds,
             Capsize_garden,
+            Switch_output_relays,
         }
 
         /// <summary>
@@ -90,9 +92,12 @@ namespace Server
         {
         }
 
+        /// <summary>
+        /// Sets the garden wire loop and opens or closes it.
+        /// </summary>
         public bool Ate_config_garden(GardenType garden_type, GardenLength garden_length, WireThickness wire_thickness, bool open)
         {
-            throw new NotImplementedException();
+            return Send_miscellaneous(MiscellaneousType.Ate_config_garden, (byte)garden_type, (byte)garden_length, (byte)wire_thickness, Byte_of(open));
         }
 
         /// <summary>
@@ -100,35 +105,51 @@ namespace Server
         /// </summary>
         public bool Open_leds(int bit_map, bool state)
         {
-            throw new NotImplementedException();
+            List<byte> parameters = new List<byte>(BitConverter.GetBytes(bit_map));
+            parameters.Add(Byte_of(state));
+            return Robot_send_miscellaneous((int)MiscellaneousType.Open_leds, parameters, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
         }
 
         public bool capsize_garden(bool state)
         {
-            throw new NotImplementedException();
+            return Send_miscellaneous(MiscellaneousType.Capsize_garden, Byte_of(state));
         }
 
         /// <summary>
-        /// Reads the bench's parameters into Response_info.
+        /// Reads the bench's state into Response_info[Telemetry].
         /// </summary>
         public bool Get_ate_parameters()
         {
-            throw new NotImplementedException();
+            return Send_api_message("Telemetry", null, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE) == 0;
         }
 
         public bool Switch_pneumatic_pistons(PneumaticPistons pneumatic_piston, bool open)
         {
-            throw new NotImplementedException();
+            return Send_miscellaneous(MiscellaneousType.Switch_pneumatic_pistons, (byte)pneumatic_piston, Byte_of(open));
         }
 
         public bool Switch_high_amper_relays(HighAmperRelays high_amper_relay, bool open)
         {
-            throw new NotImplementedException();
+            return Send_miscellaneous(MiscellaneousType.Switch_high_amper_relays, (byte)high_amper_relay, Byte_of(open));
         }
 
         public bool Switch_high_amper_relays(OutputRealys output_relay, bool open)
         {
-            throw new NotImplementedException();
+            return Send_miscellaneous(MiscellaneousType.Switch_output_relays, (byte)output_relay, Byte_of(open));
+        }
+
+        /// <summary>
+        /// True when the bench acks the sub-command within SHORT_TIME_FOR_ROBOT_RESPONSE; its state
+        /// is then in Response_info[Miscellaneous].
+        /// </summary>
+        private bool Send_miscellaneous(MiscellaneousType miscellaneous_type, params byte[] parameters)
+        {
+            return Robot_send_miscellaneous((int)miscellaneous_type, new List<byte>(parameters), true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
+        }
+
+        private static byte Byte_of(bool value)
+        {
+            return value ? (byte)1 : (byte)0;
         }
     }
 }

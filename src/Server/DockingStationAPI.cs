@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using static Server.GlobalVariables;
 
 namespace Server
@@ -28,22 +28,35 @@ namespace Server
             C = 2,
         }
 
+        /// <summary>
+        /// Sub-command of the Miscellaneous API message.
+        /// </summary>
+        public enum MiscellaneousType
+        {
+            Set_signal_type,
+        }
+
         public DockingStationAPI(ConnectionType connection_type, string com_port)
             : base(connection_type, com_port, DeviceType.Docking_station, RobotType.None)
         {
         }
 
         /// <summary>
-        /// Reads the station's parameters into Response_info.
+        /// Reads the station's state (signal type, charging voltage, wire current) into
+        /// Response_info[Telemetry].
         /// </summary>
         public bool Get_docking_station_parameters()
         {
-            throw new NotImplementedException();
+            return Send_api_message("Telemetry", null, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE) == 0;
         }
 
+        /// <summary>
+        /// True when the station acks within SHORT_TIME_FOR_ROBOT_RESPONSE; its state is then in
+        /// Response_info[Miscellaneous].
+        /// </summary>
         public bool Set_signal_type(WireSignalType wire_signal_type)
         {
-            throw new NotImplementedException();
+            return Robot_send_miscellaneous((int)MiscellaneousType.Set_signal_type, new List<byte> { (byte)wire_signal_type }, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
         }
     }
 }

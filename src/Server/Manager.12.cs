@@ -463,7 +463,8 @@ namespace Server
 				}
 				List<string> info_list;
 				info_list = PriorityAPI.Get_all_robot_data_from_priority(robot_serial_number, 3000);
-				if (info_list[0] == "The remote name could not be resolved: 'testersmain.vendor.example'")
+				// A failed request (unresolved name, timeout ...) answers its error text alone.
+				if (info_list.Count < 2)
 				{
 					return false;
 				}
@@ -607,7 +608,7 @@ namespace Server
 		{
 			if (Docking_station_api == null) return false;
 			bool result = Docking_station_api.Set_signal_type(wires_signal);
-
+			if (result) Publish(new DeviceResponseEvent(Docking_station_api.Response_info, DeviceType.Docking_station));
 			return result;
 		}
 
@@ -618,8 +619,8 @@ namespace Server
 		public static bool Set_garden_parameters(AteAPI.GardenType garden_type, AteAPI.GardenLength garden_length, AteAPI.WireThickness wire_thicknes = AteAPI.WireThickness.One_ohm, bool open = true)
 		{
 			if (Ate_api == null) return false;
-			bool result = Ate_api.Ate_config_garden(garden_type, garden_length, wire_thicknes, true);
-
+			bool result = Ate_api.Ate_config_garden(garden_type, garden_length, wire_thicknes, open);
+			if (result) Publish(new DeviceResponseEvent(Ate_api.Response_info, DeviceType.Ate));
 			return result;
 		}
 
@@ -635,13 +636,17 @@ namespace Server
 		public static bool Led_state(int bit_map, bool state)
 		{
 			if (Ate_api == null) return false;
-			return Ate_api.Open_leds(bit_map, state);
+			bool result = Ate_api.Open_leds(bit_map, state);
+			if (result) Publish(new DeviceResponseEvent(Ate_api.Response_info, DeviceType.Ate));
+			return result;
 		}
 
 		public static bool Garden_dirct(bool state)
 		{
 			if (Ate_api == null) return false;
-			return Ate_api.capsize_garden(state);
+			bool result = Ate_api.capsize_garden(state);
+			if (result) Publish(new DeviceResponseEvent(Ate_api.Response_info, DeviceType.Ate));
+			return result;
 		}
 
 		public static bool Get_ate_parameter()

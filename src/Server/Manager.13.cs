@@ -32,7 +32,8 @@ namespace Server
         /// <summary>
         /// Opens the connection to the main database: probes the servers (Check_network_connection
         /// picks Database_api), creates the missing local SQL Express files when mirroring, and
-        /// checks for a new client version once connected.
+        /// once connected checks for a new client version and queues the files the file server has
+        /// newer.
         /// </summary>
         public static void Main_database_start_connection()
         {
@@ -42,7 +43,10 @@ namespace Server
                 CreateLocalDBFiles();
 
             if (Network_connection)
+            {
                 Check_for_new_version(Client_type);
+                Check_for_new_files_to_download(Client_type);
+            }
         }
 
         /// <summary>

@@ -211,8 +211,10 @@ namespace Server
         {
             // Rows are queued only after Init_debug_excel_param has created the list. Before that
             // they are dropped.
-            if (debug_info != null && Debug_selection_data_to_save != null)
-                Debug_selection_data_to_save.Add(debug_info);
+            List<GlobalVariables.DebugInfoType> queue = Debug_selection_data_to_save;
+            if (debug_info != null && queue != null)
+                lock (queue)
+                    queue.Add(debug_info);
 
             // Wakes the robot background thread, which writes the queued rows to Excel.
             if (Enable_excel_file)
@@ -334,14 +336,15 @@ namespace Server
                 process_log = "Error, Text File Not Saved";
             }
 
-            // Excel_file_empty becomes false only after Add_debug_row_to_excel has handled a row.
+            // The rows still queued are written here first. Excel_file_empty becomes false only
+            // after Add_debug_row_to_excel has handled a row.
+            if (Enable_excel_file && Debug_selection_data_to_save != null && Debug_selection_data_to_save.Count() != 0)
+            {
+                Publish(new UpdateProgressBarEvent(GlobalVariables.ProcesState.in_process, double.NaN, "Left Rows: " + Debug_selection_data_to_save.Count().ToString()));
+                Save_debug_rows();
+            }
             if (Enable_excel_file && !Excel_file_empty)
             {
-                //Wait for remaining rows
-                while (Debug_selection_data_to_save.Count() != 0)
-                {
-                    Publish(new UpdateProgressBarEvent(GlobalVariables.ProcesState.in_process, double.NaN, "Left Rows: " + Debug_selection_data_to_save.Count().ToString()));
-                }
                 // The user selection table is built in memory and written only here, at save time.
                 Debug_excel.Add_table(Debug_user_selection_table, Sheets_name["User Selection"], "User Selection", has_header: true);
                 // The joined path is split again, so a file_name containing subfolders moves into
@@ -404,6 +407,23 @@ namespace Server
         }
 
         /// <summary>
+        /// Writes the queued debug rows into the workbook, oldest first (the background thread's
+        /// Save_debug_param state, and Save_debug_file for the rest).
+        /// </summary>
+        static void Save_debug_rows()
+        {
+            List<GlobalVariables.DebugInfoType> queue = Debug_selection_data_to_save;
+            lock (queue)
+            {
+                while (queue.Count != 0)
+                {
+                    Add_debug_row_to_excel(queue[0]);
+                    queue.RemoveAt(0);
+                }
+            }
+        }
+
+        /// <summary>
         /// Add Debug raw data line to Excel file
         /// </summary>
         /// <param name="debug_info_type"></param>
@@ -445,7 +465,7 @@ namespace Server
                     if (param.Show_param)
                     {
                         //Manage the user selection table
-                        if (Debug_user_selection_table.Rows.Count == 0 || Debug_user_selection_table.Rows[Debug_user_selection_table.Rows.Count - 1]["Time Stamp"] != debug_info_type.Time_stamp)
+                        if (Debug_user_selection_table.Rows.Count == 0 || Debug_user_selection_table.Rows[Debug_user_selection_table.Rows.Count - 1]["Time Stamp"].ToString() != debug_info_type.Time_stamp)
                         {
                             Debug_user_selection_table.Rows.Add();
                             Debug_user_selection_table.Rows[Debug_user_selection_table.Rows.Count - 1]["Time Stamp"] = debug_info_type.Time_stamp;

@@ -50,10 +50,10 @@ namespace Server
 
                 var debug_file_data = File.ReadAllText(file_path);
                 // Whitespace-only lines are deleted and "\r\r\n" is collapsed so splitting on
-                // Environment.NewLine yields one entry per log line.
+                // CRLF (or LF) yields one entry per log line.
                 debug_file_data = System.Text.RegularExpressions.Regex.Replace(debug_file_data, @"^\s+$[\r\n]*", string.Empty, System.Text.RegularExpressions.RegexOptions.Multiline);
                 debug_file_data = debug_file_data.Replace("\r\r\n", "\r\n");
-                List<string> log_data = debug_file_data.Split(new string[] { Environment.NewLine }, StringSplitOptions.None).ToList();
+                List<string> log_data = debug_file_data.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None).ToList();
                 // Lines without a " T*" stamp go to the repair pass. The caption at index 0 is why
                 // that pass starts at 1.
                 List<string> fixed_debugs = log_data.FindAll(f => f.Split(new string[] { " T*" }, StringSplitOptions.None).Count() < 2);
@@ -95,9 +95,6 @@ namespace Server
                             freestyle_time[freestyle_time_offset] = date_time.Add(freestyle_time[freestyle_time_offset].TimeOfDay);
                         }
                     }
-                    // Stamps left with another date are dropped. This also runs when time_span is
-                    // null.
-                    if (time_span != new TimeSpan()) freestyle_time.RemoveAll(x => x.Date != date_time.Date);
                 }
 
                 // "auto oper stop:" is 15 characters, so the rest, with spaces removed, is parsed
@@ -246,8 +243,8 @@ namespace Server
                         // Header lines take their time from the third word of the "Date" line
                         // (HH:mm:ss) plus a fixed hundredths suffix. This lets them parse as
                         // HH:mm:ss:ff and keeps their order: ":00" for the serial line, then ":01"
-                        // to ":03".
-                        log_data[0] = log_data[0] + "  T*" + date[2] + ":00";
+                        // to ":04".
+                        log_data[0] = log_data[0] + " T*" + date[2] + ":00";
                     }
                     catch (Exception e)
                     {
@@ -277,7 +274,7 @@ namespace Server
                         }   
                         if (log_data[4].Contains("Reset Info") && !log_data[4].Contains(" T*"))
                         {
-                            log_data[4] = log_data[4] + " T*" + date[2] + ":03";
+                            log_data[4] = log_data[4] + " T*" + date[2] + ":04";
                             debug_offset++;
                         }
                         // The Date line is read as "Date d/M/yyyy <time>", with items in day,
@@ -350,18 +347,20 @@ namespace Server
                     {
                         unfixed_debugs.Add(debug_string);
                         log_data.Remove(debug_string);
+                        remove_debug = true;
                     }
                 }
                 else
                 {
                     unfixed_debugs.Add(debug_string);
                     log_data.Remove(debug_string);
+                    remove_debug = true;
                 }
                 // The report entry keeps the original text followed by the repaired line or
                 // "Removed.".
                 if(remove_debug)
                     fixed_debugs[debug_offset] = fixed_debugs[debug_offset] + " => Removed.";
-                else
+                else if (index_in_log_data >= 0)
                     fixed_debugs[debug_offset] = fixed_debugs[debug_offset] + " => " + log_data[index_in_log_data];
             }
 
@@ -370,12 +369,20 @@ namespace Server
         {
             var all_lines = System.IO.File.ReadAllLines(file_path);
 
-            // First() throws when no line contains auto_stop.
-            int index = (from item in all_lines.Select((s, i) => new { Str = s, Index = i }) where item.Str.Contains(auto_stop) select item.Index).ToList().First();
+            // The stamped lines within time_range minutes of the first stamped line that contains
+            // auto_stop; none when no such line is found.
+            Func<string, DateTime?> stamp = line =>
+            {
+                DateTime time;
+                string[] parts = line.Split(new string[] { " T*" }, StringSplitOptions.None);
+                return parts.Length == 2 && DateTime.TryParseExact(parts[1].Trim(), "HH:mm:ss:ff", null, System.Globalization.DateTimeStyles.None, out time) ? time : (DateTime?)null;
+            };
+            string stop_line = all_lines.FirstOrDefault(line => line.Contains(auto_stop) && stamp(line) != null);
+            if (stop_line == null)
+                return new List<string>();
+            DateTime stop_time = stamp(stop_line).Value;
 
-
-
-            return all_lines.ToList<string>();
+            return all_lines.Where(line => stamp(line) != null && Math.Abs((stamp(line).Value - stop_time).TotalMinutes) <= time_range).ToList();
         }
         /// <summary>
         /// Enable/Disable ble debug

@@ -33,7 +33,7 @@ namespace Server
                     {
                         processResult = "Upload settings proccess failed, Please try again.";
                         Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                        return null;
+                        return Task.CompletedTask;
                     }
                 }
 
@@ -45,7 +45,7 @@ namespace Server
                     processResult = "The mainboard replacement process has failed due to a missing mainboard serial number.";
                     Add_line_to_log_file("Mainboard Replacement", "can't get mainboard serial number");
                     Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                    return null;
+                    return Task.CompletedTask;
                 }
                 // A serial made up entirely of 'ÿ' characters is a blank EEPROM string and is
                 // rejected the same way as an empty one.
@@ -54,7 +54,7 @@ namespace Server
                     processResult = "The mainboard replacement process has failed due to a missing mainboard serial number.";
                     Add_line_to_log_file("Mainboard Replacement", "can't get mainboard serial number");
                     Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                    return null;
+                    return Task.CompletedTask;
                 }
                 // The result string is used in two ways. It is checked for an "Unsuccessful"
                 // marker, and on success it is parsed as a UInt32 software version further down.
@@ -67,7 +67,7 @@ namespace Server
                 if (processResult == String.Empty || processResult.Contains("Replacement procedure was: Unsuccessful"))
                 {
                     Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                    return null;
+                    return Task.CompletedTask;
                 }
 
                 // The robot serial is written before the software version. If a later step fails,
@@ -78,7 +78,7 @@ namespace Server
                     processResult = "The mainboard replacement process has failed." + Environment.NewLine + "Please try again";
                     Add_line_to_log_file("Mainboard Replacement", "Set eeprom string fail 1");
                     Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                    return null;
+                    return Task.CompletedTask;
                 }
 
                 index = Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_SOFTWARE_VERSION");
@@ -86,13 +86,13 @@ namespace Server
                 // catch, which publishes a failure event carrying the raw result text.
                 UInt32 software_version = System.UInt32.Parse(processResult);
                 Add_line_to_log_file("Mainboard Replacement", "software_version - " + software_version.ToString());
-                if (!Robot_api.Robot_set_eeprom_param((byte)index, software_version,
+                if (!Robot_api.Robot_set_eeprom_param(index, software_version,
                     false, LONG_TIME_FOR_ROBOT_RESPONSE))
                 {
                     processResult = "The mainboard replacement process has failed." + Environment.NewLine + "Please try again";
                     Add_line_to_log_file("Mainboard Replacement", "Set eeprom string fail 2");
                     Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                    return null;
+                    return Task.CompletedTask;
                 }
 
                 // For RX robots, a fresh telemetry reply must arrive before the model ID is
@@ -107,7 +107,7 @@ namespace Server
                         processResult = "The mainboard replacement process has failed." + Environment.NewLine + "Please try again";
                         Add_line_to_log_file("Mainboard Replacement", "RX get telemetry failed");
                         Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                        return null;
+                        return Task.CompletedTask;
                     }
                 }
 
@@ -139,7 +139,7 @@ namespace Server
                         {
                             processResult = "The mainboard replacement process has failed." + Environment.NewLine + "Please try again";
                             Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                            return null;
+                            return Task.CompletedTask;
                         }
                         break;
 
@@ -156,7 +156,7 @@ namespace Server
                         {
                             processResult = "The mainboard replacement process has failed." + Environment.NewLine + "Please try again";
                             Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                            return null;
+                            return Task.CompletedTask;
                         }
                         break;
 
@@ -166,7 +166,7 @@ namespace Server
                     default:
                         processResult = "Invalid Robot Type";
                         Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                        return null;
+                        return Task.CompletedTask;
                 }
 
                 //Set BLE device name
@@ -189,30 +189,6 @@ namespace Server
                     {
                         Thread.Sleep(tic);
                         Robot_miscellaneous("bluetooth_mainboard_serial_number", new List<byte>(), false, SHORT_TIME_FOR_ROBOT_RESPONSE);
-
-                        for (int i = 0; i < max_retry; i++)
-                        {
-                            Thread.Sleep(tic);
-                            if (Robot_api.Wait_for_ble_connection(tic))
-                            {
-                                ble_connected = true;
-                                break;
-                            }
-                        }
-                        if (ble_connected)
-                            break;
-
-                        Thread.Sleep(tic);
-                    } while (!Robot_api.Wait_for_uart_connection(tic) && Robot_info.Robot_type != RobotType.RX_robot);
-
-                    Thread.Sleep(tic);
-                    ble_connected = false;
-                    // This block repeats the device-name command that follows; the same loop is
-                    // run twice in a row.
-                    do
-                    {
-                        Thread.Sleep(tic);
-                        Robot_miscellaneous("bluetooth_device_name", new List<byte>(), false, SHORT_TIME_FOR_ROBOT_RESPONSE);
 
                         for (int i = 0; i < max_retry; i++)
                         {
@@ -292,9 +268,8 @@ namespace Server
                 Publish(new MainboardReplecementEvent(processResult, false, false), false);
                 Catch_exception(ee, "Robot_mainboard_replacement");
             }
-            // This method always returns null, including on success, so callers get no Task to
-            // await.
-            return null;
+            // The work is done by the time the method returns: the task is already complete.
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -761,9 +736,9 @@ namespace Server
                                 try
                                 {
                                     RobotType robot_type = Robot_api.Find_robot(String.Empty);
-                                    Set_robot_type(robot_type);
                                     if (robot_type != RobotType.None)
                                     {
+                                        Set_robot_type(robot_type);
                                         // For HTTP, searching stops as soon as a robot type is
                                         // found, then the connection check, sleep counter reset,
                                         // telemetry and settings are started directly.

@@ -449,14 +449,17 @@ namespace Server
         static readonly Dictionary<GlobalVariables.BackgroundThreadState, Action> Background_thread_state_work = new Dictionary<GlobalVariables.BackgroundThreadState, Action>
         {
             { GlobalVariables.BackgroundThreadState.Search_robot_configuration, () => Robot_info.Robot_configuration_recived = Find_robot_configuration() },
+            { GlobalVariables.BackgroundThreadState.Download_files_from_ftp_server, Download_next_remote_file },
             { GlobalVariables.BackgroundThreadState.Get_settings, () => Get_robot_settings() },
             // Each attempt counts against RENEW_COMMUNICATION_RETRY_MAX.
             { GlobalVariables.BackgroundThreadState.Renew_network_connection, () => { Renew_communication_retry++; Check_network_connection(); } },
             { GlobalVariables.BackgroundThreadState.Insert_new_traslations, Insert_next_translation_key },
             { GlobalVariables.BackgroundThreadState.Update_remote_sql_data, Upload_Local_Tables_To_Remote_DB },
             { GlobalVariables.BackgroundThreadState.Update_loacl_db, () => { CreateLocalDBFiles(); Backup_To_SQL_Express(); } },
+            { GlobalVariables.BackgroundThreadState.Download_stm_files, Download_stm_files },
             { GlobalVariables.BackgroundThreadState.Install_ble_drivers, Install_com0com_driver },
             { GlobalVariables.BackgroundThreadState.Install_dongle_drivers, Install_BLE_Driver },
+            { GlobalVariables.BackgroundThreadState.Save_debug_param, Save_debug_rows },
         };
 
         /// <summary>

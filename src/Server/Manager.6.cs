@@ -706,15 +706,15 @@ namespace Server
         }
 
         /// <summary>
-        /// The request is sent before the event is reset, so a reply that arrives in between can be
-        /// lost and the wait times out.
+        /// The event is reset before the request, so a fast reply is not lost.
         /// </summary>
         public static bool Eeprom_param_get(GlobalVariables.TestDeviceType device, int param_index, bool wait_for_ack = false, int max_waiting_time = 500)
         {
-            (Devices[(int)device.Device_type] as RobotAPI).Robot_get_eeprom_param(param_index);
+            var device_api = Devices[(int)device.Device_type] as RobotAPI;
             RobotAPI.Requested_eeprom_param_index = param_index;
-            Robot_api.Eeprom_params_received.Reset();
-            return Robot_api.Eeprom_params_received.WaitOne(max_waiting_time);
+            device_api.Eeprom_params_received.Reset();
+            device_api.Robot_get_eeprom_param(param_index);
+            return device_api.Eeprom_params_received.WaitOne(max_waiting_time);
         }
 
         public static bool Eeprom_param_set(GlobalVariables.TestDeviceType device, int param_id, uint param_value, bool wait_for_ack = false, int max_waiting_time = 500)
@@ -729,15 +729,15 @@ namespace Server
 
         public static string Eeprom_string_get(GlobalVariables.TestDeviceType device, int param_id)
         {
-            (Devices[(int)device.Device_type] as RobotAPI).Robot_get_eeprom_string(param_id, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
-            // Reads the string from the cached response, whether or not a fresh reply has arrived.
+            (Devices[(int)device.Device_type] as RobotAPI).Robot_get_eeprom_string(param_id, true, SHORT_TIME_FOR_ROBOT_RESPONSE);
+            // Reads the string from the response, the cached one when no fresh reply came in time.
             return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_api_message_id("Eeprom_string_get")].api_parameters[param_id].parameter_string;
         }
 
         public static bool Factory_defualt(GlobalVariables.TestDeviceType device, int factory_default, bool wait_for_ack = false, int max_waiting_time = 500)
         {
             RobotAPI.FactoryDefaultType default_type = (RobotAPI.FactoryDefaultType)factory_default;
-            return Robot_api.Factory_default_performe(default_type, wait_for_ack, max_waiting_time);
+            return (Devices[(int)device.Device_type] as RobotAPI).Factory_default_performe(default_type, wait_for_ack, max_waiting_time);
         }
 
         public static bool Device_send_api_message(GlobalVariables.TestDeviceType device, int api_message_id, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = 500)
@@ -745,7 +745,7 @@ namespace Server
             List<byte> CommandArray = new List<byte>();
             // The event is reset before sending so that a reply left over from an earlier request
             // does not end the wait at once.
-            Robot_api.Api_params_returned.Reset();
+            (Devices[(int)device.Device_type] as RobotAPI).Api_params_returned.Reset();
 
             // Packet layout: SOF, length, packet type, message id, serial id, a byte left out of
             // the checksum, the parameters, then the checksum. The length byte is patched in once
@@ -765,7 +765,7 @@ namespace Server
             CommandArray.Add(GlobalFunctions.Check_sum(CommandArray.ToArray(), CommandArray[1]));
             (Devices[(int)device.Device_type] as RobotAPI).Robot_packet_send(CommandArray.ToArray());
 
-            if (Robot_api.Api_params_returned.WaitOne(max_waiting_time))
+            if ((Devices[(int)device.Device_type] as RobotAPI).Api_params_returned.WaitOne(max_waiting_time))
             {
                 return true;
             }
@@ -775,9 +775,9 @@ namespace Server
 
         public static bool Telemetry_send(GlobalVariables.TestDeviceType device, bool wait_for_ack = false, int max_waiting_time = 500)
         {
-            Robot_api.Api_params_returned.Reset();
+            (Devices[(int)device.Device_type] as RobotAPI).Api_params_returned.Reset();
             (Devices[(int)device.Device_type] as RobotAPI).Robot_get_telemetry();
-            if (Robot_api.Api_params_returned.WaitOne(max_waiting_time))
+            if ((Devices[(int)device.Device_type] as RobotAPI).Api_params_returned.WaitOne(max_waiting_time))
             {
                 return true;
             }
@@ -795,34 +795,34 @@ namespace Server
 
         public static long Get_telemetry_result(GlobalVariables.TestDeviceType device, int index)
         {
-            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Telemetry", "")].api_parameters[index].parameter;
+            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Telemetry", Devices[(int)device.Device_type].GetType().ToString())].api_parameters[index].parameter;
         }
 
         public static long Get_robot_configuration_result(GlobalVariables.TestDeviceType device, int index)
         {
-            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Robot_configuration", "")].api_parameters[index].parameter;
+            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Robot_configuration", Devices[(int)device.Device_type].GetType().ToString())].api_parameters[index].parameter;
         }
 
         public static long Get_miscellaneous_result(GlobalVariables.TestDeviceType device, int index)
         {
-            var response = (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Miscellaneous", "")].api_parameters[index];
+            var response = (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Miscellaneous", Devices[(int)device.Device_type].GetType().ToString())].api_parameters[index];
             // A missing parameter entry returns -1 instead of throwing.
             return response != null ? response.parameter : -1;
         }
 
         public static long Get_A2d_result(GlobalVariables.TestDeviceType device, int index)
         {
-            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "A2d", "")].api_parameters[index].parameter;
+            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "A2d", Devices[(int)device.Device_type].GetType().ToString())].api_parameters[index].parameter;
         }
 
         public static long Get_eeprom_param_result(GlobalVariables.TestDeviceType device, int index)
         {
-            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Eeprom_param_get", "")].api_parameters[index].parameter;
+            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Eeprom_param_get", Devices[(int)device.Device_type].GetType().ToString())].api_parameters[index].parameter;
         }
 
         public static long Get_default_eeprom_param_result(GlobalVariables.TestDeviceType device, int index)
         {
-            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Eeprom_param_get_default", "")].api_parameters[index].parameter;
+            return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_index_of_enum_value("ApiMessageId", "Eeprom_param_get_default", Devices[(int)device.Device_type].GetType().ToString())].api_parameters[index].parameter;
         }
 
         /// <summary>

@@ -372,8 +372,34 @@ namespace Server
             }
         }
 
+        /// <summary>
+        /// Background state Download_files_from_ftp_server: downloads the first queued file over
+        /// HTTP to its local path and takes it off the queue.
+        /// </summary>
+        static void Download_next_remote_file()
+        {
+            KeyValuePair<string, string> file = Remote_server_files_to_download.First();
+            Remote_server_files_to_download.Remove(file.Key);
+            Directory.CreateDirectory(Path.GetDirectoryName(file.Value));
+            HttpAPI.File_download(file.Key, file.Value, "svc_user", "<password>", null).Wait();
+        }
+
+        /// <summary>
+        /// Background state Download_stm_files: fetches the STM programmer zip from the FTP server
+        /// and unpacks it into its folder.
+        /// </summary>
+        static void Download_stm_files()
+        {
+            Download_file_from_ftp(Ftp_server_folder_path + LOCAL_ZIP_FILE_NAME_STM_PROGRAMER, Application_local_folder_path + "Temp");
+            Extract_zip_file(Application_local_folder_path + @"Temp\" + LOCAL_ZIP_FILE_NAME_STM_PROGRAMER, SOFTWARE_PROGRAMER_FOLDER);
+            Stm_files_exist = true;
+        }
+
         private static bool Is_path_inside_folder(string base_folder, string path)
         {
+            // The code's backslashes are separators here too (they are not on Unix).
+            base_folder = base_folder?.Replace('\\', Path.DirectorySeparatorChar);
+            path = path.Replace('\\', Path.DirectorySeparatorChar);
             // An empty or null base folder resolves against the current directory. GetFullPath
             // also collapses ".." segments, so a remote path such as "../x" cannot escape the
             // folder.

@@ -591,13 +591,13 @@ namespace Server
                 if (new_row != Log_file_last_row)
                     Log_file_messages.Add(new_row);
                 Log_file_last_row = new_row;
-                for (int i = 0; i < Log_file_messages.Count(); i++)
+                while (Log_file_messages.Count() > 0)
                 {
                     // All rows go to one file per application start, named by
                     // Start_application_date_time.
                     File.AppendAllText(Application_local_folder_path + @"Logs\" + Start_application_date_time + ".txt",
-                        Log_file_messages[i]);
-                    Log_file_messages.Remove(Log_file_messages[i]);
+                        Log_file_messages[0]);
+                    Log_file_messages.RemoveAt(0);
                 }
             }
             catch (Exception)
@@ -639,7 +639,8 @@ namespace Server
                     // it is deleted at the end.
                     File.AppendAllText(Application_local_folder_path + @"Temp\system_view.txt", System.DateTime.Now.ToString() + System.Environment.NewLine);
 
-                    foreach (string t in Get_enum_as_list("TelemetryIndex", true)) 
+                    // Without a robot the telemetry lookups fail (index -1): the view has the date only.
+                    foreach (string t in Robot_info.Is_connected ? Get_enum_as_list("TelemetryIndex", true) : new List<string>())
                     {
                         string temp = Robot_api.Response_info[Get_index_of_enum_value("ApiMessageId", "Telemetry")].
                        api_parameters[Get_index_of_enum_value("TelemetryIndex", t)].parameter.ToString();
@@ -733,7 +734,7 @@ namespace Server
 
                 foreach (string path in files_to_attach)
                 {
-                    File.Copy(path, DirectoryHelper.TempPath + @"\\zip temp\" + System.IO.Path.GetFileName(path));
+                    File.Copy(path, DirectoryHelper.TempPath + @"\zip temp\" + System.IO.Path.GetFileName(path));
                 }
 
                 if (File.Exists(DirectoryHelper.TempPath + @"\zip temp.zip"))

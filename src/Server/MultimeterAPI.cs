@@ -9,11 +9,12 @@ namespace Server
     public class MultimeterAPI : RobotAPI
     {
         /// <summary>
-        /// API message ids, with the value of the same name in the robot APIs.
+        /// API message ids, with the value of the same name in the robot APIs. The Telemetry
+        /// answer is the measured value.
         /// </summary>
         public enum ApiMessageId
         {
-            A2d = 1,
+            Telemetry = 2,
         }
 
         public MultimeterAPI(ConnectionType connection_type, string com_port)

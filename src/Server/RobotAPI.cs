@@ -365,14 +365,22 @@ namespace Server
             }
         }
 
+        /// <summary>
+        /// True when the robot answers over a BLE link within max_waiting_time; false at once on
+        /// another link.
+        /// </summary>
         public virtual bool Wait_for_ble_connection(int max_waiting_time)
         {
-            throw new NotImplementedException();
+            return Communication_device is BLE && Dummy(max_waiting_time);
         }
 
+        /// <summary>
+        /// True when the robot answers over a serial (UART or USB) link within max_waiting_time;
+        /// false at once on another link.
+        /// </summary>
         public virtual bool Wait_for_uart_connection(int max_waiting_time)
         {
-            throw new NotImplementedException();
+            return Communication_device is ComPort && Dummy(max_waiting_time);
         }
 
         #endregion
@@ -491,9 +499,16 @@ namespace Server
 
         #region Debug
 
+        /// <summary>
+        /// Turns the robot's debug stream on or off: a short frame of packet type
+        /// API_MSG_TYPE_DEBUG_STR with payload byte 1 (on) or 0 (off); the robot does not answer.
+        /// </summary>
         public virtual void debug_enable_disable(bool enable)
         {
-            throw new NotImplementedException();
+            byte[] packet = Build_packet(0, 0, new byte[] { Convert.ToByte(enable) });
+            packet[COM_PACKET_INDEX_MESSAGE_TYPE] = API_MSG_TYPE_DEBUG_STR;
+            packet[packet.Length - 1] = GlobalFunctions.Check_sum(packet, (byte)packet.Length);
+            Robot_packet_send(packet);
         }
 
         /// <summary>
@@ -505,9 +520,87 @@ namespace Server
             Robot_get_eeprom_param(Get_eeprom_param_names().FirstOrDefault(x => x.Value == "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP").Key);
         }
 
+        /// <summary>
+        /// Writes EEPROM parameter API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP; waits for the ack only
+        /// when max_waiting_time > 0.
+        /// </summary>
         public virtual void Robot_set_debug_misc_bitmap(uint bitmap, int max_waiting_time)
         {
-            throw new NotImplementedException();
+            Robot_set_eeprom_param(Get_eeprom_param_names().FirstOrDefault(x => x.Value == "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP").Key, bitmap, max_waiting_time > 0, max_waiting_time);
+        }
+
+        /// <summary>
+        /// A debug packet from the robot (short frame of type API_MSG_TYPE_DEBUG_STR,
+        /// API_MSG_TYPE_DEBUG_DATA or API_MSG_TYPE_REAL_TIME_GRAPH) becomes a text row for the
+        /// Manager's debug text files and, for data rows, a DebugInfoType row for the workbook.
+        /// </summary>
+        void Debug_packet_received(byte[] frame)
+        {
+            int type = frame[COM_PACKET_INDEX_MESSAGE_TYPE];
+            byte[] payload = frame.Skip(COM_PACKET_INDEX_START_DATA).Take(frame.Length - COM_PACKET_INDEX_START_DATA - 1).ToArray();
+            string time_stamp = DateTime.Now.ToString("HH:mm:ss:ff");
+            DebugInfoType row = null;
+            string text;
+            if (type == API_MSG_TYPE_DEBUG_STR)
+            {
+                text = Encoding.ASCII.GetString(payload).TrimEnd('\0', '\r', '\n');
+            }
+            else if (type == API_MSG_TYPE_DEBUG_DATA || (type == API_MSG_TYPE_REAL_TIME_GRAPH && Debug_graph_enable))
+            {
+                row = Debug_row(frame[COM_PACKET_INDEX_MESSAGE_ID], frame[COM_PACKET_INDEX_INDICATION_1], payload, time_stamp);
+                text = "100 " + row.Debug_id + " " + row.Debug_row_number + " " + string.Join(" ", row.Debug_data.Select(x => x.Value));
+            }
+            else
+                return;
+
+            if (Add_timestamp)
+                text += " T*" + time_stamp;
+            text += Environment.NewLine;
+            Manager.Add_debug_row_to_text_file(Debug_row_is_shown(text, row) ? text : string.Empty, text);
+            if (row != null)
+                Manager.Add_new_debug_line_to_excel_file(row);
+        }
+
+        /// <summary>
+        /// A data row is i32 values of the row Debug_info_Table holds for this robot type, debug
+        /// id and row number (its parameter names and Show_param); unknown rows name their values
+        /// "Param 1", "Param 2" ...
+        /// </summary>
+        DebugInfoType Debug_row(int debug_id, int row_number, byte[] payload, string time_stamp)
+        {
+            DebugInfoType definition = Debug_info_Table == null ? null : Debug_info_Table.Find(x => x.Robot_type == Manager.Robot_info.Robot_type && x.Debug_id == debug_id && x.Debug_row_number == row_number);
+            DebugInfoType row = new DebugInfoType
+            {
+                Robot_type = Manager.Robot_info.Robot_type,
+                Debug_id = debug_id,
+                Debug_row_number = row_number,
+                Debug_name = definition != null ? definition.Debug_name : "Debug " + debug_id,
+                Time_stamp = time_stamp,
+            };
+            for (int i = 0; i + 4 <= payload.Length; i += 4)
+            {
+                int index = i / 4;
+                DebugInfoType.DebugParametersType definition_param = definition != null && index < definition.Debug_data.Count ? definition.Debug_data[index] : null;
+                row.Debug_data.Add(new DebugInfoType.DebugParametersType
+                {
+                    Name = definition_param != null ? definition_param.Name : "Param " + (index + 1),
+                    Show_param = definition_param != null && definition_param.Show_param,
+                    Value = BitConverter.ToInt32(payload, i).ToString(),
+                });
+            }
+            return row;
+        }
+
+        /// <summary>
+        /// A row reaches the filtered text file when it starts with Debug_Raw_data_filter (empty
+        /// keeps all) and, for a data row, Debug_Raw_data_index_filter does not turn its debug id
+        /// off.
+        /// </summary>
+        bool Debug_row_is_shown(string text, DebugInfoType row)
+        {
+            if (!string.IsNullOrEmpty(Debug_Raw_data_filter) && !text.StartsWith(Debug_Raw_data_filter))
+                return false;
+            return row == null || Debug_Raw_data_index_filter == null || row.Debug_id >= Debug_Raw_data_index_filter.Count || Debug_Raw_data_index_filter[row.Debug_id];
         }
 
         #endregion
@@ -643,9 +736,28 @@ namespace Server
             return state;
         }
 
+        /// <summary>
+        /// Starts a built-in test: test type, test id, then each parameter to change as its index
+        /// and value. With wait_for_ack it is sent again, up to max_retries times in all, until the
+        /// robot acks within max_waiting_time. The result comes to Manager.Test_result_handler.
+        /// </summary>
         public virtual void Robot_start_bit(byte test_type, int test_id, Dictionary<int, string> params_to_change, bool wait_for_ack, int max_waiting_time, int max_retries)
         {
-            throw new NotImplementedException();
+            List<byte> payload = new List<byte> { test_type };
+            payload.AddRange(GlobalFunctions.Convert_short_value_to_byte_array((short)test_id));
+            if (params_to_change != null)
+            {
+                foreach (KeyValuePair<int, string> param in params_to_change)
+                {
+                    payload.AddRange(GlobalFunctions.Convert_short_value_to_byte_array((short)param.Key));
+                    payload.AddRange(BitConverter.GetBytes(int.Parse(param.Value)));
+                }
+            }
+            for (int retry = 0; retry < Math.Max(max_retries, 1); retry++)
+            {
+                if (Send_api_message("Bit", payload, wait_for_ack, max_waiting_time) == 0)
+                    return;
+            }
         }
 
         #endregion
@@ -1262,6 +1374,17 @@ namespace Server
                 {
                     Store_answer(frame, frame[COM_PACKET_INDEX_MESSAGE_ID], frame[COM_PACKET_INDEX_INDICATION_1], frame[COM_PACKET_INDEX_INDICATION_2],
                         frame.Skip(COM_PACKET_INDEX_START_DATA).Take(length - COM_PACKET_INDEX_START_DATA - 1).ToArray());
+                }
+                else
+                {
+                    try
+                    {
+                        Debug_packet_received(frame);
+                    }
+                    catch (Exception e)
+                    {
+                        Manager.Catch_exception(e, "Debug_packet_received");
+                    }
                 }
             }
         }

@@ -63,8 +63,8 @@ namespace Server
             }
         }
         /// <summary>
-        /// With no command id, the smallest Command_id across the whole test is used, then matched
-        /// to the loop. An absent match makes FindIndex return -1 and the indexer throw.
+        /// With no command id, the command with the smallest Command_id of the loop. An absent match
+        /// makes FindIndex return -1 and the indexer throw.
         /// </summary>
         public static GlobalVariables.TestCommand Find_first_command(int loop_id, int? command_id = null)
         {
@@ -75,7 +75,7 @@ namespace Server
             }
             else
             {
-                command_index = Current_test.Test_commands.FindIndex(command => command.Command_id == Current_test.Test_commands.Min(id => id.Command_id) && command.Loop_id == loop_id);
+                command_index = Current_test.Test_commands.FindIndex(command => command.Command_id == Current_test.Test_commands.Where(id => id.Loop_id == loop_id).Min(id => id.Command_id) && command.Loop_id == loop_id);
             }
             return Current_test.Test_commands[command_index];
         }
@@ -126,6 +126,7 @@ namespace Server
         }
         public static async Task<GlobalVariables.TestState> Start_test(GlobalVariables.Test test, CancellationToken cancellation_token = default(CancellationToken))
         {
+            Set_Device_under_test(Manager.Robot_api, GlobalVariables.DeviceType.Robot);
             Total_test_time = new Stopwatch();
             Total_test_time.Start();
             Cancellation_token = cancellation_token;
@@ -140,7 +141,7 @@ namespace Server
         {
             try
             {
-                Manager.Robot_api.Robot_reset_sleep_counter(0);
+                Robot_api?.Robot_reset_sleep_counter(0);
                 while (Current_test.Test_state == GlobalVariables.TestState.InProgress)
                 {
                     Cancellation_token.ThrowIfCancellationRequested();
@@ -191,10 +192,18 @@ namespace Server
 
         private static void Get_test_parameter()
         {
-            Manager.Robot_info.Ambient_temperature = (int)Manager.Get_robot_telemetry_by_index(
-                Manager.Get_index_of_enum_value("TelemetryIndex", "mainboard_temperature", ""), true);
-            Manager.Robot_info.Battery_voltage = (int)Manager.Get_robot_telemetry_by_index(
-                    Manager.Get_index_of_enum_value("TelemetryIndex", "battery_voltage", ""), false);
+            // A run without a robot (bench devices only) goes on without these values.
+            try
+            {
+                Manager.Robot_info.Ambient_temperature = (int)Manager.Get_robot_telemetry_by_index(
+                    Manager.Get_index_of_enum_value("TelemetryIndex", "mainboard_temperature", ""), true);
+                Manager.Robot_info.Battery_voltage = (int)Manager.Get_robot_telemetry_by_index(
+                        Manager.Get_index_of_enum_value("TelemetryIndex", "battery_voltage", ""), false);
+            }
+            catch (Exception exc)
+            {
+                Manager.Catch_exception(exc, "Get_test_parameter");
+            }
             Current_test.Robot_info = Manager.Robot_info;
         }
 
@@ -231,6 +240,7 @@ namespace Server
                                     // always starts at loop 1, and its final state becomes this
                                     // command's result.
                                     Current_test = GlobalVariables.Test_list.Find(Test => Test.Test_id == command.Internal_test_id);
+                                    Current_test.Loop_index = 1;
                                     Current_test.Current_command = Find_first_command(1);
                                     Current_test.Test_state = GlobalVariables.TestState.InProgress;
                                     // The nested Test_perform catches its own exceptions and
@@ -274,8 +284,8 @@ namespace Server
                                             // Diagnostic_bit_result_handler clears it, and that
                                             // releases Waiting_for_bit_result.
                                             Manager.Wait_for_bit_result = true;
-                                            Manager.Bit_send(command.Device_type, command.Sub_api_message_type,command.Api_message_type, parameter_to_change, false, 500);
                                             command.Bit_results = new GlobalVariables.BIT();
+                                            Manager.Bit_send(command.Device_type, command.Sub_api_message_type,command.Api_message_type, parameter_to_change, false, 500);
                                             await Check_for_internal_command(command);
                                             Get_response = true;
                                             break;
@@ -341,10 +351,11 @@ namespace Server
                                                 }
                                             }
                                             await Check_for_internal_command(command);
-                                            // Only the first parameter byte is sent. This call
-                                            // uses a longer 3000 ms timeout, against the 500 ms
-                                            // used elsewhere.
-                                            Get_response = Manager.Factory_defualt(command.Device_type, parameters_factory_default[0], true, 3000);
+                                            // Only the first parameter byte is sent (0, the user
+                                            // default, without parameters). This call uses a
+                                            // longer 3000 ms timeout, against the 500 ms used
+                                            // elsewhere.
+                                            Get_response = Manager.Factory_defualt(command.Device_type, parameters_factory_default.FirstOrDefault(), true, 3000);
                                             break;
                                         case "Eeprom_param_set":
                                             List<byte> parameters_set = new List<byte>();
@@ -372,7 +383,7 @@ namespace Server
                                             // Counts as answered only when the reported robot type
                                             // is non-zero. Otherwise the retry loop sends the
                                             // request again.
-                                            if((int)Manager.Robot_api.Robot_get_type(false, 500) != 0)
+                                            if((int)Robot_api.Robot_get_type(false, 500) != 0)
                                             {
                                                 Get_response = true;
                                             }
@@ -467,13 +478,13 @@ namespace Server
                                             AteAPI.GardenType garden_type = (AteAPI.GardenType)ate_parameters[0];
                                             AteAPI.GardenLength garden_length = (AteAPI.GardenLength)ate_parameters[1];
                                             AteAPI.WireThickness wire_thicknes = (AteAPI.WireThickness)ate_parameters[2];
-                                            Manager.Set_garden_parameters(garden_type, garden_length, wire_thicknes, true);
+                                            Get_response = Manager.Set_garden_parameters(garden_type, garden_length, wire_thicknes, true);
                                             break;
                                         case AteAPI.MiscellaneousType.Switch_pneumatic_pistons:
                                             AteAPI.PneumaticPistons Pneumatic_piston = (AteAPI.PneumaticPistons)ate_parameters[0];
                                             // Any non-zero second byte opens the piston.
                                             bool open = ate_parameters[1] == 0 ? false : true;
-                                            Manager.Switch_pneumatic_pistons(Pneumatic_piston, open);
+                                            Get_response = Manager.Switch_pneumatic_pistons(Pneumatic_piston, open);
                                             break;
                                     }
                                     break;
@@ -487,7 +498,6 @@ namespace Server
                             }
                             break;
                         case GlobalVariables.DeviceType.Docking_station:
-                        case GlobalVariables.DeviceType.Mulitimeter:
                         case GlobalVariables.DeviceType.Gsm:
                             break;
                     }
@@ -632,8 +642,9 @@ namespace Server
                                                         }
                                                     }
                                                     var param_index = GlobalFunctions.Convert_byte_array_to_ushort_value(parameters.ToArray(), 0);
+                                                    // The answer holds the value read first.
                                                     command.Test_param_list[i].Result_values =
-                                                        Manager.Get_eeprom_param_result(command.Device_type, param_index);
+                                                        Manager.Get_eeprom_param_result(command.Device_type, 0);
                                                     break;
                                                 case "Eeprom_string_get":
                                                     List<byte> parameters_get = null;
@@ -668,7 +679,7 @@ namespace Server
                                                         }
                                                     }
                                                     command.Test_param_list[i].Result_values =
-                                                        Manager.Get_default_eeprom_param_result(command.Device_type, GlobalFunctions.Convert_byte_array_to_ushort_value(parameters_get_default.ToArray(), 0));
+                                                        Manager.Get_default_eeprom_param_result(command.Device_type, 0);
                                                     break;
                                                 case "Automatic_operation":
                                                 case "drive_motor":
@@ -710,7 +721,7 @@ namespace Server
                                                                 }
                                                             }
                                                         }
-                                                        command.Test_param_list[i].Result_values = parameters_get_factory_default[0];
+                                                        command.Test_param_list[i].Result_values = parameters_get_factory_default?.FirstOrDefault() ?? 0;
 
                                                     }
                                                     break;
@@ -772,7 +783,6 @@ namespace Server
                                     // the command was sent and 0 otherwise.
                                     command.Test_param_list[i].Result_values = Get_response ? 1 : 0;
                                     break;
-                                case GlobalVariables.DeviceType.Mulitimeter:
                                 case GlobalVariables.DeviceType.Gsm:
                                     break;
                             }
@@ -976,6 +986,7 @@ namespace Server
                                             }
                                             break;
                                         case "drive_motor":
+                                        case "Mow_motor":
                                             result.Result_state = GlobalVariables.TestState.Pass;
                                             break;
                                         default:
@@ -1018,7 +1029,6 @@ namespace Server
                                 ? GlobalVariables.TestState.Pass
                                 : GlobalVariables.TestState.Fail;
                             break;
-                        case GlobalVariables.DeviceType.Mulitimeter:
                         case GlobalVariables.DeviceType.Gsm:
                             break;
                     }
@@ -1127,14 +1137,14 @@ namespace Server
                             command.Fail_user_message != "" && command.Fail_Image_Path != ""
                                 ? GlobalVariables.DialogsUserButton.Ok
                                 : GlobalVariables.DialogsUserButton.None;
-                        // A numeric fail target jumps to that command id in any loop. Otherwise
-                        // the string is read as pairs of BIT error id and next command id.
+                        // A numeric fail target jumps to that command id in the current loop.
+                        // Otherwise the string is read as pairs of BIT error id and next command id.
                         if (int.TryParse(command.Fail_next_command, out next_command_id))
                         {
                             await Send_test_message_event(command.Fail_user_message, command.Fail_Image_Path,
                                 GlobalVariables.DialogsUserButton.Ok, fail_ok_button_text);
                             Current_test.Current_command = Current_test.Test_commands.Find(next_command =>
-                                next_command.Command_id == next_command_id);
+                                next_command.Command_id == next_command_id && next_command.Loop_id == Current_test.Loop_index);
                         }
                         else
                         {
@@ -1151,7 +1161,7 @@ namespace Server
                                     if (GlobalVariables.Bit_test_errors_bit.Contains(errorId))
                                     {
                                         next_command_id = range.range2[range.range1.FindIndex(a => a == errorId)];
-                                        Current_test.Current_command = Current_test.Test_commands.Find(next_command => next_command.Command_id == next_command_id);
+                                        Current_test.Current_command = Current_test.Test_commands.Find(next_command => next_command.Command_id == next_command_id && next_command.Loop_id == Current_test.Loop_index);
                                         test_end = false;
                                         break;
                                     }
@@ -1265,15 +1275,14 @@ namespace Server
         /// <summary>
         /// A command can name another command in the same test (Internal_command_id, 0 meaning
         /// none) to run first. That command runs with its own delay and user message, and it can
-        /// chain further. The lookup is by Command_id only, ignoring Loop_id, so the first match in
-        /// the list is used.
+        /// chain further. The lookup is by Command_id in the current loop.
         /// </summary>
         private static async Task Check_for_internal_command(GlobalVariables.TestCommand command)
         {
             if (command.Internal_command_id != 0)
             {
                 var internal_command_to_run = Current_test.Test_commands.Find(internal_command =>
-                    internal_command.Command_id == command.Internal_command_id);
+                    internal_command.Command_id == command.Internal_command_id && internal_command.Loop_id == Current_test.Loop_index);
                 await Task.Delay(internal_command_to_run.Delay);
                 await Test_command_performe(internal_command_to_run, true);
             }
@@ -1315,7 +1324,7 @@ namespace Server
                         }
 
                         if (result_values.EndsWith(Environment.NewLine))
-                            result_values = result_values.Remove(result_values.Length - 2);
+                            result_values = result_values.Remove(result_values.Length - Environment.NewLine.Length);
 
                         result.Result_values = result_values;
 
@@ -1388,7 +1397,7 @@ namespace Server
                 while (Manager.Wait_for_user_response)
                 {
                     await Task.Delay(20);
-                    Manager.Robot_api.Robot_reset_sleep_counter(0);
+                    Robot_api?.Robot_reset_sleep_counter(0);
                     Cancellation_token.ThrowIfCancellationRequested();
                     if (Test_canceled)
                     {
@@ -1486,7 +1495,7 @@ namespace Server
                         if (Current_bit_user_message.Internal_command_id != 0)
                         {
                             Get_response = false;
-                            await Test_command_performe(Current_test.Test_commands.Find(command => command.Command_id == Current_bit_user_message.Internal_command_id), true);
+                            await Test_command_performe(Current_test.Test_commands.Find(command => command.Command_id == Current_bit_user_message.Internal_command_id && command.Loop_id == Current_test.Loop_index), true);
                         }
                         if (Current_bit_user_message.Show_message)
                             await Send_test_message_event(Current_bit_user_message.Message, Current_bit_user_message.Image_path, Current_bit_user_message.OK_button_text, Current_bit_user_message.Cancel_button_text);
@@ -1586,7 +1595,6 @@ namespace Server
                 GlobalVariables.Bit_errors_messages.Add("error number: " + bit.Bit_error);
                 Bit_test_pass = bit.Bit_error == 0 ? true : false;
             }
-            Bit_test_pass = bit.Test_pass;
             // Releases Waiting_for_bit_result.
             Manager.Wait_for_bit_result = false;
         }

@@ -1,11 +1,13 @@
 #!/usr/bin/env python3
-"""Stand-in for the devices the Server library talks to: the robots RS, RC, RX, RT and RK.
+"""Stand-in for the devices the Server library talks to: the robots RS, RC, RX, RT and RK, and the
+test bench's ATE, docking station and multimeter.
 
 One process is one device. It answers the robot API frames on a loopback data port (socat
 bridges it to a pty that the library opens as a serial port) from its own state, and takes
 test commands on a text control port. The contract is the robot API link protocol page.
 
     python3 devices.py robot --type RS --port 5100 --control 5101 [--serial RS0000123]
+    python3 devices.py ate|docking|multimeter --port 5110 --control 5111
 """
 import argparse
 import datetime
@@ -131,6 +133,7 @@ class Device:
         with self.lock:
             self.counts[message_id] = self.counts.get(message_id, 0) + 1
             if packet_type != PACKET_TYPE_UART:
+                self.debug_request(packet_type, payload)
                 return
             answer = self.handle(message_id, payload)
             if answer is None:
@@ -155,6 +158,9 @@ class Device:
     def handle(self, message_id, payload):
         """(status, answer payload) for a request, or None for no answer."""
         raise NotImplementedError
+
+    def debug_request(self, packet_type, payload):
+        """A frame of another packet type than 30 (the robot's debug stream)."""
 
     # Control port
 
@@ -223,7 +229,7 @@ class Robot(Device):
 
     TYPES = {"RS": 1, "RC": 2, "RX": 3, "RK": 4, "RT": 5}
     # ApiMessageId values: 1..34 for every robot, RK adds Enter_firmware_update = 35.
-    A2D, TELEMETRY, ACKNOWLEDGE, DUMMY = 1, 2, 4, 5
+    A2D, TELEMETRY, BIT, ACKNOWLEDGE, DUMMY = 1, 2, 3, 4, 5
     PARAM_GET, PARAM_SET, FACTORY_DEFAULT, STRING_GET = 6, 7, 8, 9
     FAKE_BUTTON, PARAM_GET_DEFAULT, FINAL_TEST, RESET = 11, 12, 13, 14
     CONFIGURATION, SLEEP, MOW_MOTOR, AUTOMATIC_OPERATION, MISCELLANEOUS = 15, 16, 19, 21, 22
@@ -286,6 +292,8 @@ class Robot(Device):
         self.remote = 0
         self.automatic = -1
         self.misc = {}
+        # Last BIT start: test type, test id, then index=value per changed parameter.
+        self.bit = ""
         program = ("%s program %d " % (kind, software)).encode("ascii") * 4096
         self.rom_crc = struct.unpack("<i", struct.pack("<I", zlib.crc32(program)))[0]
         self.lawn_defaults = {
@@ -307,6 +315,38 @@ class Robot(Device):
 
     def robot_seconds(self):
         return int((self.now() - self.TIME_ORIGIN).total_seconds())
+
+    # Debug stream: packet types of the debug frames.
+    REAL_TIME_GRAPH, DEBUG_STR, DEBUG_DATA = 7, 9, 10
+    debug_on = False
+    debug_generation = 0
+
+    def debug_request(self, packet_type, payload):
+        if packet_type != self.DEBUG_STR or not payload:
+            return
+        self.debug_on = payload[0] == 1
+        if self.debug_on:
+            self.debug_generation += 1
+            threading.Thread(target=self.debug_stream, args=(self.debug_generation,), daemon=True).start()
+
+    def debug_stream(self, generation):
+        """Sends the debug rows every 100 ms until the stream is turned off (or on again)."""
+        n = 0
+        while self.debug_on and self.debug_generation == generation:
+            time.sleep(0.1)
+            if self.paused:
+                continue
+            n += 1
+            self.write(self.debug_frame(self.DEBUG_DATA, 1, 0, i32s(*self.telemetry[:3], n)))
+            if n % 5 == 0:
+                self.write(self.debug_frame(self.DEBUG_STR, 0, 0, b"robot state %d" % n))
+                self.write(self.debug_frame(self.REAL_TIME_GRAPH, 1, 0, i32s(n)))
+
+    @staticmethod
+    def debug_frame(packet_type, debug_id, row, payload):
+        frame = bytearray([PREAMBLE, 7 + len(payload), packet_type, debug_id, row, 0]) + payload + b"\0"
+        frame[-1] = check_sum(frame, 5)
+        return bytes(frame)
 
     def history(self, log, count):
         """count log entries of the robot's past, one an hour, oldest first."""
@@ -419,6 +459,11 @@ class Robot(Device):
             return self.miscellaneous(payload[0], payload[1:])
         if message_id == self.USER_MESSAGE:
             return ok, i32s(*self.user_messages)
+        if message_id == self.BIT:
+            test_type, test_id = struct.unpack_from("<BH", payload)
+            changes = [struct.unpack_from("<Hi", payload, offset) for offset in range(3, len(payload) - 5, 6)]
+            self.bit = ",".join([str(test_type), str(test_id)] + ["%d=%d" % change for change in changes])
+            return ok, i32s(test_id)
         # Acknowledge (keep-alive), Sleep (reset sleep counter) and the commands without an
         # answer of their own (buttons, motors, reset, tests ...) get an empty ack.
         return ok, b""
@@ -516,8 +561,10 @@ class Robot(Device):
         lists = self.list_keys()
         if key in lists:
             return ",".join(str(v) for v in lists[key])
-        if key in ("final_test", "remote", "automatic", "rom_crc"):
+        if key in ("final_test", "remote", "automatic", "rom_crc", "bit"):
             return str(getattr(self, key))
+        if key == "debug":
+            return str(int(self.debug_on))
         if key.startswith("misc.") and key[5:].isdigit():
             return self.misc.get(int(key[5:]), b"").hex()
         if key == "sd.files":
@@ -587,6 +634,127 @@ class Robot(Device):
         return super().set_value(key, value)
 
 
+class Bench(Device):
+    """A bench device: answers only its own message ids, each with its whole state."""
+
+    TELEMETRY, MISCELLANEOUS, DRIVE_MOTOR = 2, 22, 24
+
+    def handle(self, message_id, payload):
+        try:
+            answer = self.answer(message_id, payload)
+        except (IndexError, struct.error, ValueError):
+            answer = None
+        return (0, i32s(*self.state())) if answer else (1, b"")
+
+    def get_value(self, key):
+        if key == "state":
+            return ",".join(str(v) for v in self.state())
+        if key in self.keys:
+            return ",".join(str(v) for v in getattr(self, key)) if isinstance(getattr(self, key), list) else str(getattr(self, key))
+        return super().get_value(key)
+
+    def set_value(self, key, value):
+        if key in self.settable:
+            setattr(self, key, check_i32(int(value)))
+            return True
+        return super().set_value(key, value)
+
+
+class Ate(Bench):
+    """The ATE test bench: garden wire loop, pneumatic pistons, relays, LEDs, drive motors."""
+
+    device_type = 1
+    # MiscellaneousType: config garden, pistons, high-amper relays, LEDs, capsize, output relays.
+    GARDEN, PISTONS, RELAYS, LEDS, CAPSIZE, OUTPUTS = range(6)
+    # Items per group (pistons, relays, outputs) and garden types, lengths, thicknesses.
+    ITEMS, GARDEN_LIMITS = 4, (3, 3, 2)
+    keys = ("garden", "pistons", "relays", "outputs", "leds", "motors")
+    settable = ()
+
+    def __init__(self):
+        super().__init__("ATE")
+        self.garden = [0, 0, 0, 0, 0]   # type, length, thickness, open, capsized
+        self.pistons = self.relays = self.outputs = self.leds = 0
+        self.motors = [0, 0, 0, 0]      # left dir, right dir, left pwm, right pwm
+
+    def state(self):
+        return self.garden + [self.pistons, self.relays, self.outputs, self.leds] + self.motors
+
+    def answer(self, message_id, payload):
+        if message_id == self.TELEMETRY:
+            return True
+        if message_id == self.DRIVE_MOTOR:
+            left_pwm, right_pwm, left_dir, right_dir = payload[:4]
+            if left_pwm > 100 or right_pwm > 100 or left_dir > 1 or right_dir > 1:
+                return False
+            self.motors = [left_dir, right_dir, left_pwm, right_pwm]
+            return True
+        if message_id != self.MISCELLANEOUS:
+            return False
+        sub_type, data = payload[0], payload[1:]
+        if sub_type == self.GARDEN:
+            if any(value >= limit for value, limit in zip(data[:3], self.GARDEN_LIMITS)) or data[3] > 1:
+                return False
+            self.garden[:4] = list(data[:4])
+            return True
+        if sub_type == self.CAPSIZE:
+            self.garden[4] = 1 if data[0] else 0
+            return True
+        if sub_type == self.LEDS:
+            bitmap, on = struct.unpack_from("<iB", data)
+            self.leds = self.leds | bitmap if on else self.leds & ~bitmap
+            return True
+        if sub_type in (self.PISTONS, self.RELAYS, self.OUTPUTS):
+            item, on = data[0], data[1]
+            if item >= self.ITEMS:
+                return False
+            name = {self.PISTONS: "pistons", self.RELAYS: "relays", self.OUTPUTS: "outputs"}[sub_type]
+            bits = getattr(self, name)
+            setattr(self, name, bits | 1 << item if on else bits & ~(1 << item))
+            return True
+        return False
+
+
+class Docking(Bench):
+    """The docking station of the bench: wire signal type, charging voltage, wire current."""
+
+    device_type = 2
+    SET_SIGNAL_TYPE, SIGNAL_TYPES = 0, 3
+    keys = settable = ("signal", "voltage", "current")
+
+    def __init__(self):
+        super().__init__("docking")
+        self.signal, self.voltage, self.current = 0, 28500, 1200
+
+    def state(self):
+        return [self.signal, self.voltage, self.current]
+
+    def answer(self, message_id, payload):
+        if message_id == self.TELEMETRY:
+            return True
+        if message_id == self.MISCELLANEOUS and payload[0] == self.SET_SIGNAL_TYPE and payload[1] < self.SIGNAL_TYPES:
+            self.signal = payload[1]
+            return True
+        return False
+
+
+class Multimeter(Bench):
+    """The bench multimeter: its measured value in mV."""
+
+    device_type = 3
+    keys = settable = ("value",)
+
+    def __init__(self):
+        super().__init__("multimeter")
+        self.value = 12000
+
+    def state(self):
+        return [self.value]
+
+    def answer(self, message_id, payload):
+        return message_id == self.TELEMETRY
+
+
 def serve(device, port, control_port):
     class DataHandler(socketserver.BaseRequestHandler):
         def handle(self):
@@ -632,9 +800,16 @@ def main():
     robot.add_argument("--port", required=True, type=int, help="data link port")
     robot.add_argument("--control", required=True, type=int, help="control port")
     robot.add_argument("--serial", help="robot serial number (EEPROM string 0)")
+    for kind, text in (("ate", "the ATE test bench"), ("docking", "the bench docking station"),
+                       ("multimeter", "the bench multimeter")):
+        bench = kinds.add_parser(kind, help=text)
+        bench.add_argument("--port", required=True, type=int, help="data link port")
+        bench.add_argument("--control", required=True, type=int, help="control port")
     args = parser.parse_args()
     if args.kind == "robot":
         device = Robot(args.type, args.serial)
+    else:
+        device = {"ate": Ate, "docking": Docking, "multimeter": Multimeter}[args.kind]()
     serve(device, args.port, args.control)
     return 0
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Server;
@@ -9,11 +10,11 @@ public class ClientStartTests
     [Fact]
     public void Client_up_runs_the_static_constructor_and_writes_the_log()
     {
-        Manager.Client_up(GlobalVariables.ClientType.Robotools, "Robotools", "1.2.3", 7);
+        string version = Guid.NewGuid().ToString("N");
+        Manager.Client_up(GlobalVariables.ClientType.Robotools, "Robotools", version, 7);
 
         string logs = Path.Combine(Manager.Application_local_folder_path.Replace('\\', '/'), "Logs");
-        FileInfo log = new DirectoryInfo(logs).GetFiles("????.??.??_*.txt").OrderBy(f => f.Name).Last();
-        string text = File.ReadAllText(log.FullName);
-        Assert.Contains(": Robotools: Robotools Version -: 1.2.3.", text);
+        Assert.Contains(new DirectoryInfo(logs).GetFiles("????.??.??_*.txt"),
+            log => File.ReadAllText(log.FullName).Contains(": Robotools: Robotools Version -: " + version + "."));
     }
 }

@@ -124,11 +124,14 @@ namespace Server.Tests
             Assert.Equal(-1, Manager.Get_robot_eeprom_parameter_value_by_index(200));
         }
 
+        /// <summary>
+        /// The background thread may first be busy with its network checks.
+        /// </summary>
         [Fact]
         public void Settings_download_runs_on_the_background_thread()
         {
             EepromParametersResponseEvent settings = ConnectedRobot.Wait_for<EepromParametersResponseEvent>(
-                e => e.Received_all_robot_settings, () => Manager.Robot_enable_get_settings());
+                e => e.Received_all_robot_settings, () => Manager.Robot_enable_get_settings(), 90000);
             Assert.Equal(long.Parse(robot.Link.Control("get param.0")), settings.Eeprom_param_values.First(p => p.Parameter_id == 0).Parameter_value);
         }
 

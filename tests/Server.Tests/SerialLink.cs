@@ -43,7 +43,8 @@ namespace Server.Tests
         public int Control_port { get; }
 
         /// <summary>
-        /// Starts a robot stand-in of the type ("RS", "RC", "RX", "RK", "RT") and its serial link.
+        /// Starts a robot stand-in of the type ("RS", "RC", "RX", "RK", "RT"), or the bench device of
+        /// that devices.py subcommand ("ate", "docking", "multimeter"), and its serial link.
         /// </summary>
         public SerialLink(string robot_type = "RS")
         {
@@ -102,7 +103,7 @@ namespace Server.Tests
                 return;
 
             string devices_py = Path.Combine(Repo_root(), "stubs", "Devices", "devices.py");
-            device = Start_process("python3", "\"" + devices_py + "\" robot --type " + robot_type + " --port " + Data_port + " --control " + Control_port, "ready");
+            device = Start_process("python3", "\"" + devices_py + "\" " + (robot_type.Length == 2 ? "robot --type " + robot_type : robot_type) + " --port " + Data_port + " --control " + Control_port, "ready");
 
             // socat opens its addresses in order: the link appears once the data port is connected.
             socat = Start_process("socat", "tcp:127.0.0.1:" + Data_port + " pty,link=" + Port_name + ",raw,echo=0", null);

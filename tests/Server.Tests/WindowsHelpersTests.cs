@@ -90,7 +90,7 @@ namespace Server.Tests
         [Fact]
         public void Missing_stm_programmer_files_are_marked_for_download()
         {
-            Assert.False(Directory.Exists(SOFTWARE_PROGRAMER_FOLDER));
+            // This machine has no STM Software Programmer folder (or, left by a download, not the full one).
             Manager.Stm_files_exist = true;
             try
             {

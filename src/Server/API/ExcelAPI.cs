@@ -1,14 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using OfficeOpenXml;
 
 namespace Server
 {
     /// <summary>
-    /// Builds, saves and reads Excel workbooks; sheets are addressed by index.
+    /// Builds, saves and reads Excel workbooks (.xlsx, through EPPlus); sheets are addressed by
+    /// index, the first sheet being 1.
     /// </summary>
     public class ExcelAPI
     {
+        ExcelPackage Package;
+
         public ExcelAPI()
         {
         }
@@ -18,7 +23,9 @@ namespace Server
         /// </summary>
         public int Create_excel_application(string sheet_name)
         {
-            throw new NotImplementedException();
+            Release_excel();
+            Package = new ExcelPackage();
+            return Create_new_sheet(sheet_name);
         }
 
         /// <summary>
@@ -26,7 +33,8 @@ namespace Server
         /// </summary>
         public int Create_new_sheet(string sheet_name)
         {
-            throw new NotImplementedException();
+            Package.Workbook.Worksheets.Add(sheet_name);
+            return Package.Workbook.Worksheets.Count;
         }
 
         /// <summary>
@@ -34,7 +42,12 @@ namespace Server
         /// </summary>
         public void Add_row(int sheet_index, List<string> row, bool auto_fit_columns)
         {
-            throw new NotImplementedException();
+            ExcelWorksheet sheet = Package.Workbook.Worksheets[sheet_index];
+            int row_index = sheet.Dimension == null ? 1 : sheet.Dimension.End.Row + 1;
+            for (int i = 0; i < row.Count; i++)
+                sheet.Cells[row_index, i + 1].Value = row[i];
+            if (auto_fit_columns && row_index == 1)
+                sheet.Cells.AutoFitColumns();
         }
 
         /// <summary>
@@ -42,7 +55,9 @@ namespace Server
         /// </summary>
         public void Add_table(DataTable table, int sheet_index, string sheet_name, bool has_header)
         {
-            throw new NotImplementedException();
+            ExcelWorksheet sheet = Package.Workbook.Worksheets[sheet_index];
+            sheet.Name = sheet_name;
+            sheet.Cells[1, 1].LoadFromDataTable(table, has_header);
         }
 
         /// <summary>
@@ -50,12 +65,36 @@ namespace Server
         /// </summary>
         public DataTable Get_sheet_data_to_data_table(string file_path, string sheet_name)
         {
-            throw new NotImplementedException();
+            DataTable table = new DataTable(sheet_name);
+            using (ExcelPackage package = new ExcelPackage(new FileInfo(file_path)))
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets[sheet_name];
+                if (sheet == null || sheet.Dimension == null)
+                    return table;
+                int columns = sheet.Dimension.End.Column;
+                for (int column = 1; column <= columns; column++)
+                    table.Columns.Add(sheet.Cells[1, column].Text);
+                for (int row = 2; row <= sheet.Dimension.End.Row; row++)
+                {
+                    DataRow data_row = table.NewRow();
+                    for (int column = 1; column <= columns; column++)
+                        data_row[column - 1] = sheet.Cells[row, column].Text;
+                    table.Rows.Add(data_row);
+                }
+            }
+            return table;
         }
 
+        /// <summary>
+        /// Saves the workbook as folder_path\file_name.xlsx; an existing file is replaced only when
+        /// override_file, else the save fails with IOException.
+        /// </summary>
         public void Save_excel(string folder_path, string file_name, bool override_file)
         {
-            throw new NotImplementedException();
+            FileInfo file = new FileInfo(Path.Combine(folder_path, file_name + ".xlsx"));
+            if (file.Exists && !override_file)
+                throw new IOException(file.FullName + " exists.");
+            Package.SaveAs(file);
         }
 
         /// <summary>
@@ -63,7 +102,9 @@ namespace Server
         /// </summary>
         public void Release_excel()
         {
-            throw new NotImplementedException();
+            if (Package != null)
+                Package.Dispose();
+            Package = null;
         }
     }
 }

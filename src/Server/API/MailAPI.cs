@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Mail;
 
 namespace Server
@@ -14,6 +15,7 @@ namespace Server
         private readonly string Password;
         private readonly string Smtp;
         private readonly int Port;
+        private MailMessage Mail;
 
         public MailAPI(string source_mail, string user_name, string password, string smtp, int port)
         {
@@ -29,7 +31,8 @@ namespace Server
         /// </summary>
         public void Release_mail()
         {
-            throw new NotImplementedException();
+            Mail?.Dispose();
+            Mail = null;
         }
 
         /// <summary>
@@ -37,7 +40,28 @@ namespace Server
         /// </summary>
         public void Send_Mail(List<string> to_addresses, string subject, string message, List<string> cc_addresses, List<string> attached_files, string font, string font_size)
         {
-            throw new NotImplementedException();
+            Release_mail();
+            Mail = new MailMessage
+            {
+                From = new MailAddress(Source_mail),
+                Subject = subject,
+                IsBodyHtml = true,
+                Body = "<div style=\"font-family:" + font + "; font-size:" + font_size + "px\">" + message + "</div>"
+            };
+            foreach (string address in to_addresses)
+                Mail.To.Add(address);
+            foreach (string address in cc_addresses ?? new List<string>())
+                Mail.CC.Add(address);
+            foreach (string file in attached_files ?? new List<string>())
+                Mail.Attachments.Add(new Attachment(file));
+
+            using (SmtpClient client = new SmtpClient(Smtp, Port))
+            {
+                if (!string.IsNullOrEmpty(User_name))
+                    client.Credentials = new NetworkCredential(User_name, Password);
+                client.Send(Mail);
+            }
+            Release_mail();
         }
 
         /// <summary>

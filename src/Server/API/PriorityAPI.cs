@@ -25,20 +25,22 @@ namespace Server.API
         private const int DEFAULT_TIMEOUT = 100000;
 
         /// <summary>
-        /// Runs the procedure for the robot and returns its answer text.
+        /// Runs the procedure for the robot and returns its result (for Mainboard_replacement the
+        /// robot's software version id), or the answer text when it failed.
         /// </summary>
         public static string Update_priority_parameters(string robot_serial_number, int robot_type, int mainboard_version, string mainboard_serial_number, PriorityUpadateParamsProcedure procedure)
         {
-            return string.Join(Environment.NewLine, Request(procedure.ToString(), DEFAULT_TIMEOUT,
+            return Result(Request(procedure.ToString(), DEFAULT_TIMEOUT,
                 "serial", robot_serial_number, "robot_type", robot_type.ToString(), "mainboard_version", mainboard_version.ToString(), "mainboard_serial", mainboard_serial_number));
         }
 
         /// <summary>
-        /// Writes the robot's mainboard serial number and version; returns the answer text.
+        /// Writes the robot's mainboard serial number and version; returns the result, or the
+        /// answer text when it failed.
         /// </summary>
         public static string Update_priority_mainboard_version(string robot_serial_number, int robot_type, string mainboard_serial_number, int mainboard_version)
         {
-            return string.Join(Environment.NewLine, Request("Update_mainboard_version", DEFAULT_TIMEOUT,
+            return Result(Request("Update_mainboard_version", DEFAULT_TIMEOUT,
                 "serial", robot_serial_number, "robot_type", robot_type.ToString(), "mainboard_serial", mainboard_serial_number, "mainboard_version", mainboard_version.ToString()));
         }
 
@@ -57,6 +59,16 @@ namespace Server.API
         public static List<string> Get_all_robot_data_from_priority(string robot_serial_number, int timeout = DEFAULT_TIMEOUT)
         {
             return Request("Get_robot_data", timeout, "serial", robot_serial_number);
+        }
+
+        /// <summary>
+        /// The value of the line after a "Status=200" line, else all the lines.
+        /// </summary>
+        private static string Result(List<string> answer)
+        {
+            if (answer.Count > 1 && answer[0] == "Status=200")
+                return answer[1].Substring(answer[1].IndexOf('=') + 1);
+            return string.Join(Environment.NewLine, answer);
         }
 
         /// <param name="arguments">Names and values, in turn.</param>

@@ -273,5 +273,17 @@ namespace Server.Properties {
                 this["Priority_server_url"] = value;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://testersmain.vendor.example/relay/")]
+        public string Remote_access_relay_url {
+            get {
+                return ((string)(this["Remote_access_relay_url"]));
+            }
+            set {
+                this["Remote_access_relay_url"] = value;
+            }
+        }
     }
 }
