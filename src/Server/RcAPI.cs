@@ -167,15 +167,7 @@ namespace Server
         /// </summary>
         public static RcAPI Instance(ConnectionType connection_type, string port)
         {
-            RcAPI api = Manager.Robot_api as RcAPI;
-            if (api == null)
-            {
-                api = new RcAPI(ConnectionType.No_connection, null);
-                api.Take_link_of(Manager.Robot_api);
-            }
-            api.Use_connection(connection_type, port);
-            api.Set_robot_dictionaries();
-            return api;
+            return Instance(connection_type, port, () => new RcAPI(ConnectionType.No_connection, null));
         }
     }
 }

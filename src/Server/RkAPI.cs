@@ -169,15 +169,7 @@ namespace Server
         /// </summary>
         public static RkAPI Instance(ConnectionType connection_type, string port)
         {
-            RkAPI api = Manager.Robot_api as RkAPI;
-            if (api == null)
-            {
-                api = new RkAPI(ConnectionType.No_connection, null);
-                api.Take_link_of(Manager.Robot_api);
-            }
-            api.Use_connection(connection_type, port);
-            api.Set_robot_dictionaries();
-            return api;
+            return Instance(connection_type, port, () => new RkAPI(ConnectionType.No_connection, null));
         }
     }
 }

@@ -192,6 +192,22 @@ namespace Server
         /// Sets the connection type and, for a serial link, the port name when a port is given and
         /// differs (BLE and HTTP links pick their device when they connect).
         /// </summary>
+        /// <summary>
+        /// The robot classes' Instance: Manager.Robot_api when it is a T, else a new T taking over its link.
+        /// </summary>
+        protected static T Instance<T>(ConnectionType connection_type, string port, Func<T> create) where T : RobotAPI
+        {
+            T api = Manager.Robot_api as T;
+            if (api == null)
+            {
+                api = create();
+                api.Take_link_of(Manager.Robot_api);
+            }
+            api.Use_connection(connection_type, port);
+            api.Set_robot_dictionaries();
+            return api;
+        }
+
         protected void Use_connection(ConnectionType connection_type, string port)
         {
             Set_Connection_Type(connection_type);

@@ -177,15 +177,7 @@ namespace Server
         /// </summary>
         public static RsAPI Instance(ConnectionType connection_type, string port)
         {
-            RsAPI api = Manager.Robot_api as RsAPI;
-            if (api == null)
-            {
-                api = new RsAPI(ConnectionType.No_connection, null);
-                api.Take_link_of(Manager.Robot_api);
-            }
-            api.Use_connection(connection_type, port);
-            api.Set_robot_dictionaries();
-            return api;
+            return Instance(connection_type, port, () => new RsAPI(ConnectionType.No_connection, null));
         }
     }
 }

@@ -167,15 +167,7 @@ namespace Server
         /// </summary>
         public static RtAPI Instance(ConnectionType connection_type, string port)
         {
-            RtAPI api = Manager.Robot_api as RtAPI;
-            if (api == null)
-            {
-                api = new RtAPI(ConnectionType.No_connection, null);
-                api.Take_link_of(Manager.Robot_api);
-            }
-            api.Use_connection(connection_type, port);
-            api.Set_robot_dictionaries();
-            return api;
+            return Instance(connection_type, port, () => new RtAPI(ConnectionType.No_connection, null));
         }
     }
 }

@@ -167,15 +167,7 @@ namespace Server
         /// </summary>
         public static RxAPI Instance(ConnectionType connection_type, string port)
         {
-            RxAPI api = Manager.Robot_api as RxAPI;
-            if (api == null)
-            {
-                api = new RxAPI(ConnectionType.No_connection, null);
-                api.Take_link_of(Manager.Robot_api);
-            }
-            api.Use_connection(connection_type, port);
-            api.Set_robot_dictionaries();
-            return api;
+            return Instance(connection_type, port, () => new RxAPI(ConnectionType.No_connection, null));
         }
     }
 }
