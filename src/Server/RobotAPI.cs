@@ -82,10 +82,12 @@ namespace Server
         /// </summary>
         private readonly int[] answers_received;
         /// <summary>
-        /// Per id, the sequence number of the last request sent that the Manager waits for through
-        /// Api_params_returned or Eeprom_params_received, until its answer comes; -1 for none.
+        /// Per handle (0: Api_params_returned, 1: Eeprom_params_received), the id and sequence
+        /// number (id * 256 + sequence) of the last request sent that the Manager waits for through
+        /// that handle, until its answer comes; -1 for none. The robot answers in order, so when
+        /// that answer comes every earlier request's answer is in.
         /// </summary>
-        private readonly int[] answers_awaited;
+        private readonly int[] answers_awaited = { -1, -1 };
         /// <summary>
         /// Last answer frame per API message id, as received; guarded by answer_lock.
         /// </summary>
@@ -126,7 +128,6 @@ namespace Server
                 Response_info[i] = new ResponseInfoType();
             }
             answers_received = new int[Response_info.Length];
-            answers_awaited = Enumerable.Repeat(-1, Response_info.Length).ToArray();
             answer_frames = new byte[Response_info.Length][];
 
             Use_connection(connection_type, port);
@@ -338,13 +339,8 @@ namespace Server
             if (link == null)
                 return;
             Start_receive();
-            if (packet.Length > COM_PACKET_INDEX_MESSAGE_ID && packet[COM_PACKET_INDEX_MESSAGE_SIZE] != 0 && packet[COM_PACKET_INDEX_MESSAGE_ID] < answers_awaited.Length)
-            {
-                lock (answer_lock)
-                {
-                    answers_awaited[packet[COM_PACKET_INDEX_MESSAGE_ID]] = packet[COM_PACKET_INDEX_INDICATION_1];
-                }
-            }
+            if (packet.Length > COM_PACKET_INDEX_MESSAGE_ID && packet[COM_PACKET_INDEX_MESSAGE_SIZE] != 0)
+                Await_answer(packet[COM_PACKET_INDEX_MESSAGE_ID], packet[COM_PACKET_INDEX_INDICATION_1]);
             lock (write_lock)
             {
                 link.Write(packet, 0, packet.Length);
@@ -1141,9 +1137,9 @@ namespace Server
             lock (answer_lock)
             {
                 answers_before = answers_received[api_message_id];
-                if (!wait_for_answer)
-                    answers_awaited[api_message_id] = sequence;
             }
+            if (!wait_for_answer)
+                Await_answer(api_message_id, sequence);
 
             lock (write_lock)
             {
@@ -1406,6 +1402,28 @@ namespace Server
         }
 
         /// <summary>
+        /// Notes a request sent without an internal wait as the last one its handle waits for.
+        /// </summary>
+        private void Await_answer(int api_message_id, byte sequence)
+        {
+            lock (answer_lock)
+            {
+                answers_awaited[Is_eeprom_param_request(api_message_id) ? 1 : 0] = api_message_id * 256 + sequence;
+            }
+        }
+
+        /// <summary>
+        /// The EEPROM parameter reads, whose answers release Eeprom_params_received.
+        /// </summary>
+        private bool Is_eeprom_param_request(int api_message_id)
+        {
+            string api_message_name;
+            Api_message_names.TryGetValue(api_message_id, out api_message_name);
+            return api_message_name == "Eeprom_param_get" || api_message_name == "Eeprom_param_get_default"
+                || api_message_name == "eeprom_params_get" || api_message_name == "eeprom_default_params_get";
+        }
+
+        /// <summary>
         /// Stores an answer in Response_info[id] (sequence in packet_id[0], status in
         /// packet_id[1]) and its frame in answer_frames. A done answer (status 0) also stores its values and, when it meets a
         /// request the Manager waits for, sets Eeprom_params_received (EEPROM parameter reads) or
@@ -1417,7 +1435,6 @@ namespace Server
                 return;
 
             ResponseInfoType response = Response_info[api_message_id];
-            bool eeprom_param_answer = false;
             if (status == 0)
             {
                 string api_message_name;
@@ -1431,12 +1448,6 @@ namespace Server
                     case "Eeprom_param_get_default":
                         Store_values(response, payload, 0);
                         Store_eeprom_param(response, api_message_name == "Eeprom_param_get_default");
-                        eeprom_param_answer = true;
-                        break;
-                    case "eeprom_params_get":
-                    case "eeprom_default_params_get":
-                        Store_values(response, payload, 0);
-                        eeprom_param_answer = true;
                         break;
                     case "Eeprom_param_set":
                         Store_values(response, payload, 0);
@@ -1463,6 +1474,7 @@ namespace Server
                 }
             }
 
+            int handle;
             lock (answer_lock)
             {
                 response.api_message_id = api_message_id;
@@ -1471,15 +1483,16 @@ namespace Server
                 answer_frames[api_message_id] = frame;
                 answers_received[api_message_id]++;
                 Monitor.PulseAll(answer_lock);
-                // Only the answer to the request the Manager waits for releases its handle, so the
-                // answers to the periodic requests or to an earlier request do not end the wait.
-                if (answers_awaited[api_message_id] != sequence)
+                // Only the answer to the last request sent for a handle releases it, so the answers
+                // to the periodic requests or to an earlier request do not end the wait.
+                handle = Is_eeprom_param_request(api_message_id) ? 1 : 0;
+                if (answers_awaited[handle] != api_message_id * 256 + sequence)
                     return;
-                answers_awaited[api_message_id] = -1;
+                answers_awaited[handle] = -1;
             }
             if (status != 0)
                 return;
-            if (eeprom_param_answer)
+            if (handle == 1)
                 Eeprom_params_received.Set();
             else
                 Api_params_returned.Set();

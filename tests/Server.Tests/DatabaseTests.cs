@@ -76,8 +76,10 @@ public class DatabaseTests
     {
         Manager.Check_ftp_connection_timeout = 0;
         bool connected = true;
+        // The event of this call, published on this thread, not one of the background thread's checks.
+        int caller = Thread.CurrentThread.ManagedThreadId;
 
-        var found = ConnectedRobot.Wait_for<ServerPropertiesEvent>(e => e.Connection_log != null && e.Connection_log.Contains("Priority"),
+        var found = ConnectedRobot.Wait_for<ServerPropertiesEvent>(e => Thread.CurrentThread.ManagedThreadId == caller && e.Connection_log != null && e.Connection_log.Contains("Priority"),
             () => connected = Manager.Check_network_connection(), SERVER_TIMEOUT_MS);
 
         Assert.False(connected);

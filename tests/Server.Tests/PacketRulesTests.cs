@@ -86,6 +86,29 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void An_earlier_request_s_answer_does_not_end_the_wait_for_a_later_one()
+        {
+            int acknowledge = Manager.Get_api_message_id("Acknowledge");
+            robot.Link.Control("pause");
+            try
+            {
+                byte sequence = Manager.Robot_api.Robot_send_api_message(acknowledge, null, 0, 0, false, 0)[4];
+                Manager.Robot_api.Api_params_returned.Reset();
+                Manager.Robot_api.Robot_get_telemetry();
+                // The keep-alive's answer comes while the telemetry's is awaited.
+                List<byte> answer = Short_frame(acknowledge);
+                answer[4] = sequence;
+                answer[answer.Count - 1] += sequence;
+                Send(answer);
+                Assert.False(Manager.Robot_api.Api_params_returned.WaitOne(500));
+            }
+            finally
+            {
+                robot.Link.Control("resume");
+            }
+        }
+
+        [Fact]
         public void The_robot_accepts_the_frames_the_manager_builds()
         {
             int before = int.Parse(robot.Link.Control("get count.bad"));
