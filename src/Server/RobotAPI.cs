@@ -339,10 +339,11 @@ namespace Server
             if (link == null)
                 return;
             Start_receive();
-            if (packet.Length > COM_PACKET_INDEX_MESSAGE_ID && packet[COM_PACKET_INDEX_MESSAGE_SIZE] != 0)
-                Await_answer(packet[COM_PACKET_INDEX_MESSAGE_ID], packet[COM_PACKET_INDEX_INDICATION_1]);
             lock (write_lock)
             {
+                // Only a request (a short frame of type UART) gets an answer to wait for.
+                if (packet.Length > COM_PACKET_INDEX_MESSAGE_ID && packet[COM_PACKET_INDEX_MESSAGE_SIZE] != 0 && packet[COM_PACKET_INDEX_MESSAGE_TYPE] == API_MSG_TYPE_UART)
+                    Await_answer(packet[COM_PACKET_INDEX_MESSAGE_ID], packet[COM_PACKET_INDEX_INDICATION_1]);
                 link.Write(packet, 0, packet.Length);
             }
         }
@@ -1138,11 +1139,11 @@ namespace Server
             {
                 answers_before = answers_received[api_message_id];
             }
-            if (!wait_for_answer)
-                Await_answer(api_message_id, sequence);
-
             lock (write_lock)
             {
+                // Noted under the write lock, so the last request noted is the last one written.
+                if (!wait_for_answer)
+                    Await_answer(api_message_id, sequence);
                 if (!link.Write(packet, 0, packet.Length))
                     return -1;
             }

@@ -27,7 +27,11 @@ namespace Server.Tests
         {
             Manager.Client_up(GlobalVariables.ClientType.Robotools, "Robotools", "1.2.3", 7);
             Manager.Add_new_device(GlobalVariables.DeviceType.Robot, GlobalVariables.ConnectionType.Serial_port, GlobalVariables.RobotType.RS_robot, Link.Port_name);
-            Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == GlobalVariables.RobotType.RX_robot, () => Manager.Find_robot(true, Link.Port_name));
+            // Then the connection thread reads the calibration state and the background thread
+            // downloads the settings (after its network checks): the tests start when both are done.
+            Wait_for<EepromParametersResponseEvent>(e => e.Full_settings && !e.Download_start, () =>
+                Wait_for<CalibrationStateEvent>(e => true, () =>
+                    Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == GlobalVariables.RobotType.RX_robot, () => Manager.Find_robot(true, Link.Port_name))), 90000);
         }
 
         /// <summary>
