@@ -211,8 +211,8 @@ namespace Server
                     }
                     
 
-                Debug_event.Undefined_debug_file_data = freestyle_date_time_pair;
-                    Debug_event.Standard_debug_file_data = Debug_files;
+                Debug_event.Undefined_debug_file_data = Debug_files;
+                    Debug_event.Standard_debug_file_data = freestyle_date_time_pair;
                     Debug_event.Fixed_debugs = fixed_debugs;
                     Debug_event.Unfixed_debugs = unfixed_debugs;
                 // The window is published only when a non-zero time_span was given.

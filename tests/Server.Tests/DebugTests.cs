@@ -121,7 +121,7 @@ namespace Server.Tests
                 var result = ConnectedRobot.Wait_for<DebugFileAnalizeEvent>(e => true, () => Manager.Load_debug_file(RobotType.RX_robot, path, new TimeSpan(10, 0, 0), 5));
 
                 DateTime day = new DateTime(2021, 5, 3);
-                var events = result.Undefined_debug_file_data.ToDictionary(p => p.String, p => p.DateTime);
+                var events = result.Standard_debug_file_data.ToDictionary(p => p.String, p => p.DateTime);
                 Assert.Equal(day.AddHours(10), events["Robot S/N RX0000123"]);
                 Assert.Equal(day.AddHours(10).AddMilliseconds(30), events["File Info f1"]);
                 Assert.Equal(day.AddHours(10).AddMilliseconds(40), events["Reset Info r1"]);
@@ -130,7 +130,7 @@ namespace Server.Tests
                 Assert.Equal(day.AddHours(10).AddSeconds(5), events.Single(p => p.Key.StartsWith("auto oper stop:")).Value);
                 Assert.False(events.ContainsKey("late event"));
 
-                var series = Assert.Single(result.Standard_debug_file_data);
+                var series = Assert.Single(result.Undefined_debug_file_data);
                 Assert.Equal("Power", series.Debug_name);
                 Assert.Equal(new[] { "Voltage", "Param 2" }, series.Debug_parameters.Select(p => p.Name));
                 Assert.Equal(new[] { 12.0, 13.0 }, series.Debug_parameters[0].Values.Select(v => v.Value));
@@ -184,7 +184,7 @@ namespace Server.Tests
                         accept.GetType().GetMethod("PerformClick").Invoke(accept, null);
                     }), null);
                 });
-                Assert.Contains(result.Undefined_debug_file_data, p => p.String == "motor off");
+                Assert.Contains(result.Standard_debug_file_data, p => p.String == "motor off");
             }
             finally
             {

@@ -5,14 +5,14 @@ using static Server.GlobalVariables;
 namespace Server.Events
 {
     /// <summary>
-    /// Result of reading a debug file: the free-style rows with their time stamps, the standard
-    /// debug rows, the rows without and with a time stamp, and the window around the automatic
-    /// stop (zero when none was asked for).
+    /// Result of reading a debug file: the series of the "100 " parameter rows (undefined), the
+    /// standard rows with their time stamps, the rows without and with a time stamp, and the
+    /// window around the automatic stop (zero when none was asked for).
     /// </summary>
     public class DebugFileAnalizeEvent : BaseEventArgs
     {
-        public List<DateTimeStringPair> Undefined_debug_file_data { get; set; }
-        public List<DebugFileDataType> Standard_debug_file_data { get; set; }
+        public List<DebugFileDataType> Undefined_debug_file_data { get; set; }
+        public List<DateTimeStringPair> Standard_debug_file_data { get; set; }
         public List<string> Fixed_debugs { get; set; }
         public List<string> Unfixed_debugs { get; set; }
         public TimeSpan auto_stop_time_span { get; set; }
