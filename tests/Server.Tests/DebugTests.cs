@@ -153,6 +153,8 @@ namespace Server.Tests
             // one there is nothing to show the dialog on.
             if (Environment.GetEnvironmentVariable("DISPLAY") == null)
                 return;
+            // The dialog opens on the desktop folder, which Mono's dialog needs to exist.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             string path = Path.Combine(folder, "chosen.txt");
             File.WriteAllText(path, string.Join("\r\n", Log) + "\r\n");
             List<DebugInfoType> table = Debug_info_Table;
@@ -163,13 +165,15 @@ namespace Server.Tests
                 {
                     var dialog_thread = new System.Threading.Thread(() => Manager.Load_debug_file(RobotType.RX_robot));
                     dialog_thread.SetApartmentState(System.Threading.ApartmentState.STA);
+                    // A dialog left open must not keep the test run from ending.
+                    dialog_thread.IsBackground = true;
                     dialog_thread.Start();
                     // The test project has no Windows Forms reference: the dialog is reached by reflection.
                     Type application = Type.GetType("System.Windows.Forms.Application, System.Windows.Forms, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089");
                     object dialog = null;
                     ConnectedRobot.Wait_until(() => (dialog = ((System.Collections.IEnumerable)application.GetProperty("OpenForms").GetValue(null)).Cast<object>().FirstOrDefault()) != null, "the file dialog");
                     Func<object, string, object> get = (item, property) => item.GetType().GetProperty(property).GetValue(item);
-                    ((System.ComponentModel.ISynchronizeInvoke)dialog).Invoke((Action)(() =>
+                    IAsyncResult choice = ((System.ComponentModel.ISynchronizeInvoke)dialog).BeginInvoke((Action)(() =>
                     {
                         var controls = new Stack<object>(new[] { dialog });
                         while (controls.Count > 0)
@@ -183,6 +187,7 @@ namespace Server.Tests
                         object accept = get(dialog, "AcceptButton");
                         accept.GetType().GetMethod("PerformClick").Invoke(accept, null);
                     }), null);
+                    Assert.True(choice.AsyncWaitHandle.WaitOne(ConnectedRobot.TIMEOUT_MS), "the dialog did not take the file");
                 });
                 Assert.Contains(result.Standard_debug_file_data, p => p.String == "motor off");
             }
