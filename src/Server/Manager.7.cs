@@ -429,6 +429,10 @@ namespace Server
                 // Opening the configuration only serves to detect a corrupt user config. The
                 // exception then names the file to delete before the settings are reset.
                 Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
+                // Mono's settings provider keeps the user config at another path: reading the
+                // settings again from their file finds a corrupt one there.
+                Settings.Default.Reload();
+                var connection_type = Settings.Default.User_connection_type;
             }
             catch (ConfigurationErrorsException e)
             {

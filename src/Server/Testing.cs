@@ -248,6 +248,8 @@ namespace Server
                                     // Analyze_command_results as a non-success result instead of
                                     // throwing here.
                                     var internal_test_result = await Test_perform();
+                                    // The sub test's finish stopped the shared Test_time.
+                                    Test_time.Start();
                                     command.Internal_test_result = internal_test_result;
                                     Is_sub_test = false;
                                     Current_test = original_test;

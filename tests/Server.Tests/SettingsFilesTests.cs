@@ -113,6 +113,19 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void A_corrupt_user_config_is_deleted()
+        {
+            Manager.Set_server_settings(Manager.Get_server_settings());
+            // The settings provider's file, just saved.
+            string path = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData))
+                .GetFiles("user.config", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).Last().FullName;
+            Assert.Contains("update_version_baud_rate", File.ReadAllText(path));
+            File.WriteAllText(path, "<configuration><broken");
+            Manager.delete_user_config();
+            Assert.False(File.Exists(path));
+        }
+
+        [Fact]
         public void Server_settings_and_the_dealer_logo_survive_a_settings_round_trip()
         {
             string logo = Path.Combine(Path.GetTempPath(), "dealer logo " + Guid.NewGuid().ToString("N") + ".png");

@@ -170,6 +170,24 @@ public class TestEngineTests
     }
 
     [Fact]
+    public void A_sub_test_runs_inline_and_the_clock_runs_on_after_it()
+    {
+        var sub_command = Command(1, CommandFunctions.Api, TELEMETRY, -1);
+        sub_command.Test_id = 901;
+        Manager.Add_temp_test(new Test { Test_id = 901, Test_name = "Sub test", Test_mode = TestMode.Normal, Required_loops = 1, Test_commands = new List<TestCommand> { sub_command } });
+        var call = Command(1, CommandFunctions.Sub_test, 0, 2);
+        call.Internal_test_id = 901;
+        call.Delay = 400;
+        var test = New_test(TestMode.Normal, call, Command(2, CommandFunctions.Api, TELEMETRY, -1));
+
+        Assert.Equal(TestState.Finish_Success, Run(test));
+        Assert.Equal(TestState.Finish_Success, call.Internal_test_result);
+        // The delay after the sub test counts in the test's run time.
+        TimeSpan sub_test_end = Test_list.Find(t => t.Test_id == 901).Test_run_time;
+        Assert.True(test.Test_run_time - sub_test_end >= TimeSpan.FromMilliseconds(400), test.Test_run_time + " " + sub_test_end);
+    }
+
+    [Fact]
     public void Cancel_and_system_failure_end_a_running_test()
     {
         New_test(TestMode.Normal, Command(1, CommandFunctions.Api, TELEMETRY, -1));
