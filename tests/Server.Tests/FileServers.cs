@@ -10,7 +10,8 @@ namespace Server.Tests
     /// <summary>
     /// The file servers and SQL server names the code holds, on this machine: /etc/hosts sends
     /// them to 127.0.0.1 (the tests run as root); Debian's python3 http.server answers on port
-    /// 80 and pyftpdlib on port 2120, each serving a folder with rt/CommonData and CommonData.
+    /// 80 and pyftpdlib on port 2120 (ftp_server.py, with each login the code uses), each serving
+    /// a folder with rt/CommonData and CommonData.
     /// Nothing listens on the SQL port, so SQL connections are refused. Servers already listening
     /// are used as they are; the ones started here end with the test run.
     /// </summary>
@@ -55,7 +56,7 @@ namespace Server.Tests
             if (!Listening(80))
                 Run("-m http.server 80 --bind 127.0.0.1 --directory '" + root + "'");
             if (!Listening(2120))
-                Run("-m pyftpdlib -i 127.0.0.1 -p 2120 -d '" + root + "' -u svc_user -P '<password>'");
+                Run("'" + Path.Combine(SerialLink.Repo_root(), "tests", "Server.Tests", "ftp_server.py") + "' 2120 '" + root + "'");
 
             var waited = Stopwatch.StartNew();
             while (!(Listening(80) && Listening(2120)))

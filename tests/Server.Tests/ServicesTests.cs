@@ -100,8 +100,41 @@ namespace Server.Tests
             File.Delete(Path.Combine(target, "size.bin"));
 
             Assert.Equal(3000, await (System.Threading.Tasks.Task<int>)Call_private("File_size_http", "http://fsmain.example/rt/CommonData/size.bin"));
-            Call_private("Download_file_from_ftp", Stand_ins.Start_download_ftp() + "CommonData/size.bin", target);
+            Call_private("Download_file_from_ftp", "ftp://fsmain.example:2120/CommonData/size.bin", target);
             Assert.Equal(new string('y', 5000), File.ReadAllText(Path.Combine(target, "size.bin")));
+
+            // The software version, with the software login, into the local Software Versions folder.
+            string version = Path.Combine(Manager.Application_local_folder_path.Replace('\\', '/'), "Software Versions", "size.bin");
+            File.Delete(version);
+            string update_path = Manager.Robot_info.Software_update_version_path;
+            Manager.Robot_info.Software_update_version_path = "ftp://fsmain.example:2120/CommonData/size.bin";
+            try
+            {
+                Call_private("Download_software_verion");
+            }
+            finally
+            {
+                Manager.Robot_info.Software_update_version_path = update_path;
+            }
+            Assert.Equal(new string('y', 5000), File.ReadAllText(version));
+        }
+
+        [Fact]
+        public void Missing_stm_programmer_files_are_downloaded_and_unpacked()
+        {
+            string programmer = Path.Combine(Path.GetTempPath(), "stm-programmer");
+            Directory.CreateDirectory(programmer);
+            File.WriteAllText(Path.Combine(programmer, "programmer.txt"), "programmer");
+            string zip = Path.Combine(Path.GetTempPath(), "file-servers", "CommonData", LOCAL_ZIP_FILE_NAME_STM_PROGRAMER);
+            File.Delete(zip);
+            System.IO.Compression.ZipFile.CreateFromDirectory(programmer, zip);
+            Manager.Ftp_server_folder_path = "ftp://fsmain.example:2120/CommonData/";
+
+            // This machine has no STM Software Programmer folder, or not the full one.
+            Manager.Check_for_local_files();
+            Assert.False(Manager.Stm_files_exist);
+            ConnectedRobot.Wait_until(() => Manager.Stm_files_exist, "the background download", 60000);
+            Assert.Equal("programmer", File.ReadAllText(SOFTWARE_PROGRAMER_FOLDER + "programmer.txt"));
         }
 
         private static MailConfigurationType Mail_configuration(int port, double max_size)
@@ -310,21 +343,6 @@ namespace Server.Tests
             Run("-m aiosmtpd -n -l 127.0.0.1:" + Smtp_port + " -c aiosmtpd.handlers.Mailbox '" + mailbox + "'", Smtp_port);
             return Path.Combine(mailbox, "new");
         });
-
-        private static readonly Lazy<string> Download_ftp = new Lazy<string>(() =>
-        {
-            int port = Free_port();
-            Run("-m pyftpdlib -i 127.0.0.1 -p " + port + " -d '" + Path.Combine(Path.GetTempPath(), "file-servers") + "' -u RoboTools -P '<SERVICE_PASSWORD>'", port);
-            return "ftp://127.0.0.1:" + port + "/";
-        });
-
-        /// <summary>
-        /// An FTP server on the file servers' folder for the login of Download_file_from_ftp.
-        /// </summary>
-        public static string Start_download_ftp()
-        {
-            return Download_ftp.Value;
-        }
 
         /// <summary>
         /// A robot stand-in (RS) at the station and the relay (stubs/RemoteAccessRelay) to it;

@@ -88,22 +88,6 @@ namespace Server.Tests
         }
 
         [Fact]
-        public void Missing_stm_programmer_files_are_marked_for_download()
-        {
-            // This machine has no STM Software Programmer folder (or, left by a download, not the full one).
-            Manager.Stm_files_exist = true;
-            try
-            {
-                Manager.Check_for_local_files();
-                Assert.False(Manager.Stm_files_exist);
-            }
-            finally
-            {
-                Manager.Stm_files_exist = true;
-            }
-        }
-
-        [Fact]
         public void Dev_background_pass_finds_no_com0com_port_and_starts_its_install()
         {
             bool excel_file = Manager.Enable_excel_file;
