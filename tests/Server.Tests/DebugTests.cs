@@ -99,6 +99,24 @@ namespace Server.Tests
             }
         }
 
+        [Fact]
+        public void Window_view_and_auto_start_are_kept_and_published()
+        {
+            bool auto_start = Manager.Debug_auto_start_enable;
+            Manager.Set_debug_window_view_configuration(false, true, false, true);
+            try
+            {
+                var configuration = ConnectedRobot.Wait_for<DebugWindowConfigurationEvent>(e => true, () => Manager.Enable_debug_auto_start(!auto_start));
+                Assert.Equal(new[] { false, true, false, true, !auto_start },
+                    new[] { configuration.Show_params, configuration.Show_raw_data, configuration.Show_selection, configuration.Show_graph, configuration.Debug_auto_start });
+            }
+            finally
+            {
+                Manager.Enable_debug_auto_start(auto_start);
+                Manager.Set_debug_window_view_configuration(true, true, true, true);
+            }
+        }
+
         private static readonly string[] Log =
         {
             "Robot S/N RX0000123", "Date 3/5/2021 10:00:00", "Robot Info v1", "File Info f1", "Reset Info r1",
