@@ -810,7 +810,7 @@ namespace Server
             if (send_new_request_to_robot)
             {
                 int i = 0;
-                while (!Get_robot_telemetry() && i < 10)
+                while (i < 10 && !Get_robot_telemetry())
                 {
                     i++;
                 }
