@@ -73,7 +73,9 @@ namespace Server.Tests
                 Assert.True(sheet.Rows.Count >= 10);
                 DataTable selection = new ExcelAPI().Get_sheet_data_to_data_table(Path.Combine(folder, "session.xlsx"), "User Selection");
                 Assert.Equal(new[] { "Time Stamp", "Voltage" }, selection.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-                Assert.Equal(sheet.Rows.Count, selection.Rows.Count);
+                // One selection row per time stamp (two rows may share one).
+                Func<DataTable, IEnumerable<string>> stamps = t => t.Rows.Cast<DataRow>().Select(r => r["Time Stamp"].ToString());
+                Assert.Equal(stamps(sheet).Distinct(), stamps(selection));
             }
             finally
             {
