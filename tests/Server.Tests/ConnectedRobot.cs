@@ -31,7 +31,7 @@ namespace Server.Tests
             // downloads the settings (after its network checks): the tests start when both are done.
             Wait_for<EepromParametersResponseEvent>(e => e.Full_settings && !e.Download_start, () =>
                 Wait_for<CalibrationStateEvent>(e => true, () =>
-                    Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == GlobalVariables.RobotType.RX_robot, () => Manager.Find_robot(true, Link.Port_name))), 90000);
+                    Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == GlobalVariables.RobotType.RX_robot, () => Manager.Find_robot(true, Link.Port_name), 60000), 60000), 90000);
         }
 
         /// <summary>

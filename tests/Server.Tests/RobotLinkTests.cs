@@ -63,12 +63,20 @@ namespace Server.Tests
         [Fact]
         public void A_lost_robot_is_reported_and_found_again_on_auto_search()
         {
-            ConnectedRobot.Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == RobotType.None, () => robot.Link.Stop());
-            Assert.Null(Manager.Get_robot_info());
+            try
+            {
+                ConnectedRobot.Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == RobotType.None, () => robot.Link.Stop(), 60000);
+                Assert.Null(Manager.Get_robot_info());
 
-            Manager.Find_robot(true, "Auto");
-            ConnectedRobot.Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == RobotType.RX_robot, () => robot.Link.Start());
-            Assert.Equal(robot.Link.Control("get string.0"), Manager.Get_robot_info().Robot_serial_number);
+                Manager.Find_robot(true, "Auto");
+                ConnectedRobot.Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == RobotType.RX_robot, () => robot.Link.Start(), 60000);
+                Assert.Equal(robot.Link.Control("get string.0"), Manager.Get_robot_info().Robot_serial_number);
+            }
+            finally
+            {
+                // The other tests need the robot back, also when this one fails.
+                robot.Link.Start();
+            }
         }
 
         [Fact]
