@@ -336,22 +336,27 @@ namespace Server
                 process_log = "Error, Text File Not Saved";
             }
 
-            // The rows still queued are written here first. Excel_file_empty becomes false only
-            // after Add_debug_row_to_excel has handled a row.
-            if (Enable_excel_file && Debug_selection_data_to_save != null && Debug_selection_data_to_save.Count() != 0)
+            // The background thread writes queued rows too: holding the queue, no row comes
+            // between the user selection table and the save.
+            lock (Debug_selection_data_to_save ?? new List<GlobalVariables.DebugInfoType>())
             {
-                Publish(new UpdateProgressBarEvent(GlobalVariables.ProcesState.in_process, double.NaN, "Left Rows: " + Debug_selection_data_to_save.Count().ToString()));
-                Save_debug_rows();
-            }
-            if (Enable_excel_file && !Excel_file_empty)
-            {
-                // The user selection table is built in memory and written only here, at save time.
-                Debug_excel.Add_table(Debug_user_selection_table, Sheets_name["User Selection"], "User Selection", has_header: true);
-                // The joined path is split again, so a file_name containing subfolders moves into
-                // the directory part.
-                Debug_excel.Save_excel(Path.GetDirectoryName(file_path + "\\" + file_name), Path.GetFileName(file_path + "\\" + file_name), override_file);
-                Debug_excel.Release_excel();
-                process_log += Environment.NewLine + "Excel File Saved";
+                // The rows still queued are written here first. Excel_file_empty becomes false only
+                // after Add_debug_row_to_excel has handled a row.
+                if (Enable_excel_file && Debug_selection_data_to_save != null && Debug_selection_data_to_save.Count() != 0)
+                {
+                    Publish(new UpdateProgressBarEvent(GlobalVariables.ProcesState.in_process, double.NaN, "Left Rows: " + Debug_selection_data_to_save.Count().ToString()));
+                    Save_debug_rows();
+                }
+                if (Enable_excel_file && !Excel_file_empty)
+                {
+                    // The user selection table is built in memory and written only here, at save time.
+                    Debug_excel.Add_table(Debug_user_selection_table, Sheets_name["User Selection"], "User Selection", has_header: true);
+                    // The joined path is split again, so a file_name containing subfolders moves into
+                    // the directory part.
+                    Debug_excel.Save_excel(Path.GetDirectoryName(file_path + "\\" + file_name), Path.GetFileName(file_path + "\\" + file_name), override_file);
+                    Debug_excel.Release_excel();
+                    process_log += Environment.NewLine + "Excel File Saved";
+                }
             }
 
             Publish(new UpdateProgressBarEvent(GlobalVariables.ProcesState.finish, double.NaN, process_log));
