@@ -72,7 +72,7 @@ namespace Server.Tests
         /// Starts python with the arguments under a shell that ends it when this process ends
         /// (its standard input closes).
         /// </summary>
-        static void Run(string arguments)
+        public static void Run(string arguments)
         {
             var process = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"" + PYTHON + " " + arguments + " >/dev/null 2>&1 & read line; kill $!\"")
             {
@@ -84,7 +84,7 @@ namespace Server.Tests
 
         static readonly System.Collections.Generic.List<Process> Shells = new System.Collections.Generic.List<Process>();
 
-        static bool Listening(int port)
+        public static bool Listening(int port)
         {
             try
             {

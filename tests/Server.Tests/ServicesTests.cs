@@ -328,7 +328,6 @@ namespace Server.Tests
         /// </summary>
         public static System.Configuration.ApplicationSettingsBase Settings =>
             (System.Configuration.ApplicationSettingsBase)typeof(Manager).Assembly.GetType("Server.Properties.Settings").GetProperty("Default", BindingFlags.Public | BindingFlags.Static).GetValue(null);
-        private static readonly List<Process> Shells = new List<Process>();
         private static readonly Lazy<string> Priority = new Lazy<string>(() =>
         {
             File.Copy(Path.Combine(SerialLink.Repo_root(), "stubs", "Priority", "robots.txt"), Priority_file, true);
@@ -395,26 +394,8 @@ namespace Server.Tests
         /// </summary>
         public static void Run(string arguments, int port)
         {
-            Shells.Add(Process.Start(new ProcessStartInfo("/bin/sh", "-c \"/usr/bin/python3 " + arguments + " >/dev/null 2>&1 & read line; kill $!\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardInput = true
-            }));
-            ConnectedRobot.Wait_until(() =>
-            {
-                try
-                {
-                    using (var client = new TcpClient())
-                    {
-                        client.Connect("127.0.0.1", port);
-                        return true;
-                    }
-                }
-                catch (SocketException)
-                {
-                    return false;
-                }
-            }, "a stand-in on port " + port, 10000);
+            FileServers.Run(arguments);
+            ConnectedRobot.Wait_until(() => FileServers.Listening(port), "a stand-in on port " + port, 10000);
         }
     }
 }
