@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Server;
 using Server.API;
@@ -71,6 +72,17 @@ public class DatabaseTests
         return new Timer(_ => set(), null, 0, 20);
     }
 
+    /// <summary>
+    /// Ends the background thread's running wake-up after its current pass and waits until the
+    /// thread has reset its pause event.
+    /// </summary>
+    static void Wait_for_idle_background_thread()
+    {
+        var pause = (ManualResetEvent)typeof(Manager).GetField("Robot_background_thread_pause_event", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Manager.Renew_communication_retry = 12;
+        ConnectedRobot.Wait_until(() => !pause.WaitOne(0), "the background thread's rest", SERVER_TIMEOUT_MS);
+    }
+
     [Fact]
     public void Network_check_finds_the_file_servers_and_no_sql_server()
     {
@@ -96,6 +108,9 @@ public class DatabaseTests
         Manager.Set_user_type(UserType.Dealer);
         var key = new TranslationRowType("Queued key", "Queued_button", 100);
 
+        // A wake-up still running (the robot's connection starts one) sets Network_connection after
+        // each pass, just before its renewal state looks at it: this wake-up must start afresh.
+        Wait_for_idle_background_thread();
         Manager.Renew_communication_retry = 0;
         Manager.Check_ftp_connection_timeout = 0;
         SqlAPI server = Unreachable_sql_server();
