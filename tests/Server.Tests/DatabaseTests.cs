@@ -100,6 +100,9 @@ public class DatabaseTests
         Assert.Contains("Remote server FTP connection test success.", found.Connection_log);
         Assert.Contains("SQL server connection test fail.", found.Connection_log);
         Assert.Contains("Local SQL connection test fail.", found.Connection_log);
+        // The local database check left no object whose finalizer throws: that would end the run.
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
     }
 
     [Fact]

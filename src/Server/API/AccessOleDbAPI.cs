@@ -16,6 +16,8 @@ namespace Server.API
     {
         private const string PROVIDER = "Microsoft.ACE.OLEDB.12.0";
 
+        private static readonly bool Is_mono = Type.GetType("Mono.Runtime") != null;
+
         private OleDbConnection Connection;
 
         public AccessOleDbAPI()
@@ -198,6 +200,10 @@ namespace Server.API
 
         private OleDbConnection Open_connection()
         {
+            // Mono has no OLE DB: its OleDbConnection constructor throws and leaves an object whose
+            // finalizer throws, which ends the process. Fail as an unreachable database does.
+            if (Is_mono)
+                throw new PlatformNotSupportedException("OLE DB is not available on Mono: the Access database " + Database_file + " cannot be opened.");
             var connection = new OleDbConnection("Provider=" + PROVIDER + ";Data Source=" + Database_file +
                 ";Jet OLEDB:Database Password=" + (Database_password ?? string.Empty) + ";Connect Timeout=" + Connect_timeout);
             // The connection is disposed here or by its user; no finalizer is needed (Mono's
