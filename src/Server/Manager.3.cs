@@ -151,7 +151,7 @@ namespace Server
                                     // A stamp earlier than the previous one is taken as passing
                                     // midnight. debug_day is then added to this and all later
                                     // values of the same debug id.
-                                    if (debug_time < last_debug_time)
+                                    if (debug_time.TimeOfDay < last_debug_time.TimeOfDay)
                                     {
                                         debug_day++;
                                     }

@@ -167,6 +167,25 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void Load_debug_file_dates_the_values_after_midnight_on_the_next_day()
+        {
+            string path = Path.Combine(folder, "midnight.txt");
+            File.WriteAllLines(path, new[] { "Robot S/N RX0000123", "Date 2/11/2022 23:59:00", "Robot Info v1", "File Info f1", "Reset Info r1",
+                "100 1 0 12 T*23:59:58:00", "100 1 0 13 T*00:00:00:10" });
+            List<DebugInfoType> table = Debug_info_Table;
+            Debug_info_Table = new List<DebugInfoType>();
+            try
+            {
+                var series = Assert.Single(ConnectedRobot.Wait_for<DebugFileAnalizeEvent>(e => true, () => Manager.Load_debug_file(RobotType.RX_robot, path)).Undefined_debug_file_data);
+                Assert.Equal(new[] { new DateTime(2022, 11, 2, 23, 59, 58), new DateTime(2022, 11, 3, 0, 0, 0, 100) }, series.Debug_parameters[0].Values.Select(v => v.Timestamp));
+            }
+            finally
+            {
+                Debug_info_Table = table;
+            }
+        }
+
+        [Fact]
         public void Load_debug_file_without_a_path_asks_with_the_file_dialog()
         {
             // The dialog needs an X display: CI runs the tests under xvfb-run (.ci/run); without
