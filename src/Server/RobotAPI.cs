@@ -281,8 +281,9 @@ namespace Server
         /// <summary>
         /// Looks for the robot on the port (a serial link is pointed at it; BLE and HTTP links
         /// use their current device) and returns the type it answers; None when no robot
-        /// answers or the port does not open. A port opened here is closed again when no robot
-        /// answers.
+        /// answers or the port does not open. A port opened here, or any serial port, is closed
+        /// again when no robot answers: a serial port left open on a device that went away would
+        /// never be opened afresh when the device comes back.
         /// </summary>
         public virtual RobotType Find_robot(string port)
         {
@@ -306,14 +307,14 @@ namespace Server
                 }
 
                 RobotType robot_type = Robot_get_type(true, Math.Max(Manager.SHORT_TIME_FOR_ROBOT_RESPONSE, link.Robot_get_configuration_wait_time));
-                if (robot_type == RobotType.None && opened_here)
+                if (robot_type == RobotType.None && (opened_here || link is ComPort))
                     link.Close("Find_robot");
                 return robot_type;
             }
             catch (Exception e)
             {
                 Manager.Catch_exception(e, "Find_robot");
-                if (opened_here)
+                if (opened_here || link is ComPort)
                     link.Close("Find_robot");
                 return RobotType.None;
             }

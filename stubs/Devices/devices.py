@@ -25,6 +25,8 @@ import firmware
 PREAMBLE = 0xAA
 PACKET_TYPE_UART = 30
 DEVICE_TYPE_ROBOT = 0
+# No frame a device sends is longer: half the host's 1024-byte receive ring (PROTOCOL.md).
+MAX_FRAME = 512
 
 
 def check_sum(frame, status_index):
@@ -139,6 +141,8 @@ class Device:
             if answer is None:
                 return
             status, answer_payload = answer
+            if 9 + len(answer_payload) > MAX_FRAME:
+                status, answer_payload = 1, b""
             bad = self.bad_answers > 0
             if bad:
                 self.bad_answers -= 1
@@ -237,14 +241,15 @@ class Robot(Device):
     LAWN_OPTIONS, SD_CARD, DEFAULT_PARAMS_GET, LOGS, ROM_TEST = 28, 29, 30, 33, 34
     # MiscellaneousType: eeprom_param_id_number = 0 .. Enable_ble_debug = 6, set_date_time = 7,
     # calibration_state = 8.
-    MISC_PARAM_NUMBER, MISC_LAST, MISC_SET_DATE_TIME, MISC_CALIBRATION_STATE = 0, 6, 7, 8
+    MISC_PARAM_NUMBER, MISC_BLE_NAME, MISC_LAST, MISC_SET_DATE_TIME, MISC_CALIBRATION_STATE = 0, 2, 6, 7, 8
     # Fake button codes: ok, cancel, up, down, stop.
     BUTTONS = (0, 1, 2, 3, 50)
     RESTART_SECONDS = 0.3
     # SD card commands (get names, get content, delete file) and the content chunk size.
-    SD_NAMES, SD_CONTENT, SD_DELETE, SD_CHUNK = 1, 2, 3, 1024
-    # Logs (operation events, battery run time) and actions (read, erase).
-    OPERATION_LOG, BATTERY_LOG, LOG_READ, LOG_ERASE = 0, 1, 0, 1
+    SD_NAMES, SD_CONTENT, SD_DELETE, SD_CHUNK = 1, 2, 3, 256
+    # Logs (operation events, battery run time) and actions (read, erase); each log keeps its
+    # newest LOG_ENTRIES_MAX entries.
+    OPERATION_LOG, BATTERY_LOG, LOG_READ, LOG_ERASE, LOG_ENTRIES_MAX = 0, 1, 0, 1, 30
     # Lawn options kinds: options, alternative schedule, zone areas.
     LAWN_INFO, LAWN_ALTERNATIVE, LAWN_ZONES = 0, 1, 2
     TIME_ORIGIN = datetime.datetime(2000, 1, 1)
@@ -270,8 +275,8 @@ class Robot(Device):
         (robot_serial, mainboard_serial, mainboard_name, self.mainboard_version, self.configuration,
          self.api_version, software, model, count, telemetry, a2d_count) = self.SETUP[kind]
         self.robot_type = self.TYPES[kind]
-        self.strings = [serial or robot_serial, mainboard_serial, mainboard_name,
-                        "%s_%s" % (kind, (serial or robot_serial)[-4:])]
+        self.strings = [serial or robot_serial, mainboard_serial, mainboard_name, ""]
+        self.strings[3] = self.ble_name()
         gsm = 1 if kind in ("RX", "RK") else 0
         self.defaults = ([software, model, 0, gsm] + list(self.MORE_DEFAULTS))[:count]
         self.params = list(self.defaults)
@@ -313,6 +318,10 @@ class Robot(Device):
                            for i in range(lines))
             self.sd_files[name] = (self.robot_seconds(), text.encode("ascii"))
 
+    def ble_name(self):
+        """The BLE name the robot gives itself: its kind and the end of its serial number."""
+        return "%s_%s" % (self.name, self.strings[0][-4:])
+
     def robot_seconds(self):
         return int((self.now() - self.TIME_ORIGIN).total_seconds())
 
@@ -349,7 +358,8 @@ class Robot(Device):
         return bytes(frame)
 
     def history(self, log, count):
-        """count log entries of the robot's past, one an hour, oldest first."""
+        """count log entries of the robot's past (at most LOG_ENTRIES_MAX), one an hour, oldest first."""
+        count = min(count, self.LOG_ENTRIES_MAX)
         now = self.robot_seconds()
         entries = []
         for i in range(count):
@@ -537,6 +547,8 @@ class Robot(Device):
             return 0, i32s(sub_type)
         if sub_type == self.MISC_CALIBRATION_STATE:
             return 0, i32s(self.calibrations)
+        if sub_type == self.MISC_BLE_NAME:
+            self.strings[3] = self.ble_name()
         if sub_type <= self.MISC_LAST:
             self.misc[sub_type] = bytes(data)
             return 0, i32s(sub_type)

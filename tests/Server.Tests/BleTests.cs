@@ -44,9 +44,11 @@ namespace Server.Tests
 
                     Manager.Enable_ble_debug(true);
                     ConnectedRobot.Wait_until(() => ble_robot.Miscellaneous_sent(RtAPI.MiscellaneousType.Enable_ble_debug, 1), "the BLE debug command");
+                    // The robot names itself after its serial number.
+                    Assert.True(Manager.Set_robot_eeprom_string(0, "RT0004321"));
                     Manager.Robot_set_ble_name();
-                    ConnectedRobot.Wait_until(() => ble_robot.Miscellaneous_sent(RtAPI.MiscellaneousType.bluetooth_mainboard_serial_number)
-                        && ble_robot.Miscellaneous_sent(RtAPI.MiscellaneousType.bluetooth_device_name), "the two BLE name commands");
+                    var robot_device = new GlobalVariables.TestDeviceType { Device_type = GlobalVariables.DeviceType.Robot };
+                    ConnectedRobot.Wait_until(() => Manager.Eeprom_string_get(robot_device, 3) == "RT_4321", "the BLE name of the new serial number");
                 }
                 finally
                 {

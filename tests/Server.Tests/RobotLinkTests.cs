@@ -68,7 +68,7 @@ namespace Server.Tests
                 ConnectedRobot.Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == RobotType.None, () => robot.Link.Stop(), 60000);
                 Assert.Null(Manager.Get_robot_info());
 
-                Manager.Find_robot(true, "Auto");
+                // The connection thread searches the same port again on its own.
                 ConnectedRobot.Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == RobotType.RX_robot, () => robot.Link.Start(), 60000);
                 Assert.Equal(robot.Link.Control("get string.0"), Manager.Get_robot_info().Robot_serial_number);
             }

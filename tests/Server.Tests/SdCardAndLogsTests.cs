@@ -57,12 +57,12 @@ namespace Server.Tests
         [Fact]
         public void Operation_and_battery_logs_are_read_and_erased()
         {
-            robot.Link.Control("set log.operation 40");
+            robot.Link.Control("set log.operation 25");
             robot.Link.Control("set log.battery 5");
             try
             {
                 var logs = ConnectedRobot.Wait_for<OperationLogResponseEvent>(e => true, () => Manager.Get_operation_log_data());
-                Assert.Equal(40, logs.Operation_events_log_table.Rows.Count);
+                Assert.Equal(25, logs.Operation_events_log_table.Rows.Count);
                 Assert.Equal(Operation_stop_reason_type_name[2], logs.Operation_events_log_table.Rows[1]["Event"]);
                 Assert.Equal(Zone_name[3], logs.Operation_events_log_table.Rows[3]["Zone"]);
                 Assert.Equal(5, logs.Battery_run_time_log_table.Rows.Count);
