@@ -190,10 +190,6 @@ namespace Server
         }
 
         /// <summary>
-        /// Sets the connection type and, for a serial link, the port name when a port is given and
-        /// differs (BLE and HTTP links pick their device when they connect).
-        /// </summary>
-        /// <summary>
         /// The robot classes' Instance: Manager.Robot_api when it is a T, else a new T taking over its link.
         /// </summary>
         protected static T Instance<T>(ConnectionType connection_type, string port, Func<T> create) where T : RobotAPI
@@ -209,6 +205,10 @@ namespace Server
             return api;
         }
 
+        /// <summary>
+        /// Sets the connection type and, for a serial link, the port name when a port is given and
+        /// differs (BLE and HTTP links pick their device when they connect).
+        /// </summary>
         protected void Use_connection(ConnectionType connection_type, string port)
         {
             Set_Connection_Type(connection_type);

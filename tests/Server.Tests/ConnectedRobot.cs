@@ -63,6 +63,13 @@ namespace Server.Tests
         }
 
         /// <summary>
+        /// The Manager's background thread runs a wake-up while this event is set (nothing public
+        /// shows it).
+        /// </summary>
+        public static ManualResetEvent Background_thread_pause_event =>
+            (ManualResetEvent)typeof(Manager).GetField("Robot_background_thread_pause_event", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
+        /// <summary>
         /// Waits until the condition holds, or fails.
         /// </summary>
         public static void Wait_until(Func<bool> condition, string what, int timeout = TIMEOUT_MS)

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Server;
 using Server.API;
@@ -78,7 +77,7 @@ public class DatabaseTests
     /// </summary>
     static void Wait_for_idle_background_thread()
     {
-        var pause = (ManualResetEvent)typeof(Manager).GetField("Robot_background_thread_pause_event", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        var pause = ConnectedRobot.Background_thread_pause_event;
         Manager.Renew_communication_retry = 12;
         ConnectedRobot.Wait_until(() => !pause.WaitOne(0), "the background thread's rest", SERVER_TIMEOUT_MS);
     }

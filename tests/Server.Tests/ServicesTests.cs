@@ -135,7 +135,7 @@ namespace Server.Tests
             Assert.False(Manager.Stm_files_exist);
             // The download is the background thread's work, done while it is awake: this test wakes it.
             Manager.Renew_communication_retry = 0;
-            ((System.Threading.ManualResetEvent)typeof(Manager).GetField("Robot_background_thread_pause_event", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Set();
+            ConnectedRobot.Background_thread_pause_event.Set();
             ConnectedRobot.Wait_until(() => Manager.Stm_files_exist, "the background download", 60000);
             Assert.Equal("programmer", File.ReadAllText(SOFTWARE_PROGRAMER_FOLDER + "programmer.txt"));
         }

@@ -206,8 +206,7 @@ namespace Server.API
                 throw new PlatformNotSupportedException("OLE DB is not available on Mono: the Access database " + Database_file + " cannot be opened.");
             var connection = new OleDbConnection("Provider=" + PROVIDER + ";Data Source=" + Database_file +
                 ";Jet OLEDB:Database Password=" + (Database_password ?? string.Empty) + ";Connect Timeout=" + Connect_timeout);
-            // The connection is disposed here or by its user; no finalizer is needed (Mono's
-            // OleDb throws from it).
+            // The connection is disposed here or by its user; no finalizer is needed.
             GC.SuppressFinalize(connection);
             try
             {
@@ -216,7 +215,7 @@ namespace Server.API
             }
             catch
             {
-                try { connection.Dispose(); } catch (NotImplementedException) { }
+                connection.Dispose();
                 throw;
             }
         }
