@@ -274,9 +274,9 @@ namespace Server
 
         public static void Load_robot_settings(string path = null)
         {
+            StreamReader reader = null;
             try
             {
-                StreamReader reader;
                 // Without a path the newest file is loaded: the keys are yyyy.MM.dd_HH.mm.ss times.
                 if (path == null)
                     reader = new StreamReader(File.OpenRead(Get_robot_settings_List().OrderBy(x => x.Key, StringComparer.Ordinal).Last().Value));
@@ -318,6 +318,10 @@ namespace Server
             {
                 Catch_exception(ex);
                 Publish(new LoadSettingsResultEvent(false));
+            }
+            finally
+            {
+                reader?.Dispose();
             }
         }
         public static void Publish(BaseEventArgs base_event, bool new_task = false)

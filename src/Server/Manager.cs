@@ -886,9 +886,9 @@ namespace Server
                     Publish(new RemoteAccessEvent(Robot_api.Communication_device.Is_open(), "", 0, "", true, "Recive EEprom Strings: " + string_index.ToString() + "/" + last_string_index.ToString(), last_string_index, string_index), false);
 
                 }
-                // n_try_per_index reaching 0 marks this index failed, and the loop goes on with
-                // the next index.
-                if (n_try_per_index == 0)
+                // With the resends used up, the index failed unless the answer to the last resend
+                // came in; the loop goes on with the next index.
+                if (n_try_per_index == 0 && (!Robot_api.Api_params_returned.WaitOne(0) || Robot_api.Received_string_id != string_index))
                 {
                     Add_line_to_log_file("Get EEprom string", "Get string number " + string_index.ToString() + " - Fail");
                     valid = false;
