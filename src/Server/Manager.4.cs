@@ -292,14 +292,19 @@ namespace Server
                 string software_version_file_name = Path.GetFileName(Robot_info.Software_update_version_path);
                 software_version_local_full_path = Application_local_folder_path + @"Software Versions\" + software_version_file_name;
                 // The firmware file is downloaded when it is missing locally or has zero length. A
-                // zero length after the download means the server file could not be fetched.
+                // zero length after the download means the server file could not be fetched: then
+                // nothing is burnt and polling is turned back on.
                 if (!File.Exists(software_version_local_full_path) || (new FileInfo(software_version_local_full_path).Length == 0))
                 {
                     long server_software_version_size = 0;
                     await File_download_http(Robot_info.Software_update_version_path, software_version_local_full_path);
                     server_software_version_size = new FileInfo(software_version_local_full_path).Length;
                     if (server_software_version_size == 0)
+                    {
                         Publish(new UpdateProgressBarEvent(ProcesState.file_download, 0, "Can't find the file in the server, Please check your FTP connection."), false);
+                        Robot_enable_periodic_communication(true);
+                        return;
+                    }
                     else
                         Publish(new UpdateProgressBarEvent(ProcesState.file_download, 0, "Download burning file"), false);
                 }

@@ -466,9 +466,8 @@ namespace Server
                                 uint total_pages = software_programer.Get_total_pages_number();
                                 // With 150 of 600 pages received, this gives 150*100/600 = 25.0.
                                 // Before the programmer reports a page total, total_pages can be
-                                // 0, and the double division then yields NaN or Infinity rather
-                                // than throwing.
-                                double progress = ((double)(received_pages * 100) / total_pages);
+                                // 0, and the progress is then 0.
+                                double progress = total_pages == 0 ? 0 : ((double)(received_pages * 100) / total_pages);
                                 Publish(new Events.UpdateProgressBarEvent(GlobalVariables.ProcesState.burn, progress, null), false);
                             }
                             System.Threading.Thread.Sleep(500);

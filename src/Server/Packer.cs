@@ -159,9 +159,10 @@ namespace Server
             }
             catch (Exception ex)
             {
-                // Errors are passed to the shared handler and not rethrown, so the caller cannot
-                // tell the package is incomplete.
+                // Errors are logged by the shared handler and rethrown, so the caller does not
+                // take an incomplete package for a whole one.
                 Manager.Catch_exception(ex);
+                throw;
             }
         }
 
@@ -247,10 +248,13 @@ namespace Server
                 // Exit code is not checked, so a failed conversion shows up only when the .bin is
                 // opened.
                 convert_process.WaitForExit();
+                convert_process.Dispose();
             }
             catch (Exception ex)
             {
+                // Logged and rethrown: without hex2bin there is no .bin for the caller to take.
                 Manager.Catch_exception(ex);
+                throw;
             }
         }
     }

@@ -536,7 +536,8 @@ namespace Server
                                     if (file.STM32 == 1) crc_at_offset = iTest.Crc_compute(temp,ref crc_place,ref crc_calc, "stm32fast", "big");
                                 }
 
-                                if (crc_at_offset != fwXstatus.CrcAtOffset && check_crc_per_block)
+                                // Only an STM32 image has a per-block CRC to compare.
+                                if (crc_at_offset != fwXstatus.CrcAtOffset && check_crc_per_block && file.STM32 == 1)
                                 {
                                     //if calced crc is not same as from device crc
                                     crc_place = 0;

@@ -207,5 +207,33 @@ namespace Server.Tests
                 server.Kill();
             }
         }
+
+        [Fact]
+        public void Robot_burnning_leaves_the_robot_as_it_is_when_the_download_is_empty()
+        {
+            string rom_crc = robot.Link.Control("get rom_crc");
+            File.Delete(Path.Combine(DirectoryHelper.ProgramDataPath, "Software Versions", "rx_missing.bin"));
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var polling = (System.Threading.ManualResetEvent)typeof(Manager).GetField("Robot_connection_thread_pause_event", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            string saved_path = Manager.Robot_info.Software_update_version_path;
+            try
+            {
+                // Nothing listens there: the download leaves an empty file.
+                Manager.Robot_info.Software_update_version_path = "http://127.0.0.1:" + port + "/rx_missing.bin";
+                Pause_connection_thread();
+                ConnectedRobot.Wait_for<UpdateProgressBarEvent>(e => e.Proces_state == ProcesState.file_download && e.Text.StartsWith("Can't find the file"),
+                    () => Manager.Robot_burnning(RobotType.RX_robot, Baud_rate));
+                ConnectedRobot.Wait_until(() => polling.WaitOne(0), "Robot_burnning to turn polling back on", 60000);
+                Assert.Equal(rom_crc, robot.Link.Control("get rom_crc"));
+            }
+            finally
+            {
+                Manager.Robot_info.Software_update_version_path = saved_path;
+                Manager.Robot_enable_periodic_communication(true);
+            }
+        }
     }
 }
