@@ -144,9 +144,9 @@ namespace Server
             if (index != null && Robot_api.Debug_Raw_data_index_filter.Count() > index)
                 Robot_api.Debug_Raw_data_index_filter[index.Value] = is_enable.Value;
 
-            // Any non-null clear_all, false included, resets both filters. This runs last, so it
-            // overrides values set earlier in the same call.
-            if (clear_all != null)
+            // clear_all true resets both filters. This runs last, so it overrides values set
+            // earlier in the same call.
+            if (clear_all == true)
             {
                 Robot_api.Debug_Raw_data_filter = string.Empty;
                 Robot_api.Debug_Raw_data_index_filter = new List<bool>();
@@ -341,7 +341,7 @@ namespace Server
             lock (Debug_selection_data_to_save ?? new List<GlobalVariables.DebugInfoType>())
             {
                 // The rows still queued are written here first. Excel_file_empty becomes false only
-                // after Add_debug_row_to_excel has handled a row.
+                // after Add_debug_row_to_excel has written a row.
                 if (Enable_excel_file && Debug_selection_data_to_save != null && Debug_selection_data_to_save.Count() != 0)
                 {
                     Publish(new UpdateProgressBarEvent(GlobalVariables.ProcesState.in_process, double.NaN, "Left Rows: " + Debug_selection_data_to_save.Count().ToString()));
@@ -354,7 +354,7 @@ namespace Server
                     // The joined path is split again, so a file_name containing subfolders moves into
                     // the directory part.
                     Debug_excel.Save_excel(Path.GetDirectoryName(file_path + "\\" + file_name), Path.GetFileName(file_path + "\\" + file_name), override_file);
-                    Debug_excel.Release_excel();
+                    Release_excel_file();
                     process_log += Environment.NewLine + "Excel File Saved";
                 }
             }
@@ -442,10 +442,6 @@ namespace Server
                 List<string> row = new List<string>();
                 List<string> row_user_selected = new List<string>();
 
-                // The file is marked non-empty before any write, so Save_debug_file will try to
-                // save even if a later step fails.
-                Excel_file_empty = false;
-
                 // One sheet per debug name and row number. For example, name "Motor" with row
                 // number 2 gives sheet "Motor_2".
                 string sheet_name = debug_info_type.Debug_name + "_" + debug_info_type.Debug_row_number;
@@ -484,10 +480,13 @@ namespace Server
                 }
 
                 Debug_excel.Add_row(Sheets_name[sheet_name], row, true);
+                // Only a written row marks the file non-empty; a row that fails is logged and
+                // does not make Save_debug_file save the workbook.
+                Excel_file_empty = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Catch_exception(ex, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -583,12 +582,12 @@ namespace Server
             for (int i = 0; i < found_line.Count(); i++)
             {
                 // Lines containing "T" are used as they are. Other matches get the following line
-                // appended, all prefixed with the file name.
+                // appended (none after the last line), all prefixed with the file name.
                 if (found_line[i].Contains("T"))
                     found_line[i] = Path.GetFileName(file_path) + " " + found_line[i];
                 else
                 {
-                    found_line[i] = Path.GetFileName(file_path) + " " + found_line[i] + lines[found_indexes[i] + 1];
+                    found_line[i] = Path.GetFileName(file_path) + " " + found_line[i] + (found_indexes[i] + 1 < lines.Length ? lines[found_indexes[i] + 1] : string.Empty);
                 }
             }
 

@@ -69,7 +69,7 @@ namespace Server
                 var freestyle_debug_data = log_data.Where(debug => debug.StartsWith("200 ")).ToList<string>();
                 // Standard rows are everything except "100 " parameter rows, blank lines and lines
                 // whose text before " T*" equals a known header for this robot type.
-                List<string> standard_debug_data = log_data.Except(undefined_debug_data).ToList().
+                List<string> standard_debug_data = log_data.Where(debug => !debug.StartsWith("100 ")).ToList().
                     Where(debug => debug != String.Empty && !all_debud_headers.Any(header => debug != string.Empty && header == (debug.Contains(" T*") ? debug.Remove(debug.IndexOf(" T*")) : debug))).ToList();
 
                 // Every standard row must carry " T*HH:mm:ss:ff" here, otherwise ParseExact or the
@@ -84,8 +84,10 @@ namespace Server
                         {
                             // Only stamps strictly inside time_span ± time_range minutes are moved
                             // to the log date; e.g. 10:00 with range 5 accepts 09:55:30 but not
-                            // 09:55:00.
+                            // 09:55:00. The others lose their date, so the pairs with them are
+                            // dropped below even when the log is from today.
                             if (freestyle_time[freestyle_time_offset].TimeOfDay.TotalMinutes < time_span.Value.TotalMinutes + time_range && freestyle_time[freestyle_time_offset].TimeOfDay.TotalMinutes > time_span.Value.TotalMinutes - time_range) freestyle_time[freestyle_time_offset] = date_time.Add(freestyle_time[freestyle_time_offset].TimeOfDay);
+                            else freestyle_time[freestyle_time_offset] = new DateTime(freestyle_time[freestyle_time_offset].TimeOfDay.Ticks);
                         }
                     }
                     else
@@ -233,6 +235,8 @@ namespace Server
             {
                 bool remove_debug = false;
                 string debug_string = fixed_debugs[debug_offset];
+                // The Date branch moves debug_offset past the headers it stamps; the note is this entry's.
+                int report_offset = debug_offset;
                 int index_in_log_data = log_data.IndexOf(debug_string);
                 if (log_data.IndexOf(debug_string) == 0 && debug_string.StartsWith("Robot S/N "))
                 {
@@ -359,9 +363,9 @@ namespace Server
                 // The report entry keeps the original text followed by the repaired line or
                 // "Removed.".
                 if(remove_debug)
-                    fixed_debugs[debug_offset] = fixed_debugs[debug_offset] + " => Removed.";
+                    fixed_debugs[report_offset] = fixed_debugs[report_offset] + " => Removed.";
                 else if (index_in_log_data >= 0)
-                    fixed_debugs[debug_offset] = fixed_debugs[debug_offset] + " => " + log_data[index_in_log_data];
+                    fixed_debugs[report_offset] = fixed_debugs[report_offset] + " => " + log_data[index_in_log_data];
             }
 
         }

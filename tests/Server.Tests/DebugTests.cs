@@ -167,6 +167,26 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void Load_debug_file_drops_the_events_outside_the_window_also_in_a_log_of_today()
+        {
+            string path = Path.Combine(folder, "today.txt");
+            File.WriteAllLines(path, new[] { "Robot S/N RX0000123", "Date " + DateTime.Now.ToString("d/M/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 10:00:00",
+                "Robot Info v1", "File Info f1", "Reset Info r1", "motor on T*10:00:01:00", "late event T*11:00:00:00" });
+            List<DebugInfoType> table = Debug_info_Table;
+            Debug_info_Table = new List<DebugInfoType>();
+            try
+            {
+                var result = ConnectedRobot.Wait_for<DebugFileAnalizeEvent>(e => true, () => Manager.Load_debug_file(RobotType.RX_robot, path, new TimeSpan(10, 0, 0), 5));
+                Assert.Contains(result.Standard_debug_file_data, p => p.String == "motor on");
+                Assert.DoesNotContain(result.Standard_debug_file_data, p => p.String == "late event");
+            }
+            finally
+            {
+                Debug_info_Table = table;
+            }
+        }
+
+        [Fact]
         public void Load_debug_file_dates_the_values_after_midnight_on_the_next_day()
         {
             string path = Path.Combine(folder, "midnight.txt");
@@ -250,6 +270,34 @@ namespace Server.Tests
 
             Manager.Analayze_navigation_debug(Enumerable.Range(0, 15).Select(i => (double)i).ToList());
             Assert.Equal(14.0, RobotState.Robot_sensors_state[(int)RobotLasersDirectionType.Gps_2]);
+        }
+
+        [Fact]
+        public void Serach_stop_operation_takes_a_match_on_the_last_line()
+        {
+            string path = Path.Combine(folder, "last.txt");
+            File.WriteAllLines(path, new[] { "motor on T*10:00:01:00", "auto oper stop 1: zone 3" });
+            Assert.Equal(new[] { "last.txt auto oper stop 1: zone 3" }, Manager.Serach_stop_operation(path));
+        }
+
+        [Fact]
+        public void Debug_file_is_saved_again_after_a_save()
+        {
+            var power = new DebugInfoType { Robot_type = RobotType.RX_robot, Debug_id = 1, Debug_name = "Power", Debug_row_number = 0, Time_stamp = "10:00:00:00" };
+            power.Debug_data.Add(new DebugInfoType.DebugParametersType { Name = "Voltage", Value = "12" });
+            Manager.Enable_debug_excel_file(true);
+            try
+            {
+                Manager.Add_debug_row_to_excel(power);
+                Manager.Save_debug_file(folder, "first", true);
+                Manager.Add_debug_row_to_excel(power);
+                Manager.Save_debug_file(folder, "second", true);
+                Assert.Single(new ExcelAPI().Get_sheet_data_to_data_table(Path.Combine(folder, "first.xlsx"), "Power_0").Rows);
+            }
+            finally
+            {
+                Manager.Enable_debug_excel_file(false);
+            }
         }
 
         [Fact]
