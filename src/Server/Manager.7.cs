@@ -292,7 +292,7 @@ namespace Server
         {
             if (Network_connection)
             {
-                FtpAPI ftpClient = new FtpAPI("svc_user", "<password>");
+                FtpAPI ftpClient = new FtpAPI(Logins.Default.Server_user_name, Logins.Default.Server_password);
                 // The download map is rebuilt on every call, so entries from an earlier scan are
                 // dropped.
                 Remote_server_files_to_download = new Dictionary<string, string>();
@@ -381,7 +381,7 @@ namespace Server
             KeyValuePair<string, string> file = Remote_server_files_to_download.First();
             Remote_server_files_to_download.Remove(file.Key);
             Directory.CreateDirectory(Path.GetDirectoryName(file.Value));
-            HttpAPI.File_download(file.Key, file.Value, "svc_user", "<password>", null).Wait();
+            HttpAPI.File_download(file.Key, file.Value, Logins.Default.Server_user_name, Logins.Default.Server_password, null).Wait();
         }
 
         /// <summary>
@@ -466,16 +466,16 @@ namespace Server
             switch (client_type)
             {
                 case ClientType.Robotools:
-                    Http_server_dns_list.Add(new HttpParamType("http://fsmain.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Http_server_dns_list.Add(new HttpParamType("http://fsback1.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Http_server_dns_list.Add(new HttpParamType("http://fsback2.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsmain.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsback1.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsback2.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL server connection test success." + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL server connection test success." + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL server connection test success." + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new SqlParamType(LOCAL_ROBOTOOLS_SQL_SERVER_PATH, "", "svc_user", "<password>", "", "SW_ROBOTOOLS");
+                    Http_server_dns_list.Add(new HttpParamType("http://fsmain.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Http_server_dns_list.Add(new HttpParamType("http://fsback1.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Http_server_dns_list.Add(new HttpParamType("http://fsback2.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsmain.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsback1.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsback2.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL server connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL server connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL server connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Local_sql_server_path = new SqlParamType(LOCAL_ROBOTOOLS_SQL_SERVER_PATH, "", Logins.Default.Server_user_name, Logins.Default.Server_password, "", "SW_ROBOTOOLS");
 
                     Local_Database_files_to_create.Add("SW_PRODUCT_LINE");
                     Local_Database_files_to_create.Add("SW_ROBOTOOLS");
@@ -544,10 +544,10 @@ namespace Server
                     break;
                 // Brisalia gets no HTTP or FTP servers and no folders to download.
                 case ClientType.Brisalia:
-                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL connection error" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_BRISALIAS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new SqlParamType(@"C:\RenbeLio\Brisalias\Project\Files\Local DB", "", "svc_user", "<password>", "", "SW_BRISALIAS");
+                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL connection error" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_BRISALIAS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Local_sql_server_path = new SqlParamType(@"C:\RenbeLio\Brisalias\Project\Files\Local DB", "", Logins.Default.Server_user_name, Logins.Default.Server_password, "", "SW_BRISALIAS");
 
                     Application_local_folder_path = @"C:\RenbeLio\Brisalias\Project\Files\";
 
@@ -563,10 +563,10 @@ namespace Server
                 // For Devtools, Application_local_folder_path is set only after the lists are
                 // filled.
                 case ClientType.Devtools:
-                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL connection error" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_BRISALIAS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new SqlParamType(@"C:\RenbeLio\RndTools\Project\Files\Local DB", "", "svc_user", "<password>", "", "SW_RNDTOOLS");
+                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL connection error" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_BRISALIAS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Local_sql_server_path = new SqlParamType(@"C:\RenbeLio\RndTools\Project\Files\Local DB", "", Logins.Default.Server_user_name, Logins.Default.Server_password, "", "SW_RNDTOOLS");
                     Db_tables_to_backup.Add(new DbTablesType("SW_ROBOTOOLS", "[Software Versions Beta]", Insert_software_versions_table_to_list, null, true));
                     Db_tables_to_backup.Add(new DbTablesType("SW_ROBOTOOLS", "[Robotools Translate Users]", Get_robotools_translate_users, null, true));
                     Application_local_folder_path = @"C:\RenbeLio\RndTools\Project\Files\";

@@ -145,7 +145,7 @@ namespace Server
         /// <param name="local_path"> Local path that the redmine version will be tranfer to</param>
         private static async Task File_download_http(string remote_server_http_path, string local_path)
         {
-            await HttpAPI.File_download(remote_server_http_path, local_path, "RoboTools", "<SERVICE_PASSWORD>", null);
+            await HttpAPI.File_download(remote_server_http_path, local_path, Properties.Logins.Default.Service_user_name, Properties.Logins.Default.Service_password, null);
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace Server
             String destination_file_path = destination_path + "\\" + System.IO.Path.GetFileName(ftp_file_path);
             if (!System.IO.Directory.Exists(destination_path))
                 System.IO.Directory.CreateDirectory(destination_path);
-            API.FtpAPI ftp_api = new API.FtpAPI("RoboTools", "<SERVICE_PASSWORD>");
+            API.FtpAPI ftp_api = new API.FtpAPI(Properties.Logins.Default.Service_user_name, Properties.Logins.Default.Service_password);
             source_file_size = ftp_api.File_size(ftp_file_path);
 
             do
