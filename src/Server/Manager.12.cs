@@ -480,6 +480,8 @@ namespace Server
 			GlobalVariables.RobotType result = GlobalVariables.RobotType.None;
 			try
 			{
+				if (robot_serial_number == null && Robot_info.Is_connected)
+					robot_serial_number = Robot_info.Robot_serial_number;
 				List<string> info_list;
 				info_list = PriorityAPI.Get_all_robot_data_from_priority(robot_serial_number);
 				if (info_list.Count() > 19)

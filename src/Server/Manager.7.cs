@@ -305,11 +305,10 @@ namespace Server
                     foreach (FtpFileInfoType file in ftpInfo)
                     {
                         FileInfo localFileInfo = new FileInfo(Application_local_folder_path + file.Path.Trim('/'));
-                        // Reaching an entry named web.config stops the scan of the top-level
-                        // listing, so no entries after it are considered.
+                        // An entry named web.config is skipped and never queued.
                         if(localFileInfo.Name == @"web.config")
                         {
-                            break;
+                            continue;
                         }
 
                         // Top-level entries that resolve outside the application folder are
