@@ -582,6 +582,14 @@ namespace Server
         {
             if (start_connection)
             {
+                // The inputs are checked before anything is switched, so an empty serial number or
+                // station name leaves the serial link, the search and keep-alive as they were.
+                if (robot_serial == string.Empty || station_name == string.Empty)
+                {
+                    Show_user_message("Remote Access", "Please enter a vaild robot serial and station name");
+                    return;
+                }
+
                 Search_robot_enable = false;
                 Robot_enable_keep_alive(false);
                 Robot_reset_sleep_counter(false);
@@ -590,16 +598,7 @@ namespace Server
 
                 Devices[0].Connection_type = ConnectionType.Http_client;
                 Robot_api.Set_Connection_Type(Devices[0].Connection_type);
-                // The connection type switches to HTTP before the inputs are checked. If the
-                // serial number or station name is empty, the method returns with search still
-                // disabled and keep-alive still off.
                 await Task.Delay(LONG_TIME_FOR_ROBOT_RESPONSE);
-
-                if (robot_serial == string.Empty || station_name == string.Empty)
-                {
-                    Show_user_message("Remote Access", "Please enter a vaild robot serial and station name");
-                    return;
-                }
 
                 int session_id = Settings.Default.Remote_access_session_id;
                 Add_line_to_log_file("Remote Access", "Robot Serial: " + robot_serial + ", station: " + station_name + ", session ID: " + session_id + ", server type: " + ((HttpClientDevice)Robot_api.Communication_device).Get_http_server_type());
@@ -623,9 +622,12 @@ namespace Server
                 }
                 else
                 {
-                    // On failure, only the device's connection type goes back to serial.
-                    // Set_Connection_Type is not called again, and keep-alive stays off.
+                    // On failure the link goes back to serial, and keep-alive and the sleep counter
+                    // run again.
                     Devices[0].Connection_type = ConnectionType.Serial_port;
+                    Robot_api.Set_Connection_Type(Devices[0].Connection_type);
+                    Robot_enable_keep_alive(true);
+                    Robot_reset_sleep_counter(true);
                     Publish(new RemoteAccessEvent(false, station_name, Settings.Default.Remote_access_session_id, robot_serial,false,"",0,0), false);
                 }
                 Search_robot_enable = true;

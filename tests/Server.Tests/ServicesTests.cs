@@ -315,6 +315,51 @@ namespace Server.Tests
                 ConnectedRobot.Wait_until(() => Manager.Robot_info.Robot_type == RobotType.RX_robot && Manager.Robot_info.Is_connected, "the serial RX robot back", 60000);
             }
         }
+
+        [Fact]
+        public void Remote_access_without_a_robot_serial_keeps_the_serial_link()
+        {
+            try
+            {
+                ConnectedRobot.Wait_for<UserMessageEvent>(e => e.Header == "Remote Access", () => Manager.Remote_access(true, "", "BENCH"));
+                Assert.Equal(ConnectionType.Serial_port, Manager.Devices[0].Connection_type);
+                Assert.IsType<ComPort>(Manager.Robot_api.Communication_device);
+                Assert.True(Manager.Robot_connector_keep_alive_enable);
+            }
+            finally
+            {
+                Back_to_the_serial_robot();
+            }
+        }
+
+        [Fact]
+        public void Remote_access_that_fails_to_open_goes_back_to_the_serial_robot()
+        {
+            object relay = Stand_ins.Settings["Remote_access_relay_url"];
+            Stand_ins.Settings["Remote_access_relay_url"] = "http://127.0.0.1:1/relay/";
+            try
+            {
+                ConnectedRobot.Wait_for<RemoteAccessEvent>(e => !e.Is_open, () => Manager.Remote_access(true, "RS0000123", "BENCH"), 60000);
+                Assert.IsType<ComPort>(Manager.Robot_api.Communication_device);
+                Assert.True(Manager.Robot_connector_keep_alive_enable);
+                ConnectedRobot.Wait_until(() => Manager.Robot_info.Robot_type == RobotType.RX_robot && Manager.Robot_info.Is_connected, "the serial RX robot back", 60000);
+            }
+            finally
+            {
+                Stand_ins.Settings["Remote_access_relay_url"] = relay;
+                Back_to_the_serial_robot();
+            }
+        }
+
+        /// <summary>
+        /// Ends a remote access left on the HTTP link and waits for the fixture's RX robot.
+        /// </summary>
+        private static void Back_to_the_serial_robot()
+        {
+            if (!(Manager.Robot_api.Communication_device is ComPort))
+                Manager.Remote_access(false, "", "");
+            ConnectedRobot.Wait_until(() => Manager.Robot_info.Robot_type == RobotType.RX_robot && Manager.Robot_info.Is_connected, "the serial RX robot back", 60000);
+        }
     }
 
     /// <summary>
