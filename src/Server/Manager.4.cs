@@ -886,7 +886,7 @@ namespace Server
                     Network_connection = Application_local_folder_path != String.Empty;
                     // Syncing runs only when there is no logged-in user or no robot type. The
                     // database connection is restarted only when no robot type is set.
-                    if (Work_offline && Network_connection &&
+                    if (Work_offline &&
                         (User_table.Login_name == null
                         || User_table.Login_name == String.Empty
                         || Robot_info.Robot_type == RobotType.None))
