@@ -292,7 +292,7 @@ namespace Server
         {
             if (Network_connection)
             {
-                FtpAPI ftpClient = new FtpAPI("svc_user", "<password>");
+                FtpAPI ftpClient = new FtpAPI(Logins.Default.Server_user_name, Logins.Default.Server_password);
                 // The download map is rebuilt on every call, so entries from an earlier scan are
                 // dropped.
                 Remote_server_files_to_download = new Dictionary<string, string>();
@@ -305,11 +305,10 @@ namespace Server
                     foreach (FtpFileInfoType file in ftpInfo)
                     {
                         FileInfo localFileInfo = new FileInfo(Application_local_folder_path + file.Path.Trim('/'));
-                        // Reaching an entry named web.config stops the scan of the top-level
-                        // listing, so no entries after it are considered.
+                        // An entry named web.config is skipped and never queued.
                         if(localFileInfo.Name == @"web.config")
                         {
-                            break;
+                            continue;
                         }
 
                         // Top-level entries that resolve outside the application folder are
@@ -381,7 +380,7 @@ namespace Server
             KeyValuePair<string, string> file = Remote_server_files_to_download.First();
             Remote_server_files_to_download.Remove(file.Key);
             Directory.CreateDirectory(Path.GetDirectoryName(file.Value));
-            HttpAPI.File_download(file.Key, file.Value, "svc_user", "<password>", null).Wait();
+            HttpAPI.File_download(file.Key, file.Value, Logins.Default.Server_user_name, Logins.Default.Server_password, null).Wait();
         }
 
         /// <summary>
@@ -466,16 +465,16 @@ namespace Server
             switch (client_type)
             {
                 case ClientType.Robotools:
-                    Http_server_dns_list.Add(new HttpParamType("http://fsmain.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Http_server_dns_list.Add(new HttpParamType("http://fsback1.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Http_server_dns_list.Add(new HttpParamType("http://fsback2.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsmain.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsback1.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsback2.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, "svc_user", "<password>"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL server connection test success." + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL server connection test success." + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL server connection test success." + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new SqlParamType(LOCAL_ROBOTOOLS_SQL_SERVER_PATH, "", "svc_user", "<password>", "", "SW_ROBOTOOLS");
+                    Http_server_dns_list.Add(new HttpParamType("http://fsmain.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Http_server_dns_list.Add(new HttpParamType("http://fsback1.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Http_server_dns_list.Add(new HttpParamType("http://fsback2.example/rt/CommonData/", "Remote server HTTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsmain.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsback1.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Ftp_server_dns_list.Add(new FtpParamType("ftp://fsback2.example:2120/CommonData/", "Remote server FTP connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL server connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL server connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL server connection test success." + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Local_sql_server_path = new SqlParamType(LOCAL_ROBOTOOLS_SQL_SERVER_PATH, "", Logins.Default.Server_user_name, Logins.Default.Server_password, "", "SW_ROBOTOOLS");
 
                     Local_Database_files_to_create.Add("SW_PRODUCT_LINE");
                     Local_Database_files_to_create.Add("SW_ROBOTOOLS");
@@ -544,10 +543,10 @@ namespace Server
                     break;
                 // Brisalia gets no HTTP or FTP servers and no folders to download.
                 case ClientType.Brisalia:
-                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL connection error" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_BRISALIAS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new SqlParamType(@"C:\RenbeLio\Brisalias\Project\Files\Local DB", "", "svc_user", "<password>", "", "SW_BRISALIAS");
+                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL connection error" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_BRISALIAS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Local_sql_server_path = new SqlParamType(@"C:\RenbeLio\Brisalias\Project\Files\Local DB", "", Logins.Default.Server_user_name, Logins.Default.Server_password, "", "SW_BRISALIAS");
 
                     Application_local_folder_path = @"C:\RenbeLio\Brisalias\Project\Files\";
 
@@ -563,10 +562,10 @@ namespace Server
                 // For Devtools, Application_local_folder_path is set only after the lists are
                 // filled.
                 case ClientType.Devtools:
-                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL connection error" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_BRISALIAS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "svc_user", "<password>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new SqlParamType(@"C:\RenbeLio\RndTools\Project\Files\Local DB", "", "svc_user", "<password>", "", "SW_RNDTOOLS");
+                    Sql_server_dns_list.Add(new SqlParamType("sqlmain.example", "SQL connection error" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_BRISALIAS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Sql_server_dns_list.Add(new SqlParamType("sqlback2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, Logins.Default.Server_user_name, Logins.Default.Server_password, "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
+                    Local_sql_server_path = new SqlParamType(@"C:\RenbeLio\RndTools\Project\Files\Local DB", "", Logins.Default.Server_user_name, Logins.Default.Server_password, "", "SW_RNDTOOLS");
                     Db_tables_to_backup.Add(new DbTablesType("SW_ROBOTOOLS", "[Software Versions Beta]", Insert_software_versions_table_to_list, null, true));
                     Db_tables_to_backup.Add(new DbTablesType("SW_ROBOTOOLS", "[Robotools Translate Users]", Get_robotools_translate_users, null, true));
                     Application_local_folder_path = @"C:\RenbeLio\RndTools\Project\Files\";
@@ -583,6 +582,14 @@ namespace Server
         {
             if (start_connection)
             {
+                // The inputs are checked before anything is switched, so an empty serial number or
+                // station name leaves the serial link, the search and keep-alive as they were.
+                if (robot_serial == string.Empty || station_name == string.Empty)
+                {
+                    Show_user_message("Remote Access", "Please enter a vaild robot serial and station name");
+                    return;
+                }
+
                 Search_robot_enable = false;
                 Robot_enable_keep_alive(false);
                 Robot_reset_sleep_counter(false);
@@ -591,16 +598,7 @@ namespace Server
 
                 Devices[0].Connection_type = ConnectionType.Http_client;
                 Robot_api.Set_Connection_Type(Devices[0].Connection_type);
-                // The connection type switches to HTTP before the inputs are checked. If the
-                // serial number or station name is empty, the method returns with search still
-                // disabled and keep-alive still off.
                 await Task.Delay(LONG_TIME_FOR_ROBOT_RESPONSE);
-
-                if (robot_serial == string.Empty || station_name == string.Empty)
-                {
-                    Show_user_message("Remote Access", "Please enter a vaild robot serial and station name");
-                    return;
-                }
 
                 int session_id = Settings.Default.Remote_access_session_id;
                 Add_line_to_log_file("Remote Access", "Robot Serial: " + robot_serial + ", station: " + station_name + ", session ID: " + session_id + ", server type: " + ((HttpClientDevice)Robot_api.Communication_device).Get_http_server_type());
@@ -624,9 +622,12 @@ namespace Server
                 }
                 else
                 {
-                    // On failure, only the device's connection type goes back to serial.
-                    // Set_Connection_Type is not called again, and keep-alive stays off.
+                    // On failure the link goes back to serial, and keep-alive and the sleep counter
+                    // run again.
                     Devices[0].Connection_type = ConnectionType.Serial_port;
+                    Robot_api.Set_Connection_Type(Devices[0].Connection_type);
+                    Robot_enable_keep_alive(true);
+                    Robot_reset_sleep_counter(true);
                     Publish(new RemoteAccessEvent(false, station_name, Settings.Default.Remote_access_session_id, robot_serial,false,"",0,0), false);
                 }
                 Search_robot_enable = true;
