@@ -123,7 +123,7 @@ namespace Server
                     if (System.IO.File.Exists(setup_file))
                         System.IO.File.Delete(setup_file);
 
-                    HttpAPI.File_download(url, setup_file, "RoboTools", "<PASSWORD>", (object o, AsyncCompletedEventArgs e) =>
+                    HttpAPI.File_download(url, setup_file, Properties.Logins.Default.Update_user_name, Properties.Logins.Default.Update_password, (object o, AsyncCompletedEventArgs e) =>
                     {
                         if (System.IO.File.Exists(setup_file))
                             EventAggregator.GetEvent<Events.NewVersionAvailableEvent>().Publish(new Events.NewVersionAvailableEvent(last_version.ToString(), setup_file, is_mandatory));

@@ -173,7 +173,7 @@ namespace Server
             // A version file that already exists locally is reused, with no size check.
             if (!System.IO.File.Exists(software_version_local_full_path))
             {
-                API.FtpAPI ftp_api = new API.FtpAPI("software_client", "<SOFTWARE_CLIENT_PASSWORD>");
+                API.FtpAPI ftp_api = new API.FtpAPI(Properties.Logins.Default.Software_client_user_name, Properties.Logins.Default.Software_client_password);
                 source_file_size = ftp_api.File_size(Robot_info.Software_update_version_path);
 
                 if (source_file_size == 0)

@@ -58,5 +58,41 @@ namespace Server.Properties {
                 return ((string)(this["Service_password"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("RoboTools")]
+        public string Update_user_name {
+            get {
+                return ((string)(this["Update_user_name"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<PASSWORD>")]
+        public string Update_password {
+            get {
+                return ((string)(this["Update_password"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("software_client")]
+        public string Software_client_user_name {
+            get {
+                return ((string)(this["Software_client_user_name"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<SOFTWARE_CLIENT_PASSWORD>")]
+        public string Software_client_password {
+            get {
+                return ((string)(this["Software_client_password"]));
+            }
+        }
     }
 }
