@@ -438,9 +438,9 @@ namespace Server
         {
             Client_test_type_table = new List<ClientTestType>();
 
-            // Errors here are swallowed with no notification, and Network_connection is left
-            // unchanged. The list keeps the rows read before the failure. This table must be
-            // loaded before the tests table, which filters on it.
+            // Errors here are notified and drop Network_connection, as in the other loaders. The
+            // list keeps the rows read before the failure. This table must be loaded before the
+            // tests table, which filters on it.
             try
             {
                 foreach (DataRow row in data_table.Rows)
@@ -456,8 +456,11 @@ namespace Server
                 }
 
             }
-            catch (Exception)
+            catch (Exception add)
             {
+                Send_notifications("There is a problem with SQL data.");
+                Network_connection = false;
+                Catch_exception(add, error_description: "Insert client test type table");
             }
         }
 

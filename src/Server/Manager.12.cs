@@ -73,6 +73,7 @@ namespace Server
 
 		public static int Sql_get_current_identity(string table_name)
 		{
+			Remote_sql_server_connection = false;
 			foreach (var sql_server_dns in Sql_server_dns_list)
 			{
 				if (Check_sql_connection(sql_server_dns.Dns_path, sql_server_dns.User_name, sql_server_dns.Password, sql_server_dns.Port))

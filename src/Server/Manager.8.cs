@@ -796,8 +796,9 @@ namespace Server
                                     + string_to_fix[k].Substring(1) + " ";
                         }
                         // Removes the trailing space added after the last word; a value that had
-                        // no words would be empty here and Remove would throw.
-                        data_table.Rows[i][j] = data_table.Rows[i][j].ToString().Remove(data_table.Rows[i][j].ToString().Length - 1); ;
+                        // no words is left empty.
+                        if (data_table.Rows[i][j].ToString().EndsWith(" "))
+                            data_table.Rows[i][j] = data_table.Rows[i][j].ToString().Remove(data_table.Rows[i][j].ToString().Length - 1); ;
                     }
                 }
             }

@@ -373,6 +373,17 @@ public class DatabaseTests
         Assert.True(Assert.Single(users.Translate_users).Active);
     }
 
+    [Fact]
+    public void Order_datatable_capitalises_the_words_from_column_8_and_leaves_an_empty_value_empty()
+    {
+        DataTable table = Table(string.Join(",", Enumerable.Range(0, 10).Select(i => "c" + i)),
+            new object[] { "a_b", null, null, null, null, null, null, null, "MOW_AREA-1.x", "" });
+
+        Manager.Order_datatable(ref table);
+
+        Assert.Equal(new object[] { "a_b", "Mow Area 1 X", "" }, new[] { table.Rows[0][0], table.Rows[0][8], table.Rows[0][9] });
+    }
+
     [Theory]
     [InlineData("Model")]
     [InlineData("Software")]
