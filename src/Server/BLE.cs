@@ -82,23 +82,26 @@ namespace Server
             public static bool IsBleEnabled()
             {
                 SelectQuery query = new SelectQuery("SELECT DeviceId FROM Win32_PnPEntity WHERE service='BthLEEnum'");
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-
-                return (searcher.Get().Count > 0);
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+                using (ManagementObjectCollection found = searcher.Get())
+                    return (found.Count > 0);
             }
 
             /// <summary>
             /// Copies each received byte into the cyclic Incomming_buffer and signals the matching
-            /// event once per byte, so waiters can count bytes.
+            /// event once per byte, so waiters can count bytes. The queue also keeps them, the last
+            /// COM_INCOMING_BUFFER_BYTES_NUMBER_MAX at most, for Bytes_to_read, Read_byte and Read_all.
             /// </summary>
             public void Incoming_Handler(object sender, byte[] arr)
             {
                 try
                 {
                     arr.ToList().ForEach(o=> buffer.Enqueue(o));
-                    while (buffer.Count > 0)
+                    while (buffer.Count > COM_INCOMING_BUFFER_BYTES_NUMBER_MAX)
+                        buffer.Dequeue();
+                    foreach (byte o in arr)
                     {
-                        Incomming_buffer[Receive_buffer_cyclic_index] = buffer.Dequeue();
+                        Incomming_buffer[Receive_buffer_cyclic_index] = o;
                         // Wraps to zero at the buffer size; with a size of 4, index 3 is followed
                         // by 0, overwriting the oldest byte.
                         Receive_buffer_cyclic_index = (Receive_buffer_cyclic_index + 1) % COM_INCOMING_BUFFER_BYTES_NUMBER_MAX;

@@ -52,7 +52,7 @@ namespace Server
         public SerialPort Serial_port;
         private static List<string> Locked_comports;
         private static List<string> PC_comports;
-        private static List<string> All_ports;
+        private List<string> All_ports;
         private const  int          ROBOT_GET_CONFIGURATION_WAIT_TIME = 120;
 
         private ManagementEventWatcher arrival;
@@ -130,9 +130,10 @@ namespace Server
             PC_comports = new List<string>();
             Locked_comports = new List<string>();
             All_ports = SerialPort.GetPortNames().ToList();
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity");
-
-            foreach (ManagementObject queryObj in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity"))
+            using (ManagementObjectCollection found = searcher.Get())
+            foreach (ManagementObject queryObj in found)
+                using (queryObj)
                 if (queryObj["Caption"] != null)
                 {
                     // The caption ends with the port in brackets, e.g. "USB Serial Device (COM3)".
@@ -192,9 +193,9 @@ namespace Server
             try
             {
 
-                // Both lists compare the current system port names with the All_ports snapshot
-                // taken in Available_ports. They say which names have gone and which have
-                // appeared.
+                // Both lists compare the current system port names with this link's All_ports
+                // snapshot, taken in Available_ports and kept up to date below with each port
+                // added or removed. They say which names have gone and which have appeared.
                 List<string> removed = All_ports.Except(SerialPort.GetPortNames().ToList()).ToList();
                 List<string> New = SerialPort.GetPortNames().ToList().Except(All_ports).ToList();
 
@@ -210,17 +211,18 @@ namespace Server
                 {
                     updated = true;
                     // Only the first newly seen port is added for each event. Distinct keeps a
-                    // name from being listed twice if it is reported again.
-                    Ports_name.Add(New[0]);
-                    Ports_name = Ports_name.Distinct().ToList();
+                    // name from being listed twice if it is reported again. The lists are
+                    // replaced, not changed, since other threads read them.
+                    Ports_name = Ports_name.Append(New[0]).Distinct().ToList();
+                    All_ports = All_ports.Append(New[0]).ToList();
                 }
                 else
                     if (eventType == EventType.Removal && removed.Count != 0)
                     {
                         updated = true;
 
-                        if (Ports_name.Contains(removed[0]))
-                            Ports_name.Remove(removed[0]);
+                        Ports_name = Ports_name.Where(x => x != removed[0]).ToList();
+                        All_ports = All_ports.Where(x => x != removed[0]).ToList();
                     }
 
                 if (updated)
@@ -230,7 +232,10 @@ namespace Server
                     Get_available_port_names();
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                Manager.Catch_exception(e, "RaisePortsChangedIfNecessary");
+            }
         }
 
         public override List<string> Get_available_port_names(List<string> ports = null)
@@ -420,7 +425,7 @@ namespace Server
                         }
                         Serial_port.Close();
                         if (!Serial_port.IsOpen)
-                            return Serial_port.IsOpen;
+                            return true;
                     }
                 }
                 catch (Exception e)
@@ -557,18 +562,31 @@ namespace Server
             int bytes_count  = 0;
 
             stopwatch.Start ();
-            // Draining stops after 2000 ms even if bytes keep arriving. Each pass appends whatever
-            // is waiting at the current offset.
-            while (Serial_port.BytesToRead > 0 && stopwatch.ElapsedMilliseconds < stop_threshold_ms )
+            // Draining stops after 2000 ms even if bytes keep arriving, or when the buffer is full.
+            // Each pass appends whatever is waiting, as much as fits, at the current offset.
+            // A Read whose bytes the receive handler took first waits no longer than that either.
+            int read_timeout = Serial_port.ReadTimeout;
+            Serial_port.ReadTimeout = stop_threshold_ms;
+            try
             {
-                bytes_count = Serial_port.BytesToRead;
-                Serial_port.Read(buffer, cyclic_count, bytes_count);
-                cyclic_count += bytes_count;
+                while (Serial_port.BytesToRead > 0 && cyclic_count < buffer.Length && stopwatch.ElapsedMilliseconds < stop_threshold_ms )
+                {
+                    bytes_count = Math.Min(Serial_port.BytesToRead, buffer.Length - cyclic_count);
+                    cyclic_count += Serial_port.Read(buffer, cyclic_count, bytes_count);
+                }
+            }
+            catch (TimeoutException)
+            {
+            }
+            finally
+            {
+                Serial_port.ReadTimeout = read_timeout;
             }
 
             stopwatch.Restart ();
             stopwatch.Stop ();
-            return buffer;
+            // Only the bytes read.
+            return buffer.Take(cyclic_count).ToArray();
 
         }
 

@@ -2336,17 +2336,18 @@ namespace Server
                 }
                 // Duplicate check compares the whole byte array, so two packets differing only in
                 // priority, communication object or timeout count as the same and the later one is
-                // dropped without notice, keeping the first item's priority. The check runs under
-                // its own lock, which is released before the add below, so two threads enqueuing
-                // equal packets at once can both get past it.
+                // dropped without notice, keeping the first item's priority. The check and the add
+                // below run under one hold of the (re-entrant) mutex, so of two threads enqueuing
+                // equal packets at once only one adds it.
+                mutex.WaitOne();
                 if (Packet_exist(new_value))
                 {
+                    mutex.ReleaseMutex();
                     return; // dont insert the same packet
                 }
                 // Priority is clamped into 0..10 by the item constructor, so a caller passing 25
                 // gets 10 and a caller passing -3 gets 0.
                 OutgoingPacketsQueueItem item = new OutgoingPacketsQueueItem(new_value, ref communication, new_priority, end_time);
-                mutex.WaitOne();
                 m_items.Add(item);
                 // Signalling while the mutex is held wakes the consumer only after the item is
                 // already in the list, so a woken reader never finds an empty queue because of

@@ -32,12 +32,12 @@ namespace Server
         public override List<string> Get_available_port_names(List<string> ports = null)
         {
             List<string> res = new List<string>();
+            string last;
             // Lists devices in the Ports device class and keeps only those whose caption contains
             // "STMicro".
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\cimv2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\"");
-            string last;
-
-            foreach (ManagementObject queryObj in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\cimv2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\""))
+            using (ManagementObjectCollection found = searcher.Get())
+            foreach (ManagementObject queryObj in found)
             {
                 // Takes the port from the caption's last brackets, so "Device (COM5)" becomes "COM5".
                 last = Caption_port_name(queryObj["Caption"].ToString());

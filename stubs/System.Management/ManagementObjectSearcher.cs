@@ -2,7 +2,7 @@
 // instances this machine answers (see Local_machine) in the root\cimv2 namespace.
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private const string DEFAULT_SCOPE = "root\\cimv2";
 
@@ -42,6 +42,13 @@ namespace System.Management
                     found.Add(wql.Project(instance));
             }
             return new ManagementObjectCollection(found);
+        }
+
+        /// <summary>
+        /// Holds nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

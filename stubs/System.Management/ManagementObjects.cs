@@ -87,7 +87,7 @@ namespace System.Management
     /// <summary>
     /// An instance or event: its class name and its properties.
     /// </summary>
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         internal ManagementBaseObject(string class_name)
         {
@@ -108,6 +108,13 @@ namespace System.Management
         {
             Properties.Add(new PropertyData(name, value, type));
         }
+
+        /// <summary>
+        /// Holds nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class ManagementObject : ManagementBaseObject
@@ -120,7 +127,7 @@ namespace System.Management
     /// <summary>
     /// The result of ManagementObjectSearcher.Get; enumerates ManagementObject items.
     /// </summary>
-    public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>
+    public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>, IDisposable
     {
         private readonly List<ManagementBaseObject> objects;
 
@@ -139,6 +146,13 @@ namespace System.Management
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
+        }
+
+        /// <summary>
+        /// Holds nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

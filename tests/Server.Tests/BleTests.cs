@@ -60,6 +60,16 @@ namespace Server.Tests
             }
         }
 
+        [Fact]
+        public void Bytes_received_over_ble_are_there_to_read()
+        {
+            BLE link = new BLE(new AutoResetEvent(false));
+            link.Incoming_Handler(null, new byte[] { 1, 2, 3 });
+            Assert.Equal(3, link.Bytes_to_read());
+            Assert.Equal(1, link.Read_byte());
+            Assert.Equal(new byte[] { 2, 3 }, link.Read_all());
+        }
+
         /// <summary>
         /// A robot stand-in on its own loopback data port, with no serial link in front of it.
         /// </summary>

@@ -61,6 +61,56 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void Closing_the_open_port_reports_success()
+        {
+            Manager.Close_com_port(true);
+            try
+            {
+                Assert.True(Manager.Robot_api.Communication_device.Open());
+                Assert.True(Manager.Robot_api.Communication_device.Close());
+                Assert.False(Manager.Robot_api.Communication_device.Is_open());
+            }
+            finally
+            {
+                Manager.Close_com_port(false);
+            }
+        }
+
+        [Fact]
+        public void Read_all_returns_the_waiting_bytes_up_to_its_buffer()
+        {
+            ComPort port = (ComPort)Manager.Robot_api.Communication_device;
+            Manager.Close_com_port(true);
+            try
+            {
+                // Opened without the link's reader, so the bytes wait for Read_all.
+                port.Serial_port.Open();
+                Assert.Equal("ok", robot.Link.Control("send " + string.Concat(Enumerable.Repeat("55", 1500))));
+                ConnectedRobot.Wait_until(() => port.Bytes_to_read() >= 1500, "the bytes sent");
+                Assert.Equal(CommunicationType.COM_INCOMING_BUFFER_BYTES_NUMBER_MAX, port.Read_all().Length);
+            }
+            finally
+            {
+                port.Close();
+                Manager.Close_com_port(false);
+            }
+        }
+
+        [Fact]
+        public void Ports_plugged_in_and_out_after_the_start_are_listed_and_dropped()
+        {
+            Func<string, bool> listed = name => Manager.Robot_api.Communication_device.Get_ports_name().Contains(name);
+            using (SerialLink first = new SerialLink("RS"))
+            {
+                ConnectedRobot.Wait_until(() => listed(first.Port_name), "the first port");
+                SerialLink second = new SerialLink("RS");
+                using (second)
+                    ConnectedRobot.Wait_until(() => listed(second.Port_name), "the second port");
+                ConnectedRobot.Wait_until(() => !listed(second.Port_name), "the second port to go");
+            }
+        }
+
+        [Fact]
         public void A_lost_robot_is_reported_and_found_again_on_auto_search()
         {
             try
