@@ -592,10 +592,9 @@ namespace Server
             Mulitimeter,
             Gsm,
             /// <summary>
-            /// RT_Robot is given the value 5, the same as Ate, so the two compare equal and
-            /// converting 5 back to a name cannot tell them apart.
+            /// RT_Robot takes the next free value, so no two devices share one.
             /// </summary>
-            RT_Robot = 5,
+            RT_Robot = 9,
         }
 
         public enum ConnectionType

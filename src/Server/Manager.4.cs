@@ -655,10 +655,6 @@ namespace Server
                         temp.range2.Add((int)long_array[1]);
                         temp.range2.Add((int)long_array[2]);
                         temp.range2.Add((int)long_array[3]);
-                        // A Long adds four offsets but six values; the first two bytes are
-                        // appended again.
-                        temp.range2.Add((int)long_array[0]);
-                        temp.range2.Add((int)long_array[1]);
                         break;
                     default:
                         break;

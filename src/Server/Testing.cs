@@ -534,6 +534,8 @@ namespace Server
                 for (int i = 0; i < command.Test_param_list.Count(); i++)
                 {
                     Current_command_result = command.Test_param_list[i];
+                    // The previous parameter stopped the stopwatch; it runs on from there.
+                    Response_time_stopwatch.Start();
                     var retry_counter = 0;
                     bool continue_sampling_condition = false;
                     // Sampling loop for one result parameter. It repeats in three cases. First, no
@@ -1043,9 +1045,9 @@ namespace Server
                     }
                 }
 
-                // The command counts as passed when any parameter is Pass. A -1 next-command id
+                // The command counts as passed when every parameter is Pass. A -1 next-command id
                 // turns Pass or Fail into the matching Finish state, which ends the loop.
-                if (command.Test_param_list.Find(res => res.Result_state == GlobalVariables.TestState.Pass) != null)
+                if (command.Test_param_list.Count > 0 && command.Test_param_list.TrueForAll(res => res.Result_state == GlobalVariables.TestState.Pass))
                 {
                     if (command.Pass_next_command == TEST_END_SIGN)
                         command.Command_state = GlobalVariables.TestState.Finish_Success;
@@ -1103,7 +1105,7 @@ namespace Server
                             }
                             else
                             {
-                                await Finish_diagnostic_test(command.Command_state);
+                                await Finish_diagnostic_test(GlobalVariables.TestState.Finish_Success);
                             }
                         }
                         else
@@ -1189,7 +1191,9 @@ namespace Server
                         break;
                     case GlobalVariables.TestState.Finish_Success:
                     case GlobalVariables.TestState.Finish_Fail:
-                        await Finish_diagnostic_test(command.Command_state);
+                        // Ignor_fail routes a failed or canceled command here; only a cancel keeps
+                        // its own state.
+                        await Finish_diagnostic_test(command.Command_state == GlobalVariables.TestState.Canceled ? command.Command_state : test_state);
                         break;
                     case GlobalVariables.TestState.Canceled:
 
@@ -1229,7 +1233,7 @@ namespace Server
                         // Test_time and returns without showing the end message.
                         if (Current_test.Required_loops > Current_test.Loop_index)
                         {
-                            Test_time.Start();
+                            Test_time.Restart();
                             Current_test.Test_state = GlobalVariables.TestState.InProgress;
                             Current_test.Loop_index++;
                             Current_test.Current_command = Find_first_command(Current_test.Loop_index);

@@ -303,6 +303,38 @@ public class TestEngineTests
         }
     }
 
+    [Fact]
+    public void A_later_result_parameter_samples_until_its_own_timeout()
+    {
+        var result = Range(0, 0, 100000);
+        result.Required_value_min = 29000;
+        result.Sampling_timeout = 1500;
+        result.Sampling_delay = 100;
+        var test = New_test(TestMode.Normal, Command(1, CommandFunctions.Api, TELEMETRY, -1, results: new[] { Range(0, 0, 100000), result }));
+        Task task = Manager.Start_test(test);
+        try
+        {
+            Assert.True(task.Wait(10000), "the sampling did not end");
+            Assert.Equal(TestState.Finish_Success, test.Test_state);
+        }
+        finally
+        {
+            if (!task.IsCompleted)
+            {
+                Manager.Cancel_diagnostic_process(false);
+                task.Wait(ConnectedRobot.TIMEOUT_MS);
+            }
+        }
+    }
+
+    [Fact]
+    public void A_command_fails_when_any_of_its_result_parameters_fails()
+    {
+        var command = Command(1, CommandFunctions.Api, TELEMETRY, -1, results: new[] { Range(0, 28000, 29000), Range(0, 0, 10) });
+        Assert.Equal(TestState.Finish_Fail, Run(New_test(TestMode.Normal, command)));
+        Assert.Equal(TestState.Fail, command.Test_param_list[1].Result_state);
+    }
+
     /// <summary>
     /// A fail goes to its numeric target in the same loop (command 3 is disabled only in loop 1),
     /// a disabled command is skipped to its pass target, and each loop starts at its first command.
@@ -335,5 +367,29 @@ public class TestEngineTests
 
         Assert.Equal(TestState.Finish_Success, Run(test, client));
         Assert.Equal(new[] { "1.1 Fail", "1.3 Skip", "1.4 Finish_Success", "2.1 Fail", "2.3 Pass", "2.4 Finish_Success" }, path);
+    }
+
+    [Fact]
+    public void A_disabled_last_command_finishes_the_test()
+    {
+        var last = Command(2, CommandFunctions.Api, TELEMETRY, -1);
+        last.Command_enable = false;
+        Assert.Equal(TestState.Finish_Success, Run(New_test(TestMode.Normal, Command(1, CommandFunctions.Api, TELEMETRY, 2), last)));
+    }
+
+    [Fact]
+    public void In_ignor_fail_mode_a_failing_last_command_finishes_the_test()
+    {
+        var test = New_test(TestMode.Ignor_fail, Command(1, CommandFunctions.Api, TELEMETRY, -1, "2", results: Range(0, 0, 10)));
+        Assert.Equal(TestState.Finish_Success, Run(test));
+    }
+
+    [Fact]
+    public void A_long_parameter_takes_four_offsets_and_four_bytes()
+    {
+        var index = new ApiMessageParameterType("Index", ApiMessageParameterType.ParameterType.Short) { Calculated_value = 4 };
+        var value = new ApiMessageParameterType("Value", ApiMessageParameterType.ParameterType.Long) { Calculated_value = 0x01020304 };
+        var message = new ApiMessageCommandType("Eeprom_param_set", PARAM_SET, null, new List<ApiMessageParameterType> { index, value });
+        Assert.Equal("0,1:4,0;2,3,4,5:4,3,2,1", Manager.Get_testing_param_to_change(PARAM_SET, message));
     }
 }
