@@ -13,7 +13,7 @@ using static Server.GlobalVariables;
 namespace Server.Tests
 {
     /// <summary>
-    /// Services (issue 10): file-server sync, mail and feedback, updates and notifications, the
+    /// Services: file-server sync, mail and feedback, updates and notifications, the
     /// Priority ERP (stubs/Priority) and the mainboard replacement, on the fixture's RX robot.
     /// </summary>
     [Collection("Manager")]
