@@ -1597,10 +1597,10 @@ namespace Server
             public DateTime DateTime;
             public string String;
 
-            public DateTimeStringPair(DateTime dateTime, string _string)
+            public DateTimeStringPair(DateTime dateTime, string text)
             {
                 DateTime = dateTime;
-                String = _string;
+                String = text;
             }
         }
 
@@ -2380,11 +2380,11 @@ namespace Server
                     // give index 1.
                     for (int i = 1; i < this.Count; i++)
                     {
-                        int new_value = m_items[i].Priority;
+                        int item_priority = m_items[i].Priority;
 
-                        if (priority < new_value)
+                        if (priority < item_priority)
                         {
-                            priority = new_value;
+                            priority = item_priority;
                             index = i;
                         }
                     }
