@@ -151,11 +151,11 @@ namespace Server
                     WqlEventQuery insertQuery = new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 2");
                     WqlEventQuery removeQuery = new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 3");
                     WqlEventQuery configurationChange = new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 1");
-                    WqlEventQuery Dock = new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 4");
+                    WqlEventQuery dockQuery = new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 4");
                     arrival = new ManagementEventWatcher(insertQuery);
                     removal = new ManagementEventWatcher(removeQuery);
                     configuration_changed = new ManagementEventWatcher(configurationChange);
-                    docking = new ManagementEventWatcher(Dock);
+                    docking = new ManagementEventWatcher(dockQuery);
 
                     arrival.EventArrived -= (object o, EventArrivedEventArgs args) => RaisePortsChangedIfNecessary(EventType.Insertion, args);
                     removal.EventArrived -= (object sender, EventArrivedEventArgs eventArgs) => RaisePortsChangedIfNecessary(EventType.Removal, eventArgs);
@@ -197,7 +197,7 @@ namespace Server
                 // snapshot, taken in Available_ports and kept up to date below with each port
                 // added or removed. They say which names have gone and which have appeared.
                 List<string> removed = All_ports.Except(SerialPort.GetPortNames().ToList()).ToList();
-                List<string> New = SerialPort.GetPortNames().ToList().Except(All_ports).ToList();
+                List<string> added = SerialPort.GetPortNames().ToList().Except(All_ports).ToList();
 
                 bool          updated = false;
 
@@ -207,14 +207,14 @@ namespace Server
                 if (Ports_name == null)
                     return;
 
-                if (eventType==EventType.Insertion && New.Count != 0)
+                if (eventType==EventType.Insertion && added.Count != 0)
                 {
                     updated = true;
                     // Only the first newly seen port is added for each event. Distinct keeps a
                     // name from being listed twice if it is reported again. The lists are
                     // replaced, not changed, since other threads read them.
-                    Ports_name = Ports_name.Append(New[0]).Distinct().ToList();
-                    All_ports = All_ports.Append(New[0]).ToList();
+                    Ports_name = Ports_name.Append(added[0]).Distinct().ToList();
+                    All_ports = All_ports.Append(added[0]).ToList();
                 }
                 else
                     if (eventType == EventType.Removal && removed.Count != 0)
@@ -244,7 +244,7 @@ namespace Server
             // One scratch SerialPort is reused for every probe. A port counts as available only if
             // it can be opened and closed now. A port that throws is recorded as locked and left
             // out of the result.
-            SerialPort isOpen = new SerialPort();
+            SerialPort probe_port = new SerialPort();
             List<string> ports_to_check;
             if (ports != null)
                 ports_to_check = new List<string>(ports);
@@ -255,12 +255,12 @@ namespace Server
             {
                 try
                 {
-                    isOpen.PortName = portName;
-                    if (isOpen.IsOpen)
-                        isOpen.Close();
+                    probe_port.PortName = portName;
+                    if (probe_port.IsOpen)
+                        probe_port.Close();
 
-                    isOpen.Open();
-                    isOpen.Close();
+                    probe_port.Open();
+                    probe_port.Close();
                     com_ports.Add(portName);
                 }
                 catch (Exception e)
@@ -309,11 +309,11 @@ namespace Server
 
             try
             {
-                SerialPort sp = sender as SerialPort;
+                SerialPort serial_port = sender as SerialPort;
 
-                while (sp.IsOpen && sp.BytesToRead > 0)
+                while (serial_port.IsOpen && serial_port.BytesToRead > 0)
                 {
-                    Incomming_buffer[Receive_buffer_cyclic_index] = (byte)(sp.ReadByte());
+                    Incomming_buffer[Receive_buffer_cyclic_index] = (byte)(serial_port.ReadByte());
                     // The write index wraps around the fixed-size buffer. With a maximum of N
                     // bytes, index N-1 advances to 0, so the oldest bytes get overwritten once N
                     // bytes are unread.
@@ -558,7 +558,7 @@ namespace Server
             byte[] buffer = new byte[COM_INCOMING_BUFFER_BYTES_NUMBER_MAX];
             int stop_threshold_ms = 2000;
 
-            int cyclic_count = 0;
+            int bytes_read = 0;
             int bytes_count  = 0;
 
             stopwatch.Start ();
@@ -569,10 +569,10 @@ namespace Server
             Serial_port.ReadTimeout = stop_threshold_ms;
             try
             {
-                while (Serial_port.BytesToRead > 0 && cyclic_count < buffer.Length && stopwatch.ElapsedMilliseconds < stop_threshold_ms )
+                while (Serial_port.BytesToRead > 0 && bytes_read < buffer.Length && stopwatch.ElapsedMilliseconds < stop_threshold_ms )
                 {
-                    bytes_count = Math.Min(Serial_port.BytesToRead, buffer.Length - cyclic_count);
-                    cyclic_count += Serial_port.Read(buffer, cyclic_count, bytes_count);
+                    bytes_count = Math.Min(Serial_port.BytesToRead, buffer.Length - bytes_read);
+                    bytes_read += Serial_port.Read(buffer, bytes_read, bytes_count);
                 }
             }
             catch (TimeoutException)
@@ -586,7 +586,7 @@ namespace Server
             stopwatch.Restart ();
             stopwatch.Stop ();
             // Only the bytes read.
-            return buffer.Take(cyclic_count).ToArray();
+            return buffer.Take(bytes_read).ToArray();
 
         }
 
