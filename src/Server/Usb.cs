@@ -21,18 +21,18 @@ namespace Server
             Incomming_buffer = new byte[COM_INCOMING_BUFFER_BYTES_NUMBER_MAX];
             // Fills Ports_name, which is then written to the log as a comma-separated list.
             Get_available_port_names();
-            string str = "";
-            foreach (string x in Ports_name)
+            string port_list = "";
+            foreach (string port in Ports_name)
             {
-                str += x + ", ";
+                port_list += port + ", ";
             }
-            Manager.Add_line_to_log_file("Available USB Devices", str);
+            Manager.Add_line_to_log_file("Available USB Devices", port_list);
         }
 
         public override List<string> Get_available_port_names(List<string> ports = null)
         {
-            List<string> res = new List<string>();
-            string last;
+            List<string> usb_ports = new List<string>();
+            string port_name;
             // Lists devices in the Ports device class and keeps only those whose caption contains
             // "STMicro".
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\cimv2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\""))
@@ -40,11 +40,11 @@ namespace Server
             foreach (ManagementObject queryObj in found)
             {
                 // Takes the port from the caption's last brackets, so "Device (COM5)" becomes "COM5".
-                last = Caption_port_name(queryObj["Caption"].ToString());
-                if (queryObj["Caption"].ToString().Contains("STMicro") && last != null)
-                    res.Add(last);
+                port_name = Caption_port_name(queryObj["Caption"].ToString());
+                if (queryObj["Caption"].ToString().Contains("STMicro") && port_name != null)
+                    usb_ports.Add(port_name);
             }
-            Ports_name = res.Distinct().ToList();
+            Ports_name = usb_ports.Distinct().ToList();
             Manager.Publish(new Events.ServerSettingEvent() { All_ports = new Dictionary<string, GlobalVariables.ConnectionType>(Ports_name.ToDictionary(x => x, x => GlobalVariables.ConnectionType.Usb)) });
 
             return Ports_name;
