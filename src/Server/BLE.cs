@@ -15,7 +15,7 @@ namespace Server
     /// </summary>
     public class BLE : CommunicationType
     {
-        #region Constats
+        #region Constants
             /// <summary>
             /// Name reported by Get_port_name for every BLE link, since BLE devices have no real
             /// COM port.
@@ -34,7 +34,7 @@ namespace Server
             private Queue<byte> buffer;
         #endregion
 
-        #region Constractor
+        #region Constructor
             /// <summary>
             /// Warns the user when no BLE enumerator is present but still builds the object and
             /// starts discovery.
@@ -66,8 +66,8 @@ namespace Server
                 ble_api = new BleAPI();
                 // Added and removed devices share one handler, which rebuilds the whole device
                 // list either way.
-                ble_api.DeviceAdded += Ble_api_DeviceFound;
-                ble_api.DeviceRemoved += Ble_api_DeviceFound;
+                ble_api.DeviceAdded += Ble_api_DeviceListChanged;
+                ble_api.DeviceRemoved += Ble_api_DeviceListChanged;
                 ble_api.DataReceived += Incoming_Handler;
 
                 ble_api.Start();
@@ -92,16 +92,16 @@ namespace Server
             /// event once per byte, so waiters can count bytes. The queue also keeps them, the last
             /// COM_INCOMING_BUFFER_BYTES_NUMBER_MAX at most, for Bytes_to_read, Read_byte and Read_all.
             /// </summary>
-            public void Incoming_Handler(object sender, byte[] arr)
+            public void Incoming_Handler(object sender, byte[] data)
             {
                 try
                 {
-                    arr.ToList().ForEach(o=> buffer.Enqueue(o));
+                    data.ToList().ForEach(received_byte=> buffer.Enqueue(received_byte));
                     while (buffer.Count > COM_INCOMING_BUFFER_BYTES_NUMBER_MAX)
                         buffer.Dequeue();
-                    foreach (byte o in arr)
+                    foreach (byte received_byte in data)
                     {
-                        Incomming_buffer[Receive_buffer_cyclic_index] = o;
+                        Incomming_buffer[Receive_buffer_cyclic_index] = received_byte;
                         // Wraps to zero at the buffer size; with a size of 4, index 3 is followed
                         // by 0, overwriting the oldest byte.
                         Receive_buffer_cyclic_index = (Receive_buffer_cyclic_index + 1) % COM_INCOMING_BUFFER_BYTES_NUMBER_MAX;
@@ -150,7 +150,7 @@ namespace Server
             {
                 try
                 {
-                    bool res = false;
+                    bool connected = false;
                     if (ble_api.Connected)
                         return true;
                     // An empty name or an empty device list fails without touching the watcher.
@@ -165,11 +165,11 @@ namespace Server
                     // First throws when no discovered device has this name; the catch then returns
                     // false.
                     current_robot_connection = device_info_list.First(x => x.name == robot_name).id;
-                    res = ble_api.Connect(device_info_list.First(x => x.name == robot_name).id);
-                    if (res && !ble_api.Start_communication)
+                    connected = ble_api.Connect(device_info_list.First(x => x.name == robot_name).id);
+                    if (connected && !ble_api.Start_communication)
                         ble_api.Start_Communication();
 
-                    return res;
+                    return connected;
                 }
                 catch(Exception e)
                 {
@@ -215,16 +215,16 @@ namespace Server
                 }
             }
 
-            private void Ble_api_DeviceFound(BleAPI.DeviceInfo new_device_found)
+            private void Ble_api_DeviceListChanged(BleAPI.DeviceInfo device)
             {
                 // Duplicate names collapse to one entry, so two devices with the same name connect
                 // to the first one in the list.
                 Ports_name = new List<string>();
                 device_info_list = ble_api.GetDiscovered();
-                foreach (var x in device_info_list)
+                foreach (var device_info in device_info_list)
                 {
-                    if (x.name != null)
-                        Ports_name.Add(x.name);
+                    if (device_info.name != null)
+                        Ports_name.Add(device_info.name);
                 }
                 Ports_name = Ports_name.Distinct().ToList();
                 if (Ports_name != null)
