@@ -142,7 +142,7 @@ namespace Server
                 if (Ports_name == null)
                     return new List<string>();
 
-                Manager.Publish(new ServerSettingEvent() { All_ports = new Dictionary<string, GlobalVariables.ConnectionType>(Ports_name.ToDictionary(x => x, x => GlobalVariables.ConnectionType.Ble)) });
+                Manager.Publish(new ServerSettingEvent() { All_ports = Ports_name.ToDictionary(x => x, x => GlobalVariables.ConnectionType.Ble) });
                 return Ports_name;
             }
 
@@ -228,7 +228,7 @@ namespace Server
                 }
                 Ports_name = Ports_name.Distinct().ToList();
                 if (Ports_name != null)
-                    Manager.Publish(new ServerSettingEvent() { All_ports = new Dictionary<string, GlobalVariables.ConnectionType>(Ports_name.ToDictionary(x => x, x => GlobalVariables.ConnectionType.Ble)) });
+                    Manager.Publish(new ServerSettingEvent() { All_ports = Ports_name.ToDictionary(x => x, x => GlobalVariables.ConnectionType.Ble) });
 
             }
 

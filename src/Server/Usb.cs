@@ -45,7 +45,7 @@ namespace Server
                     usb_ports.Add(port_name);
             }
             Ports_name = usb_ports.Distinct().ToList();
-            Manager.Publish(new Events.ServerSettingEvent() { All_ports = new Dictionary<string, GlobalVariables.ConnectionType>(Ports_name.ToDictionary(x => x, x => GlobalVariables.ConnectionType.Usb)) });
+            Manager.Publish(new Events.ServerSettingEvent() { All_ports = Ports_name.ToDictionary(x => x, x => GlobalVariables.ConnectionType.Usb) });
 
             return Ports_name;
         }
