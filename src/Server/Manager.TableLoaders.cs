@@ -18,7 +18,7 @@ namespace Server
         {
             DataTable table;
 
-            foreach (DbTablesType _db_name in Db_local_db_tables_to_upload)
+            foreach (DbTablesType db_table in Db_local_db_tables_to_upload)
             {
                 table = new DataTable();
 
@@ -31,17 +31,17 @@ namespace Server
                         // The handler is pointed at each table's own .mdf file before the checks
                         // below, so every lookup in this iteration runs against that database. For
                         // example, a Db_name of X gives LOCAL_ROBOTOOLS_SQL_SERVER_PATH\X.mdf.
-                        db_handler.Database_path = Path.Combine(GlobalVariables.LOCAL_ROBOTOOLS_SQL_SERVER_PATH, (_db_name.Db_name + ".mdf"));
+                        db_handler.Database_path = Path.Combine(GlobalVariables.LOCAL_ROBOTOOLS_SQL_SERVER_PATH, (db_table.Db_name + ".mdf"));
 
-                        if (db_handler.IsTableExists(_db_name.Table_name))
+                        if (db_handler.IsTableExists(db_table.Table_name))
                         {
-                            table = db_handler.Get_table(_db_name.Table_name);
+                            table = db_handler.Get_table(db_table.Table_name);
                             // Empty tables are not queued for upload.
                             if (table.Rows.Count > 0)
                             {
-                                var item = new LocalDatabaseBackupType(_db_name.Db_name, _db_name.Table_name, table,
-                                db_handler.Get_last_updated_date_time(_db_name.Table_name, DataBaseItemType.TABLE),
-                                _db_name.Update);
+                                var item = new LocalDatabaseBackupType(db_table.Db_name, db_table.Table_name, table,
+                                db_handler.Get_last_updated_date_time(db_table.Table_name, DataBaseItemType.TABLE),
+                                db_table.Update);
 
                                 // A table queued by an earlier check is replaced, not queued twice.
                                 Local_sql_server_tables_to_upload.RemoveAll(x => x.Table_name == item.Table_name);
@@ -160,13 +160,13 @@ namespace Server
                     }
                 }
             }
-            catch (Exception add)
+            catch (Exception ex)
             {
                 // On failure the connection flag is cleared, as in every loader here except the
                 // client test type one.
                 Send_notifications("There is a problem with SQL data.");
                 Network_connection = false;
-                Catch_exception(add, "Insert_tests_type_table_to_list", 7504, "Insert Test type table");
+                Catch_exception(ex, "Insert_tests_type_table_to_list", 7504, "Insert Test type table");
 
             }
         }
@@ -200,11 +200,11 @@ namespace Server
                     found_test?.Devices.Add(device);
                 }
             }
-            catch (Exception add)
+            catch (Exception ex)
             {
                 Send_notifications("There is a problem with SQL data.");
                 Network_connection = false;
-                Catch_exception(add, "Insert_test_devices_table_to_list", 7547, "Insert Test devices table");
+                Catch_exception(ex, "Insert_test_devices_table_to_list", 7547, "Insert Test devices table");
 
             }
         }
@@ -285,11 +285,11 @@ namespace Server
                 }
 
             }
-            catch (Exception add)
+            catch (Exception ex)
             {
                 Send_notifications("There is a problem with SQL data.");
                 Network_connection = false;
-                Catch_exception(add, "Insert_test_commands_table_to_list", 7667, "Insert Test commands table");
+                Catch_exception(ex, "Insert_test_commands_table_to_list", 7667, "Insert Test commands table");
             }
         }
 
@@ -357,11 +357,11 @@ namespace Server
                 }
 
             }
-            catch (Exception add)
+            catch (Exception ex)
             {
                 Send_notifications("There is a problem with SQL data.");
                 Network_connection = false;
-                Catch_exception(add, "Insert_test_command_param_table_to_list", 7757, "Insert Test results table");
+                Catch_exception(ex, "Insert_test_command_param_table_to_list", 7757, "Insert Test results table");
             }
 
         }
@@ -421,11 +421,11 @@ namespace Server
                     BIT_table.Add(bit);
                 }
             }
-            catch (Exception add)
+            catch (Exception ex)
             {
                 Send_notifications("There is a problem with SQL data.");
                 Network_connection = false;
-                Catch_exception(add, "Insert_bit_table_to_list", 7833, "Insert Bit table");
+                Catch_exception(ex, "Insert_bit_table_to_list", 7833, "Insert Bit table");
             }
 
         }
@@ -456,11 +456,11 @@ namespace Server
                 }
 
             }
-            catch (Exception add)
+            catch (Exception ex)
             {
                 Send_notifications("There is a problem with SQL data.");
                 Network_connection = false;
-                Catch_exception(add, error_description: "Insert client test type table");
+                Catch_exception(ex, error_description: "Insert client test type table");
             }
         }
 
@@ -489,13 +489,13 @@ namespace Server
                 }
             }
 
-            catch (Exception add)
+            catch (Exception ex)
             {
                 // This loader shows a user message rather than sending a notification like the
                 // other loaders.
                 Show_user_message("SQL DATA", "There is a problem with SQL data.");
                 Network_connection = false;
-                Catch_exception(add, "Insert_model_table_to_list", 7895, "Insert model table");
+                Catch_exception(ex, "Insert_model_table_to_list", 7895, "Insert model table");
             }
         }
 
@@ -535,11 +535,11 @@ namespace Server
                 // event is sent.
                 Publish(new ServerSettingEvent(data_table, Software_version_table), false);
             }
-            catch (Exception add)
+            catch (Exception ex)
             {
                 Send_notifications("There is a problem with SQL data.");
                 Network_connection = false;
-                Catch_exception(add, "Insert_software_versions_table_to_list", 7955, "Insert software version");
+                Catch_exception(ex, "Insert_software_versions_table_to_list", 7955, "Insert software version");
             }
         }
 
@@ -604,11 +604,11 @@ namespace Server
                 }
             }
 
-            catch (Exception add)
+            catch (Exception ex)
             {
                 Send_notifications("There is a problem with SQL data.");
                 Network_connection = false;
-                Catch_exception(add, "Insert_debug_info_table_to_list", 8022, "Insert debug info");
+                Catch_exception(ex, "Insert_debug_info_table_to_list", 8022, "Insert debug info");
             }
         }
 
