@@ -229,10 +229,10 @@ namespace Server
                     }
 
                     //test table deta
-                    int clinet_id = Int32.Parse(sql_tables.TVP_client_test_result.Rows[0]["ClientID"].ToString());
+                    int client_id = Int32.Parse(sql_tables.TVP_client_test_result.Rows[0]["ClientID"].ToString());
 
                     //run client_test_result's stored procedure in remote db server
-                    Run_insert_client_test_result_stored_procedure(clinet_id, sql_tables.TVP_client_test_result, sql_tables.TVP_client_test_result_details, sql_tables.TVP_bit_test_result);
+                    Run_insert_client_test_result_stored_procedure(client_id, sql_tables.TVP_client_test_result, sql_tables.TVP_client_test_result_details, sql_tables.TVP_bit_test_result);
 
                     //remove row from client_test_result data table
                     client_test_result.Rows.RemoveAt(0);
@@ -543,7 +543,7 @@ namespace Server
 
                 case GlobalVariables.BackgroundThreadState.Renew_network_connection:
 
-                    if (!Network_connection && Renew_communication_retry < 3)
+                    if (!Network_connection && Renew_communication_retry < RENEW_COMMUNICATION_RETRY_MAX)
                     {
                         if (Background_thread_state == requsted_state)
                             Backgrownd_thread_state_max_retry--;
@@ -676,15 +676,15 @@ namespace Server
                     if (User_type != GlobalVariables.UserType.Dev)
                         return false;
 
-                    ManagementObjectSearcher mosDeviceDescription = new ManagementObjectSearcher("Select * from Win32_PnPSignedDriver");
-                    ManagementObjectCollection moc = mosDeviceDescription.Get();
+                    ManagementObjectSearcher signed_driver_searcher = new ManagementObjectSearcher("Select * from Win32_PnPSignedDriver");
+                    ManagementObjectCollection signed_drivers = signed_driver_searcher.Get();
 
                     //check does ble dongle driver installed
                     if (!Properties.Settings.Default.Ble_dongle_driver_install)
                     {
-                        foreach (ManagementObject s in moc)
+                        foreach (ManagementObject signed_driver in signed_drivers)
                         {
-                            if (s["DeviceName"] != null && s["DeviceName"].ToString() == "CSR8510 A10")
+                            if (signed_driver["DeviceName"] != null && signed_driver["DeviceName"].ToString() == "CSR8510 A10")
                             {
                                 Set_ble_dongle_driver_flag(true);
                                 return false;
