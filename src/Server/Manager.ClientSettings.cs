@@ -22,7 +22,7 @@ namespace Server
 
         static void Check_for_user_setting_exist()
         {
-            string str = string.Empty;
+            string last_used_port = string.Empty;
 
             try
             {
@@ -43,8 +43,8 @@ namespace Server
                 // before this call. A port chosen just below is not added on this run.
                 if (Settings.Default.Last_used_com_ports.Count > 0)
                 {
-                    str = Settings.Default.Last_used_com_ports[0];
-                    Search_robot_com_ports.Add(str);
+                    last_used_port = Settings.Default.Last_used_com_ports[0];
+                    Search_robot_com_ports.Add(last_used_port);
                 }
                 // check if old com port is empty
                 if (Settings.Default.Last_used_com_ports.Count == 0)
@@ -197,7 +197,7 @@ namespace Server
             // write to log file the user settings this time
             try
             {
-                string bla = string.Empty;
+                string settings_text = string.Empty;
                 foreach (System.Configuration.SettingsProperty currentProperty in Settings.Default.Properties)
                 {
                     // Collection settings, such as the COM port list, are written with their items
@@ -205,17 +205,17 @@ namespace Server
                     var collection = Settings.Default[currentProperty.Name] as ICollection;
                     if (collection != null)
                     {
-                        bla += currentProperty.Name + ":";
-                        bla += Environment.NewLine;
+                        settings_text += currentProperty.Name + ":";
+                        settings_text += Environment.NewLine;
                         foreach (var item in collection)
                         {
-                            bla += item.ToString();
+                            settings_text += item.ToString();
                         }
-                        bla += Environment.NewLine;
+                        settings_text += Environment.NewLine;
                         continue;
                     }
-                    bla += currentProperty.Name + ": " + Settings.Default[currentProperty.Name]?.ToString();
-                    bla += Environment.NewLine;
+                    settings_text += currentProperty.Name + ": " + Settings.Default[currentProperty.Name]?.ToString();
+                    settings_text += Environment.NewLine;
                 }
 
                 // This path can still be null here if Set_client_type has not run yet, so the log
@@ -225,7 +225,7 @@ namespace Server
                 // Delete followed by append means the log holds only the most recent run. The time
                 // stamp includes the day of the month only.
                 File.Delete(Application_local_folder_path + @"Logs\User Settings.txt"); // delete old file
-                File.AppendAllText(Application_local_folder_path + @"Logs\User Settings.txt", DateTime.Now.ToString("HH.mm.ss.ffff - dd") + Environment.NewLine + bla);
+                File.AppendAllText(Application_local_folder_path + @"Logs\User Settings.txt", DateTime.Now.ToString("HH.mm.ss.ffff - dd") + Environment.NewLine + settings_text);
             }
             catch (Exception) { }
         }
