@@ -85,10 +85,10 @@ namespace Server
                     {
                         // Serial numbers must be letters, digits and spaces only; an empty serial
                         // matches the pattern, so emptiness is checked separately.
-                        Regex rg = new Regex(@"^[a-zA-Z0-9 ]*$");
-                        if (Robot_info.Robot_serial_number != string.Empty && rg.IsMatch(Robot_info.Robot_serial_number) && Robot_info.Mainboard_serial_number != string.Empty)
+                        Regex serial_pattern = new Regex(@"^[a-zA-Z0-9 ]*$");
+                        if (Robot_info.Robot_serial_number != string.Empty && serial_pattern.IsMatch(Robot_info.Robot_serial_number) && Robot_info.Mainboard_serial_number != string.Empty)
                             result_messege = API.PriorityAPI.Update_priority_mainboard_version(Robot_info.Robot_serial_number, (int)Robot_info.Robot_type, Robot_info.Mainboard_serial_number, Robot_info.Mainboard_version);
-                        else if (Robot_info.Robot_serial_number == string.Empty || !rg.IsMatch(Robot_info.Robot_serial_number))
+                        else if (Robot_info.Robot_serial_number == string.Empty || !serial_pattern.IsMatch(Robot_info.Robot_serial_number))
                             result_messege = result_messege + "Invalid Robot Serial Number";
                         else result_messege = result_messege + "Invalid Mainboard Serial Number";
                     }
@@ -644,13 +644,13 @@ namespace Server
                     File.AppendAllText(Application_local_folder_path + @"Temp\system_view.txt", System.DateTime.Now.ToString() + System.Environment.NewLine);
 
                     // Without a robot the telemetry lookups fail (index -1): the view has the date only.
-                    foreach (string t in Robot_info.Is_connected ? Get_enum_as_list("TelemetryIndex", true) : new List<string>())
+                    foreach (string telemetry_name in Robot_info.Is_connected ? Get_enum_as_list("TelemetryIndex", true) : new List<string>())
                     {
-                        string temp = Robot_api.Response_info[Get_index_of_enum_value("ApiMessageId", "Telemetry")].
-                       api_parameters[Get_index_of_enum_value("TelemetryIndex", t)].parameter.ToString();
-                        File.AppendAllText(Application_local_folder_path + @"Temp\system_view.txt", t + ": " + temp + Environment.NewLine);
+                        string telemetry_value = Robot_api.Response_info[Get_index_of_enum_value("ApiMessageId", "Telemetry")].
+                       api_parameters[Get_index_of_enum_value("TelemetryIndex", telemetry_name)].parameter.ToString();
+                        File.AppendAllText(Application_local_folder_path + @"Temp\system_view.txt", telemetry_name + ": " + telemetry_value + Environment.NewLine);
                     }
-                    long var_config = new System.IO.FileInfo(Application_local_folder_path + @"Temp\system_view.txt").Length;
+                    long system_view_size = new System.IO.FileInfo(Application_local_folder_path + @"Temp\system_view.txt").Length;
 
                     DirectoryInfo directory_info = new DirectoryInfo(ROBOTOOLS_LOCAL_FOLDER + @"Logs\");
 
@@ -672,7 +672,7 @@ namespace Server
                         long file_size = new System.IO.FileInfo(DirectoryHelper.TempPath + @"\zip temp.zip").Length;
 
 
-                        if (file_size + var_config < Selected_mail_configuration.Max_size)
+                        if (file_size + system_view_size < Selected_mail_configuration.Max_size)
                         {
                             attached_files.AddRange(new string[] { DirectoryHelper.TempPath + @"\zip temp.zip", Application_local_folder_path + @"Temp\system_view.txt" }); ;
                             break;
@@ -680,7 +680,7 @@ namespace Server
 
                         if (i == 1)
                         {
-                            message += "</br>Erorr : The logs files bigger from valid size</br>Zip file size :" + file_size + "</br>System view file size :" + var_config;
+                            message += "</br>Erorr : The logs files bigger from valid size</br>Zip file size :" + file_size + "</br>System view file size :" + system_view_size;
                         }
                     }
 
