@@ -219,11 +219,11 @@ namespace Server
 
                 // The FTP timeout value is reused as the SQL connect timeout, at least 1 s (0
                 // before the first network check would wait without end).
-                bool ret = api.Connect(Math.Max(Check_ftp_connection_timeout, 1).ToString(), false);
+                bool connected = api.Connect(Math.Max(Check_ftp_connection_timeout, 1).ToString(), false);
 
                 api.Disconnect();
 
-                return ret;
+                return connected;
             }
             catch (Exception)
             {
@@ -264,11 +264,11 @@ namespace Server
                 }
                 
                 // The local check uses a fixed connect timeout of "3".
-                bool ret = api.Connect("3", false);
+                bool connected = api.Connect("3", false);
                 
                 api.Disconnect();
 
-                return ret;
+                return connected;
             }
             catch (Exception e)
             { 
@@ -327,11 +327,11 @@ namespace Server
         {
             try
             {
-                System.Net.HttpWebRequest http_server = System.Net.WebRequest.Create(http_path) as System.Net.HttpWebRequest;
-                http_server.Credentials = new System.Net.NetworkCredential(user_name, pass);
+                System.Net.HttpWebRequest request = System.Net.WebRequest.Create(http_path) as System.Net.HttpWebRequest;
+                request.Credentials = new System.Net.NetworkCredential(user_name, pass);
                 // HEAD asks for the status only, without downloading the body.
-                http_server.Method = "HEAD";
-                using (System.Net.HttpWebResponse response = http_server.GetResponse() as System.Net.HttpWebResponse)
+                request.Method = "HEAD";
+                using (System.Net.HttpWebResponse response = request.GetResponse() as System.Net.HttpWebResponse)
                 {
                     response.Close(); ;
                     // StatusCode is still readable after Close, and only 200 counts as connected.
