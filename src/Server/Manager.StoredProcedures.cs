@@ -38,41 +38,41 @@ namespace Server
                 // sent for any test if building a later row throws.
                 foreach (Test test in tests)
                 {
-                    DataRow row1 = ClientTestResult_table.NewRow();
-                    row1["TestID"] = test.Test_id;
+                    DataRow row_result = ClientTestResult_table.NewRow();
+                    row_result["TestID"] = test.Test_id;
                     // The 24-hour clock, e.g. "2024-01-01 14:05:07:123". The value is stored as a
                     // string, not a DateTime.
-                    row1["ResultDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff");
-                    row1["Result"] = test.Test_state;
-                    row1["ClientVersion"] = App_version;
-                    row1["StationName"] = test.Station_name;
+                    row_result["ResultDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff");
+                    row_result["Result"] = test.Test_state;
+                    row_result["ClientVersion"] = App_version;
+                    row_result["StationName"] = test.Station_name;
                     // ConnectionType falls back to 0 when the test has no robot device; otherwise
                     // it holds the robot device's connection type as an integer through
                     // GetHashCode.
-                    row1["ConnectionType"] = test.Devices.Find(device => device.Device_type == DeviceType.Robot) == null ?
+                    row_result["ConnectionType"] = test.Devices.Find(device => device.Device_type == DeviceType.Robot) == null ?
                                              0 : test.Devices.Find(device => device.Device_type == DeviceType.Robot).Connection_type.GetHashCode();
                     // Zero or negative ambient temperatures are written as 0, so a reading of -3
                     // is stored as 0.
-                    row1["AmbientTemperature"] = test.Robot_info.Ambient_temperature > 0 ? test.Robot_info.Ambient_temperature : 0;
-                    row1["BatteryVoltage"] = test.Robot_info.Battery_voltage;
+                    row_result["AmbientTemperature"] = test.Robot_info.Ambient_temperature > 0 ? test.Robot_info.Ambient_temperature : 0;
+                    row_result["BatteryVoltage"] = test.Robot_info.Battery_voltage;
                     // GetHashCode on an enum returns its underlying integer value, so the column
                     // gets the numeric code and renumbering the enum changes what is stored.
-                    row1["RobotType"] = test.Robot_type.GetHashCode();
-                    row1["RobotModelID"] = test.Robot_info.Model_id;
-                    row1["RobotBrandID"] = test.Robot_info.Brand_id;
-                    row1["RobotConfiguration"] = test.Robot_info.Robot_configuration;
-                    row1["RobotSerialNumber"] = test.Robot_info.Robot_serial_number;
-                    row1["MainboardSerial"] = test.Robot_info.Mainboard_serial_number;
-                    row1["SoftwareVersionRelease"] = test.Robot_info.Software_release_id;
-                    row1["SoftwareVersionTest"] = test.Robot_info.Software_test_id;
-                    row1["MonitorSoftwareVersionRelease"] = test.Robot_info.Monitor_release_id;
-                    row1["MonitorSoftwareVersionTest"] = test.Robot_info.Monitor_test_id;
-                    row1["UISoftwareVersion"] = test.Robot_info.UI_software_id;
-                    row1["BLESoftwareVersion"] = test.Robot_info.BLE_software_id;
-                    row1["TestLoop"] = test.Loop_index;
-                    row1["TestCycle"] = test.Cycle_index;
-                    row1["TestRunTime"] = test.Test_run_time;
-                    ClientTestResult_table.Rows.Add(row1);
+                    row_result["RobotType"] = test.Robot_type.GetHashCode();
+                    row_result["RobotModelID"] = test.Robot_info.Model_id;
+                    row_result["RobotBrandID"] = test.Robot_info.Brand_id;
+                    row_result["RobotConfiguration"] = test.Robot_info.Robot_configuration;
+                    row_result["RobotSerialNumber"] = test.Robot_info.Robot_serial_number;
+                    row_result["MainboardSerial"] = test.Robot_info.Mainboard_serial_number;
+                    row_result["SoftwareVersionRelease"] = test.Robot_info.Software_release_id;
+                    row_result["SoftwareVersionTest"] = test.Robot_info.Software_test_id;
+                    row_result["MonitorSoftwareVersionRelease"] = test.Robot_info.Monitor_release_id;
+                    row_result["MonitorSoftwareVersionTest"] = test.Robot_info.Monitor_test_id;
+                    row_result["UISoftwareVersion"] = test.Robot_info.UI_software_id;
+                    row_result["BLESoftwareVersion"] = test.Robot_info.BLE_software_id;
+                    row_result["TestLoop"] = test.Loop_index;
+                    row_result["TestCycle"] = test.Cycle_index;
+                    row_result["TestRunTime"] = test.Test_run_time;
+                    ClientTestResult_table.Rows.Add(row_result);
 
                     // Only commands that were actually performed in the current loop are stored,
                     // so results from earlier loops of the same test are not written twice.
@@ -82,28 +82,28 @@ namespace Server
                         // detail rows below are written for every parameter either way.
                         if (test_command.Bit_results != null)
                         {
-                            var row3 = BITTestResult_table.NewRow();
-                            row3["TestID"] = test_command.Test_id;
-                            row3["CommandID"] = test_command.Command_id;
-                            row3["RobotType"] = test.Robot_type.GetHashCode();
-                            row3["BITID"] = test_command.Bit_results.Bit_id;
-                            row3["Pass"] = test_command.Bit_results.Test_pass;
-                            row3["ErrorNumber"] = test_command.Bit_results.Bit_error;
+                            var row_bit = BITTestResult_table.NewRow();
+                            row_bit["TestID"] = test_command.Test_id;
+                            row_bit["CommandID"] = test_command.Command_id;
+                            row_bit["RobotType"] = test.Robot_type.GetHashCode();
+                            row_bit["BITID"] = test_command.Bit_results.Bit_id;
+                            row_bit["Pass"] = test_command.Bit_results.Test_pass;
+                            row_bit["ErrorNumber"] = test_command.Bit_results.Bit_error;
                             // The dictionary-as-array contract resolver makes dictionaries
                             // serialize as arrays rather than JSON objects, and Formatting.None
                             // keeps the text on one line.
-                            row3["InputParameters"] = JsonConvert.SerializeObject(test_command.Bit_results.Actual_input_parameters, settings);
-                            row3["OutputParameters"] = JsonConvert.SerializeObject(test_command.Bit_results.Output_parameters, settings);
-                            row3["ErrorMessages"] = JsonConvert.SerializeObject(test_command.Bit_results.Bit_recived_errors, settings);
+                            row_bit["InputParameters"] = JsonConvert.SerializeObject(test_command.Bit_results.Actual_input_parameters, settings);
+                            row_bit["OutputParameters"] = JsonConvert.SerializeObject(test_command.Bit_results.Output_parameters, settings);
+                            row_bit["ErrorMessages"] = JsonConvert.SerializeObject(test_command.Bit_results.Bit_recived_errors, settings);
 
-                            BITTestResult_table.Rows.Add(row3);
+                            BITTestResult_table.Rows.Add(row_bit);
                         }
                         foreach (TestCommandParam param in test_command.Test_param_list)
                         {
-                            DataRow row2 = ClientTestResultDetails_table.NewRow();
-                            row2["TestCommandParamsID"] = param.TestCommandParamID;
-                            row2["TestID"] = param.Test_id;
-                            row2["CommandID"] = param.Command_id;
+                            DataRow row_detail = ClientTestResultDetails_table.NewRow();
+                            row_detail["TestCommandParamsID"] = param.TestCommandParamID;
+                            row_detail["TestID"] = param.Test_id;
+                            row_detail["CommandID"] = param.Command_id;
                             // Result type precedence: Object when there is no value, String when
                             // there is one, Bit whenever the command has BIT results (even without
                             // a value), and Numeric only for a non-BIT value that parses as Int32.
@@ -131,10 +131,9 @@ namespace Server
                                 Result_type = result_type,
                                 Measured_result = measured_result
                             };
-                            var command_param_obj = JsonConvert.SerializeObject(test_result_json, settings);
-                            row2["MeasuredResultJSON"] = command_param_obj;
+                            row_detail["MeasuredResultJSON"] = JsonConvert.SerializeObject(test_result_json, settings);
                             
-                            ClientTestResultDetails_table.Rows.Add(row2);
+                            ClientTestResultDetails_table.Rows.Add(row_detail);
                         }
                     }
                 }
@@ -386,12 +385,12 @@ namespace Server
             if (source == null || source == DBNull.Value)
                 return;
 
-            Type t = typeof(T);
-            t = Nullable.GetUnderlyingType(t) ?? t;
+            Type target_type = typeof(T);
+            target_type = Nullable.GetUnderlyingType(target_type) ?? target_type;
 
             try
             {
-                destination = (T)Convert.ChangeType(source, t);
+                destination = (T)Convert.ChangeType(source, target_type);
             }
             catch (Exception)
             {
