@@ -401,13 +401,13 @@ namespace Server
                     }
                     if (!(row["OutputParameters"] == DBNull.Value))
                     {
-                        List<string> temp;
-                        temp = JsonConvert.DeserializeObject<List<string>>
+                        List<string> output_names;
+                        output_names = JsonConvert.DeserializeObject<List<string>>
                             (row["OutputParameters"].ToString(), json_setting);
                         // Output parameters are stored as a JSON array of names, and each name
                         // gets the value 0. For example, ["Temp","Volt"] becomes (Temp, 0), (Volt,
                         // 0).
-                        bit.Output_parameters = temp.Select(name => new NameValue(name,0)).ToList();
+                        bit.Output_parameters = output_names.Select(name => new NameValue(name,0)).ToList();
                     }
                     if (!(row["ErrorMessages"] == DBNull.Value)) bit.Error_messages = JsonConvert.DeserializeObject<List<IDMessage>>(row["ErrorMessages"].ToString(), json_setting);
                     if (!(row["UserMessages"] == DBNull.Value)) bit.User_messages = JsonConvert.DeserializeObject<List<BITUserMessage>>(row["UserMessages"].ToString(), json_setting);
