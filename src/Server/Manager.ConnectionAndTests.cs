@@ -23,7 +23,7 @@ namespace Server
             var robot_check_connetion_retry_time = 150;
             // An HTTP client connection gets a 300 ms retry time instead of 150 ms per query.
             if (Robot_api.Get_robot_connection_type() == GlobalVariables.ConnectionType.Http_client) robot_check_connetion_retry_time = 300;
-            while (robot_lost_connection < 7 && is_robot_type_changed)
+            while (robot_lost_connection < MAX_LOST_CONNECTION_TO_ROBOT && is_robot_type_changed)
             {
                 robot_lost_connection++;
                 Add_line_to_log_file("Robot Lost Connection", "index - " + robot_lost_connection + ", check connection time -" + Robot_Check_connection_time);
@@ -141,7 +141,7 @@ namespace Server
 
                 // The connection check is restarted unless it is already enabled with a 2000 ms
                 // interval.
-                if (!Robot_connection_enable || (Robot_Check_connection_time != 2000)) Robot_check_connection(true);
+                if (!Robot_connection_enable || (Robot_Check_connection_time != ROBOT_CHECK_CONNECTION_ROBOT_CONNECTED_DEFAULT_TIME)) Robot_check_connection(true);
 
                 robot_lost_connection = 0;
                 Search_robot_enable = false;
@@ -698,7 +698,7 @@ namespace Server
 
         #endregion
 
-        public static bool Miscellaneous_send(GlobalVariables.TestDeviceType device, int miscellaneous_type, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Miscellaneous_send(GlobalVariables.TestDeviceType device, int miscellaneous_type, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             var result = (Devices[(int)device.Device_type] as RobotAPI).Robot_send_miscellaneous(miscellaneous_type, parameters, wait_for_ack, max_waiting_time);
             if (wait_for_ack) return result;
@@ -708,7 +708,7 @@ namespace Server
         /// <summary>
         /// The event is reset before the request, so a fast reply is not lost.
         /// </summary>
-        public static bool Eeprom_param_get(GlobalVariables.TestDeviceType device, int param_index, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Eeprom_param_get(GlobalVariables.TestDeviceType device, int param_index, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             var device_api = Devices[(int)device.Device_type] as RobotAPI;
             RobotAPI.Requested_eeprom_param_index = param_index;
@@ -717,7 +717,7 @@ namespace Server
             return device_api.Eeprom_params_received.WaitOne(max_waiting_time);
         }
 
-        public static bool Eeprom_param_set(GlobalVariables.TestDeviceType device, int param_id, uint param_value, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Eeprom_param_set(GlobalVariables.TestDeviceType device, int param_id, uint param_value, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             return (Devices[(int)device.Device_type] as RobotAPI).Robot_set_eeprom_param(param_id, param_value, wait_for_ack, max_waiting_time);
         }
@@ -734,13 +734,13 @@ namespace Server
             return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_api_message_id("Eeprom_string_get")].api_parameters[param_id].parameter_string;
         }
 
-        public static bool Factory_defualt(GlobalVariables.TestDeviceType device, int factory_default, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Factory_defualt(GlobalVariables.TestDeviceType device, int factory_default, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             RobotAPI.FactoryDefaultType default_type = (RobotAPI.FactoryDefaultType)factory_default;
             return (Devices[(int)device.Device_type] as RobotAPI).Factory_default_performe(default_type, wait_for_ack, max_waiting_time);
         }
 
-        public static bool Device_send_api_message(GlobalVariables.TestDeviceType device, int api_message_id, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Device_send_api_message(GlobalVariables.TestDeviceType device, int api_message_id, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             List<byte> CommandArray = new List<byte>();
             // The event is reset before sending so that a reply left over from an earlier request
@@ -750,19 +750,19 @@ namespace Server
             // Packet layout: SOF, length, packet type, message id, serial id, a byte left out of
             // the checksum, the parameters, then the checksum. The length byte is patched in once
             // the parameters are added.
-            CommandArray.Add(170); //SOF
+            CommandArray.Add(GlobalVariables.API_MSG_PREAMBLE); //SOF
             CommandArray.Add(0);
-            CommandArray.Add(30); //packet type
+            CommandArray.Add(GlobalVariables.API_MSG_TYPE_UART); //packet type
             CommandArray.Add((byte)api_message_id); //API message ID
             CommandArray.Add(0); //serial ID
             CommandArray.Add(0); //Ignored by CRC
             CommandArray.AddRange(parameters);
             // The length counts the checksum byte that is about to be appended. With 2 parameters
             // the list holds 8 bytes here, so the length is 9.
-            CommandArray[1] = (byte)(CommandArray.Count + 1); //Length
+            CommandArray[GlobalVariables.COM_PACKET_INDEX_MESSAGE_SIZE] = (byte)(CommandArray.Count + 1); //Length
             // The checksum is computed over the bytes built so far, using the length value just
             // written.
-            CommandArray.Add(GlobalFunctions.Check_sum(CommandArray.ToArray(), CommandArray[1]));
+            CommandArray.Add(GlobalFunctions.Check_sum(CommandArray.ToArray(), CommandArray[GlobalVariables.COM_PACKET_INDEX_MESSAGE_SIZE]));
             (Devices[(int)device.Device_type] as RobotAPI).Robot_packet_send(CommandArray.ToArray());
 
             if ((Devices[(int)device.Device_type] as RobotAPI).Api_params_returned.WaitOne(max_waiting_time))
@@ -773,7 +773,7 @@ namespace Server
             return false;
         }
 
-        public static bool Telemetry_send(GlobalVariables.TestDeviceType device, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Telemetry_send(GlobalVariables.TestDeviceType device, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             (Devices[(int)device.Device_type] as RobotAPI).Api_params_returned.Reset();
             (Devices[(int)device.Device_type] as RobotAPI).Robot_get_telemetry();
@@ -785,7 +785,7 @@ namespace Server
             return false;
         }
 
-        public static void Bit_send(GlobalVariables.TestDeviceType device, byte test_type, int test_id, Dictionary<int, string> param_to_change = null, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static void Bit_send(GlobalVariables.TestDeviceType device, byte test_type, int test_id, Dictionary<int, string> param_to_change = null, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             Testing.Bit_test_pass = false;
             GlobalVariables.Bit_errors_messages = new List<string>();

@@ -428,7 +428,7 @@ namespace Server
 
         #region Control functions
         //Robot functions
-        public static bool Robot_miscellaneous(string miscellaneous_type, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Robot_miscellaneous(string miscellaneous_type, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
 
             // The type is looked up by enum name first, then as a number. If both fail, -1 is
@@ -443,7 +443,7 @@ namespace Server
             return true;
 
         }
-        public static void Robot_factory_default(RobotAPI.FactoryDefaultType factory_default_type, bool wait_for_ack = false, int max_waiting_time = 1000, bool show_message_to_user = false, object sender = null)
+        public static void Robot_factory_default(RobotAPI.FactoryDefaultType factory_default_type, bool wait_for_ack = false, int max_waiting_time = LONG_TIME_FOR_ROBOT_RESPONSE, bool show_message_to_user = false, object sender = null)
         {
             Boolean result = Robot_api.Factory_default_performe(factory_default_type, wait_for_ack, max_waiting_time);
             // With show_message_to_user, a FactoryDefaultEvent carries the success text; otherwise
@@ -461,7 +461,7 @@ namespace Server
                 Publish(new Server.Events.GeneralEvent(response_value: result), false);
             Add_line_to_log_file("Factory default " + GlobalFunctions.Convert_enum_item_to_string(factory_default_type.ToString()), result.ToString());
         }
-        public static Boolean Robot_reset(Boolean wait_for_wake_up, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static Boolean Robot_reset(Boolean wait_for_wake_up, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             var result = Robot_api.Reset(wait_for_ack, max_waiting_time);
             // Waits, then probes with a 3000 ms dummy to let the robot wake. The probe result does
@@ -471,7 +471,7 @@ namespace Server
                 Robot_dummy(3000); }
             return result;
         }
-        public static Boolean Robot_dummy(int max_waiting_time = 500)
+        public static Boolean Robot_dummy(int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             return Robot_api.Dummy(max_waiting_time);
         }
@@ -479,7 +479,7 @@ namespace Server
         {
             Robot_api.Final_test_enable();
         }
-        public static GlobalVariables.RobotType Robot_get_type(bool wait_for_ack = false, int max_waiting_time = 500)
+        public static GlobalVariables.RobotType Robot_get_type(bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             return Robot_api.Robot_get_type(wait_for_ack, max_waiting_time);
         }

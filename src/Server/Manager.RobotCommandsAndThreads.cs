@@ -28,7 +28,7 @@ namespace Server
 
                 if (!Received_all_robot_settings)
                 {
-                    Get_robot_settings(200, LONG_TIME_FOR_ROBOT_RESPONSE);
+                    Get_robot_settings(TIME_FOR_ROBOT_RESPONSE, LONG_TIME_FOR_ROBOT_RESPONSE);
                     if (!Received_all_robot_settings)
                     {
                         processResult = "Upload settings proccess failed, Please try again.";
@@ -533,14 +533,14 @@ namespace Server
             Robot_api.Erase_operation_log();
             // EEPROM parameters are reloaded after the erase, so the published log tables reflect
             // the robot's state after erasing.
-            Get_robot_eeprom_parameters(false, 0, -1, 20, 200);
+            Get_robot_eeprom_parameters(false, 0, -1, 20, TIME_FOR_ROBOT_RESPONSE);
             Publish(new OperationLogResponseEvent(Robot_api.Get_operation_events_log_table(), Robot_api.Get_battery_run_time_log_table()), false);
         }
 
         public static void Erase_battery_run_time_log_data()
         {
             Robot_api.Erase_battery_run_time_log();
-            Get_robot_eeprom_parameters(false, 0, -1, 20, 200);
+            Get_robot_eeprom_parameters(false, 0, -1, 20, TIME_FOR_ROBOT_RESPONSE);
             Publish(new OperationLogResponseEvent(Robot_api.Get_operation_events_log_table(), Robot_api.Get_battery_run_time_log_table()), false);
         }
 
@@ -858,7 +858,7 @@ namespace Server
 
                 //try to rebuild netwrok communication
                 if (!Network_connection && Work_offline &&
-                    Renew_network_communication_stopwatch.ElapsedMilliseconds >= 30000)
+                    Renew_network_communication_stopwatch.ElapsedMilliseconds >= RENEW_COMMUNICATION_TIME_INTERVAL)
                 {
                     Renew_network_communication_stopwatch.Restart();
                     Renew_communication_retry = 0;

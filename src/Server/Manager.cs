@@ -652,7 +652,7 @@ namespace Server
             return return_valid;
         }
 
-        public static bool Get_robot_eeprom_parameters(bool get_default_params=false,short first_param_index=0,short last_param_index=-1, int max_retries=20,int wait_for_param_recive=200)
+        public static bool Get_robot_eeprom_parameters(bool get_default_params=false,short first_param_index=0,short last_param_index=-1, int max_retries=20,int wait_for_param_recive=TIME_FOR_ROBOT_RESPONSE)
         {
             bool valid = true;
             short number_of_params_received = 0;
