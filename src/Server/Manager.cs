@@ -775,14 +775,14 @@ namespace Server
             // false, each carrying the current Received_all_robot_settings.
             Publish(new EepromParametersResponseEvent(Robot_api.Response_info, GlobalVariables.Eeprom_param_values, GlobalVariables.Received_all_robot_settings, true, true), false);
             Thread.Sleep(30);
-            bool valid = Get_robot_eeprom_strings(0, max_string, wait_for_string_recive);
+            bool strings_valid = Get_robot_eeprom_strings(0, max_string, wait_for_string_recive);
             Thread.Sleep(30);
-            bool valid1 = Get_robot_eeprom_parameters(true, 0, -1, 20, wait_for_param_recive);
+            bool default_params_valid = Get_robot_eeprom_parameters(true, 0, -1, 20, wait_for_param_recive);
             Thread.Sleep(30);
-            bool valid2 = Get_robot_eeprom_parameters(false, 0, -1, 20, wait_for_param_recive);
+            bool params_valid = Get_robot_eeprom_parameters(false, 0, -1, 20, wait_for_param_recive);
             Thread.Sleep(30);
-            bool valid3 = Save_user_setting();
-            if (valid && valid2 && valid1)
+            Save_user_setting();
+            if (strings_valid && params_valid && default_params_valid)
             {
                 GlobalVariables.Received_all_robot_settings = true;
                 Robot_get_setting_enable = false;
