@@ -66,9 +66,7 @@ namespace Server
 
         public static bool Set_robot_eeprom_param(int param_id, uint param_value, bool wait_for_ack = false, int max_waiting_time = LONG_TIME_FOR_ROBOT_RESPONSE)
         {
-            bool res = Robot_api.Robot_set_eeprom_param(param_id, param_value, wait_for_ack, max_waiting_time);
-
-            return res;
+            return Robot_api.Robot_set_eeprom_param(param_id, param_value, wait_for_ack, max_waiting_time);
         }
 
         public static bool Set_robot_eeprom_string(int eeprom_string_id, string eeprom_string_value)
@@ -237,9 +235,9 @@ namespace Server
                     Debug_excel = new ExcelAPI();
                     Sheets_name = new Dictionary<string, int>();
                     Debug_selection_data_to_save = new List<GlobalVariables.DebugInfoType>();
-                    int seeting_sheet_index = Debug_excel.Create_excel_application("User Selection");
+                    int user_selection_sheet_index = Debug_excel.Create_excel_application("User Selection");
                     // Save_debug_file looks this sheet up by the exact name "User Selection".
-                    Sheets_name.Add("User Selection", seeting_sheet_index);
+                    Sheets_name.Add("User Selection", user_selection_sheet_index);
 
                     Debug_user_selection_table = new DataTable();
                     // Add_debug_row_to_excel reads and writes the "Time Stamp" column, so it must
