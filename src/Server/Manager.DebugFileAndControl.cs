@@ -19,16 +19,16 @@ namespace Server
             {
                 // A cancelled dialog leaves FileName empty, so file_path stays null and nothing is
                 // loaded or published.
-                OpenFileDialog OD = new OpenFileDialog();
+                OpenFileDialog open_file_dialog = new OpenFileDialog();
 
                 string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                 DirectoryInfo directory = new DirectoryInfo(desktopPath);
                 if (directory.Exists)
-                    OD.InitialDirectory = desktopPath;
-                OD.Filter = "Log files (*.txt)|*.txt|SD files (*.sd)|*.sd|All files (*.*)|*.*";
-                OD.ShowDialog();
-                if (OD.FileName != null && OD.FileName != string.Empty) 
-                file_path = OD.FileName;
+                    open_file_dialog.InitialDirectory = desktopPath;
+                open_file_dialog.Filter = "Log files (*.txt)|*.txt|SD files (*.sd)|*.sd|All files (*.*)|*.*";
+                open_file_dialog.ShowDialog();
+                if (open_file_dialog.FileName != null && open_file_dialog.FileName != string.Empty) 
+                file_path = open_file_dialog.FileName;
             }
            
             if (file_path != null)
@@ -39,7 +39,7 @@ namespace Server
                 List<GlobalVariables.DebugFileParamvaluesType> Debug_file_params_values = new List<GlobalVariables.DebugFileParamvaluesType>();
                 DateTime date_time = new DateTime();
 
-                List<string> all_debud_headers = (from robot in GlobalVariables.Debug_info_Table where robot.Robot_type == robot_type select robot.Debug_string).Distinct<string>().ToList();
+                List<string> all_debug_headers = (from robot in GlobalVariables.Debug_info_Table where robot.Robot_type == robot_type select robot.Debug_string).Distinct<string>().ToList();
                 
 
                 GlobalVariables.DebugFileDataType Debug_type;
@@ -70,31 +70,31 @@ namespace Server
                 // Standard rows are everything except "100 " parameter rows, blank lines and lines
                 // whose text before " T*" equals a known header for this robot type.
                 List<string> standard_debug_data = log_data.Where(debug => !debug.StartsWith("100 ")).ToList().
-                    Where(debug => debug != String.Empty && !all_debud_headers.Any(header => debug != string.Empty && header == (debug.Contains(" T*") ? debug.Remove(debug.IndexOf(" T*")) : debug))).ToList();
+                    Where(debug => debug != String.Empty && !all_debug_headers.Any(header => debug != string.Empty && header == (debug.Contains(" T*") ? debug.Remove(debug.IndexOf(" T*")) : debug))).ToList();
 
                 // Every standard row must carry " T*HH:mm:ss:ff" here, otherwise ParseExact or the
                 // index throws out of this method. A time-only parse takes the current date, which
                 // the steps below replace with the log date.
-                var freestyle_time = standard_debug_data.Select(freestyle => DateTime.ParseExact(freestyle.Split(new string[] { " T*" }, StringSplitOptions.None)[1], "HH:mm:ss:ff", null, System.Globalization.DateTimeStyles.None)).ToList();
+                var standard_times = standard_debug_data.Select(row => DateTime.ParseExact(row.Split(new string[] { " T*" }, StringSplitOptions.None)[1], "HH:mm:ss:ff", null, System.Globalization.DateTimeStyles.None)).ToList();
                 if (date_time != new DateTime())
                 {
                     if (time_span != null && time_span != new TimeSpan())
                     {
-                        for (int freestyle_time_offset = 0; freestyle_time_offset < freestyle_time.Count; freestyle_time_offset++)
+                        for (int time_index = 0; time_index < standard_times.Count; time_index++)
                         {
                             // Only stamps strictly inside time_span ± time_range minutes are moved
                             // to the log date; e.g. 10:00 with range 5 accepts 09:55:30 but not
                             // 09:55:00. The others lose their date, so the pairs with them are
                             // dropped below even when the log is from today.
-                            if (freestyle_time[freestyle_time_offset].TimeOfDay.TotalMinutes < time_span.Value.TotalMinutes + time_range && freestyle_time[freestyle_time_offset].TimeOfDay.TotalMinutes > time_span.Value.TotalMinutes - time_range) freestyle_time[freestyle_time_offset] = date_time.Add(freestyle_time[freestyle_time_offset].TimeOfDay);
-                            else freestyle_time[freestyle_time_offset] = new DateTime(freestyle_time[freestyle_time_offset].TimeOfDay.Ticks);
+                            if (standard_times[time_index].TimeOfDay.TotalMinutes < time_span.Value.TotalMinutes + time_range && standard_times[time_index].TimeOfDay.TotalMinutes > time_span.Value.TotalMinutes - time_range) standard_times[time_index] = date_time.Add(standard_times[time_index].TimeOfDay);
+                            else standard_times[time_index] = new DateTime(standard_times[time_index].TimeOfDay.Ticks);
                         }
                     }
                     else
                     {
-                        for (int freestyle_time_offset = 0; freestyle_time_offset < freestyle_time.Count; freestyle_time_offset++)
+                        for (int time_index = 0; time_index < standard_times.Count; time_index++)
                         {
-                            freestyle_time[freestyle_time_offset] = date_time.Add(freestyle_time[freestyle_time_offset].TimeOfDay);
+                            standard_times[time_index] = date_time.Add(standard_times[time_index].TimeOfDay);
                         }
                     }
                 }
@@ -106,8 +106,8 @@ namespace Server
                 var debug_events = standard_debug_data.Select(p => p.Split(new string[] { " T*" }, StringSplitOptions.None)[0]).Select(p => !p.Contains("auto oper stop:") ||
                     GlobalVariables.Stop_reasons == null || GlobalVariables.Stop_reasons.Find(stop => stop.Robot_type == robot_type && stop.Stop_reason_id == int.Parse(p.Substring(15).Replace(" ", "").ToString())) == null
                     ? p : "auto oper stop: " + GlobalVariables.Stop_reasons.Find(stop => stop.Robot_type == robot_type && stop.Stop_reason_id == int.Parse(p.Substring(15).Replace(" ", "").ToString())).User_message).ToList<string>();
-                var freestyle_date_time_pair = EnumerableEx.ZipAll(freestyle_time, debug_events, (a, b) => new GlobalVariables.DateTimeStringPair(a, b)).ToList();
-                if (time_span != null && date_time != new DateTime()) freestyle_date_time_pair.RemoveAll(x => x.DateTime.Date != date_time.Date);
+                var standard_date_time_pairs = EnumerableEx.ZipAll(standard_times, debug_events, (time, event_text) => new GlobalVariables.DateTimeStringPair(time, event_text)).ToList();
+                if (time_span != null && date_time != new DateTime()) standard_date_time_pairs.RemoveAll(x => x.DateTime.Date != date_time.Date);
 
                    
 
@@ -214,7 +214,7 @@ namespace Server
                     
 
                 Debug_event.Undefined_debug_file_data = Debug_files;
-                    Debug_event.Standard_debug_file_data = freestyle_date_time_pair;
+                    Debug_event.Standard_debug_file_data = standard_date_time_pairs;
                     Debug_event.Fixed_debugs = fixed_debugs;
                     Debug_event.Unfixed_debugs = unfixed_debugs;
                 // The window is published only when a non-zero time_span was given.
@@ -325,8 +325,8 @@ namespace Server
                         {
                             // The next line has no "T" at all, so the previous line's stamp (the
                             // text after its '*') is copied unchanged.
-                            var t = log_data[index_in_log_data - 1].Split('*');
-                            log_data[index_in_log_data] = log_data[index_in_log_data] + " T*" + t[1];
+                            var previous_line_parts = log_data[index_in_log_data - 1].Split('*');
+                            log_data[index_in_log_data] = log_data[index_in_log_data] + " T*" + previous_line_parts[1];
                         }
                         else if (log_data[index_in_log_data + 1].StartsWith("T"))
                         {
