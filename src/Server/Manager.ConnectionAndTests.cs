@@ -213,7 +213,7 @@ namespace Server
             Priotity_connection = false;
             Work_offline = false;
             var user = string.Empty;
-            var path = string.Empty;
+            var connection_log = string.Empty;
 
             Database_api = new SqlAPI();
             // The counter is capped: it rises by one per call and stops at 6.
@@ -229,14 +229,14 @@ namespace Server
                         if (Check_http_connection(dns.Dns_path, dns.User_name, dns.Password))
                         {
                             Http_server_folder_path = dns.Dns_path;
-                            path += dns.Message;
+                            connection_log += dns.Message;
                             Remote_files_server_connection = true;
                             break;
                         }
                     }
 
                     if (!Remote_files_server_connection)
-                        path += "Remote server HTTP connection test fail." + Environment.NewLine;
+                        connection_log += "Remote server HTTP connection test fail." + Environment.NewLine;
                 }
                 else Remote_files_server_connection = true;
 
@@ -248,7 +248,7 @@ namespace Server
                     if (Check_ftp_connection(dns.Dns_path, dns.User_name, dns.Password))
                     {
                         Ftp_server_folder_path = dns.Dns_path;
-                        path += dns.Message;
+                        connection_log += dns.Message;
                         ftp_connection = true;
                         break;
                     }
@@ -257,7 +257,7 @@ namespace Server
                 // The file servers count as connected only when the FTP check passes too.
                 if (!ftp_connection)
                 {
-                    path += "Remote server FTP connection test fail." + Environment.NewLine;
+                    connection_log += "Remote server FTP connection test fail." + Environment.NewLine;
                     Remote_files_server_connection = false;
                 }
             }
@@ -280,7 +280,7 @@ namespace Server
                             Database_password = dns.Password,
                             Database_initial_catalog = Local_sql_server_path.Default_db
                         };
-                        path += dns.Message;
+                        connection_log += dns.Message;
                         Remote_sql_server_connection = true;
                         break;
                     }
@@ -288,7 +288,7 @@ namespace Server
 
                 if (!Remote_sql_server_connection)
                 {
-                    path += "SQL server connection test fail." + Environment.NewLine;
+                    connection_log += "SQL server connection test fail." + Environment.NewLine;
 
                     // A local database is tried only when no remote SQL server answers.
                     if (Check_local_sql_connection(Local_sql_server_path.Dns_path, Local_sql_server_path.User_name, Local_sql_server_path.Password))
@@ -317,7 +317,7 @@ namespace Server
                             };
                         }
                     }
-                    else path += "Local SQL connection test fail." + Environment.NewLine;
+                    else connection_log += "Local SQL connection test fail." + Environment.NewLine;
                 }
             }
             catch (Exception)
@@ -352,8 +352,8 @@ namespace Server
                     {
                         Remove_SQLExpress_changed_tables();
 
-                        DatabaseAPI tempAPI = new SqlAPI(true) { Database_initial_catalog = "(LocalDB)\\MTDSQLLocalDB" };
-                        Get_local_tables_to_upload(tempAPI);
+                        DatabaseAPI local_db_api = new SqlAPI(true) { Database_initial_catalog = "(LocalDB)\\MTDSQLLocalDB" };
+                        Get_local_tables_to_upload(local_db_api);
                     }
                 }
             }
@@ -361,7 +361,7 @@ namespace Server
             {
                 Network_connection = false;
                 Work_offline = false;
-                path += "Get sql table error" + Environment.NewLine;
+                connection_log += "Get sql table error" + Environment.NewLine;
                 Catch_exception(er, "Check_network_connection");
                 // This event is published on failure, and another is published at the end, so
                 // listeners can receive two updates.
@@ -373,18 +373,18 @@ namespace Server
             // are reachable.
             if (!Check_priority_connection())
             {
-                path += "Priority connection test fail.";
+                connection_log += "Priority connection test fail.";
                 Network_connection = false;
             }
             else
             {
-                path += "Priority connection test success.";
+                connection_log += "Priority connection test success.";
                 Priotity_connection = true;
             }
 
-            Add_line_to_log_file("Test Connection", path);
+            Add_line_to_log_file("Test Connection", connection_log);
             Publish(new ServerPropertiesEvent(GlobalVariables.Test_list, GlobalVariables.Software_version_table, user,
-                Network_connection, Work_offline, null, null, path));
+                Network_connection, Work_offline, null, null, connection_log));
             return Network_connection;
         }
 
@@ -540,7 +540,7 @@ namespace Server
                     result = true;
                     Robot_info.Is_connected = true;
                     Robot_api = Devices[(int)device_type] as RobotAPI;
-                    var isAvailableTest = Robot_api.Communication_device.Try_open();
+                    Robot_api.Communication_device.Try_open();
                     Get_robot_eeprom_strings(0, 3, LONG_TIME_FOR_ROBOT_RESPONSE);
                     Robot_background_thread_pause_event.Set();
                     break;
@@ -691,8 +691,8 @@ namespace Server
         public static void Add_temp_test(GlobalVariables.Test test)
         {
             // Replaces any test with the same id, so ids stay unique in the list.
-            var temp = GlobalVariables.Test_list.Find(t => t.Test_id == test.Test_id);
-            if (temp != null) GlobalVariables.Test_list.Remove(temp);
+            var existing_test = GlobalVariables.Test_list.Find(t => t.Test_id == test.Test_id);
+            if (existing_test != null) GlobalVariables.Test_list.Remove(existing_test);
             GlobalVariables.Test_list.Add(test);
         }
 
@@ -942,15 +942,15 @@ namespace Server
         public static List<GlobalVariables.IDMessage> Get_bit_error_ids(GlobalVariables.BIT bit, int? error_number = null)
         {
             var result = new List<GlobalVariables.IDMessage>();
-            long number = 1;
+            long mask_bit = 1;
             if (bit.Error_messages == null) return result;
             if (error_number == null) return bit.Error_messages;
             for (var i = 0; i < bit.Error_messages.Count; i++)
             {
                 // The mask is tested against a 64-bit value shifted left once per message, so only
                 // the first 64 messages can ever be selected.
-                if ((error_number & number) != 0) result.Add(bit.Error_messages[i]);
-                number <<= 1;
+                if ((error_number & mask_bit) != 0) result.Add(bit.Error_messages[i]);
+                mask_bit <<= 1;
             }
 
             return result;
