@@ -261,12 +261,12 @@ namespace Server
                 Robot_check_calibration_state();
                 Get_robot_eeprom_strings();
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
                 // processResult holds whatever the last step set. It may still be the numeric
                 // software version string when parsing or a later step throws.
                 Publish(new MainboardReplecementEvent(processResult, false, false), false);
-                Catch_exception(ee, "Robot_mainboard_replacement");
+                Catch_exception(ex, "Robot_mainboard_replacement");
             }
             // The work is done by the time the method returns: the task is already complete.
             return Task.CompletedTask;
@@ -311,7 +311,7 @@ namespace Server
                 path = software_version_local_full_path;
             }
 
-            Dictionary<int, int> result = await Burn_new_software_verion(robot_type, baud_rate, path, com_port);
+            await Burn_new_software_verion(robot_type, baud_rate, path, com_port);
 
             // Periodic communication is turned back on after burning, and the first EEPROM strings
             // (indices 0 to 3) are read again.
@@ -491,8 +491,7 @@ namespace Server
         public static void Get_sd_card_files_content(string file_name)
         {
             Robot_enable_periodic_communication(true, 25000);
-            List<string> temp = new List<string> { file_name };
-            Robot_api.Get_sd_card_files_content(temp);
+            Robot_api.Get_sd_card_files_content(new List<string> { file_name });
         }
 
         public static void Delete_sd_card_files(List<string> files_name)
@@ -625,46 +624,46 @@ namespace Server
         public static string Get_testing_param_to_change(int api_message_id, ApiMessageCommandType Selected_api_message)
         {
             List<DBComplexStringParse> result = new List<DBComplexStringParse>();
-            DBComplexStringParse temp;
+            DBComplexStringParse parameter_bytes;
             int index = 0;
             foreach (ApiMessageParameterType parameter in Selected_api_message.Parameters)
             {
-                temp = new DBComplexStringParse();
+                parameter_bytes = new DBComplexStringParse();
                 switch (parameter.Type)
                 {
                     case ApiMessageParameterType.ParameterType.Byte:
                         // range1 collects the byte offsets in the message and range2 the byte
                         // values. A Byte parameter takes one offset, a Short two and a Long four.
-                        temp.range1.Add(index);
-                        temp.range2.Add(parameter.Calculated_value);
+                        parameter_bytes.range1.Add(index);
+                        parameter_bytes.range2.Add(parameter.Calculated_value);
                         index++;
                         break;
                     case ApiMessageParameterType.ParameterType.Short:
                         for (int k = 0; k < 2; k++)
                         {
-                            temp.range1.Add(index);
+                            parameter_bytes.range1.Add(index);
                             index++;
                         }
                         byte[] short_array = GlobalFunctions.Convert_short_value_to_byte_array((Int16)parameter.Calculated_value);
-                        temp.range2.Add((int)short_array[0]);
-                        temp.range2.Add((int)short_array[1]);
+                        parameter_bytes.range2.Add(short_array[0]);
+                        parameter_bytes.range2.Add(short_array[1]);
                         break;
                     case ApiMessageParameterType.ParameterType.Long:
                         for (int k = 0; k < 4; k++)
                         {
-                            temp.range1.Add(index);
+                            parameter_bytes.range1.Add(index);
                             index++;
                         }
                         byte[] long_array = GlobalFunctions.Convert_long_value_to_byte_array((UInt32)parameter.Calculated_value);
-                        temp.range2.Add((int)long_array[0]);
-                        temp.range2.Add((int)long_array[1]);
-                        temp.range2.Add((int)long_array[2]);
-                        temp.range2.Add((int)long_array[3]);
+                        parameter_bytes.range2.Add(long_array[0]);
+                        parameter_bytes.range2.Add(long_array[1]);
+                        parameter_bytes.range2.Add(long_array[2]);
+                        parameter_bytes.range2.Add(long_array[3]);
                         break;
                     default:
                         break;
                 }
-                result.Add(temp);
+                result.Add(parameter_bytes);
             }
             return GlobalFunctions.Convert_db_complex_list_to_string(result);
         }
@@ -901,9 +900,9 @@ namespace Server
                             Application_local_folder_path = API.API.Server_setup();
                             Get_tips_table();
                         }
-                        catch (Exception ee)
+                        catch (Exception ex)
                         {
-                            Catch_exception(ee, "Background_tasks_handler");
+                            Catch_exception(ex, "Background_tasks_handler");
                         }
                     }
                 }
