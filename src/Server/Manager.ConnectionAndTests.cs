@@ -494,12 +494,12 @@ namespace Server
                 }
                 else if (com_port == "Auto")
                 {
-                    Saerch_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
+                    Search_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
                 }
 
                 else
                 {
-                    Saerch_mode = GlobalVariables.SearchRobotComPortMode.singel_port;
+                    Search_mode = GlobalVariables.SearchRobotComPortMode.singel_port;
                     Search_robot_com_ports = new List<string> { com_port };
                 }
             }

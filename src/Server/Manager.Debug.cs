@@ -175,11 +175,11 @@ namespace Server
 
         public static UInt32 Get_debug_bitmap()
         {
-            uint bit;
+            uint bitmap;
 
             // Stays 0 when no response arrives in time, so a timeout returns the same value as an
             // empty bitmap.
-            bit = 0;
+            bitmap = 0;
 
             //Send request for Get debug param
             Robot_api.Eeprom_params_received.Reset();
@@ -189,20 +189,20 @@ namespace Server
             if (Robot_api.Eeprom_params_received.WaitOne(LONG_TIME_FOR_ROBOT_RESPONSE))
             {
                 //Normal case
-                bit = (uint)RobotAPI.Requested_eeprom_param_value;
+                bitmap = (uint)RobotAPI.Requested_eeprom_param_value;
 
                 //Print bitmask value to log file
-                Add_line_to_log_file(MethodInfo.GetCurrentMethod().Name, bit.ToString());
+                Add_line_to_log_file(MethodInfo.GetCurrentMethod().Name, bitmap.ToString());
 
                 //Send event to GUI
-                Publish(new EepromParameterResponseEvent((short)Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"), (int)bit, "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"));
+                Publish(new EepromParameterResponseEvent((short)Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"), (int)bitmap, "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"));
             }
             else
             {
                 Add_line_to_log_file(MethodInfo.GetCurrentMethod().Name, "Debug Bitmap Not Found");
             }
 
-            return bit;
+            return bitmap;
         }
 
         public static void Add_new_debug_line_to_excel_file(GlobalVariables.DebugInfoType debug_info)

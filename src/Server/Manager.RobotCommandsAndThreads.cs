@@ -701,7 +701,7 @@ namespace Server
                                 // In all_ports mode the COM port list is rebuilt on every pass.
                                 // Once a robot is found, the search is narrowed to that single
                                 // port.
-                                if (Saerch_mode == SearchRobotComPortMode.all_ports)
+                                if (Search_mode == SearchRobotComPortMode.all_ports)
                                 {
                                     Get_Comport_list();
                                 }
@@ -713,7 +713,7 @@ namespace Server
                                         RobotType robot_type = Robot_api.Find_robot(com_port);
                                         if (robot_type != RobotType.None)
                                         {
-                                            Saerch_mode = SearchRobotComPortMode.singel_port;
+                                            Search_mode = SearchRobotComPortMode.singel_port;
                                             Search_robot_com_ports = new List<string> { com_port };
                                             Set_robot_type(robot_type, com_port);
                                             Start_robot_communication();

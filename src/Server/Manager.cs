@@ -113,7 +113,7 @@ namespace Server
 
         public static bool Is_bit_test;
 
-        static GlobalVariables.SearchRobotComPortMode Saerch_mode;
+        static GlobalVariables.SearchRobotComPortMode Search_mode;
         #endregion
 
         public static int Check_ftp_connection_timeout;
@@ -282,7 +282,7 @@ namespace Server
 
             Download_ble_files_success = true;
 
-            Saerch_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
+            Search_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
 
             // Holds the id of whichever thread first touched Manager, since that is where the
             // static constructor runs. It is not necessarily the UI thread.
@@ -568,7 +568,7 @@ namespace Server
         {
             Devices[(int)device_type].Connection_type = connection_type;
             Robot_api.Set_Connection_Type(Devices[(int)device_type].Connection_type);
-            Saerch_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
+            Search_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
             if (connection_type == GlobalVariables.ConnectionType.Ble)
             {
                 try
