@@ -113,7 +113,7 @@ namespace Server
 
         public static bool Is_bit_test;
 
-        static GlobalVariables.SearchRobotComPortMode Saerch_mode;
+        static GlobalVariables.SearchRobotComPortMode Search_mode;
         #endregion
 
         public static int Check_ftp_connection_timeout;
@@ -282,7 +282,7 @@ namespace Server
 
             Download_ble_files_success = true;
 
-            Saerch_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
+            Search_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
 
             // Holds the id of whichever thread first touched Manager, since that is where the
             // static constructor runs. It is not necessarily the UI thread.
@@ -568,7 +568,7 @@ namespace Server
         {
             Devices[(int)device_type].Connection_type = connection_type;
             Robot_api.Set_Connection_Type(Devices[(int)device_type].Connection_type);
-            Saerch_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
+            Search_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
             if (connection_type == GlobalVariables.ConnectionType.Ble)
             {
                 try
@@ -652,7 +652,7 @@ namespace Server
             return return_valid;
         }
 
-        public static bool Get_robot_eeprom_parameters(bool get_default_params=false,short first_param_index=0,short last_param_index=-1, int max_retries=20,int wait_for_param_recive=200)
+        public static bool Get_robot_eeprom_parameters(bool get_default_params=false,short first_param_index=0,short last_param_index=-1, int max_retries=20,int wait_for_param_recive=TIME_FOR_ROBOT_RESPONSE)
         {
             bool valid = true;
             short number_of_params_received = 0;
@@ -775,14 +775,14 @@ namespace Server
             // false, each carrying the current Received_all_robot_settings.
             Publish(new EepromParametersResponseEvent(Robot_api.Response_info, GlobalVariables.Eeprom_param_values, GlobalVariables.Received_all_robot_settings, true, true), false);
             Thread.Sleep(30);
-            bool valid = Get_robot_eeprom_strings(0, max_string, wait_for_string_recive);
+            bool strings_valid = Get_robot_eeprom_strings(0, max_string, wait_for_string_recive);
             Thread.Sleep(30);
-            bool valid1 = Get_robot_eeprom_parameters(true, 0, -1, 20, wait_for_param_recive);
+            bool default_params_valid = Get_robot_eeprom_parameters(true, 0, -1, 20, wait_for_param_recive);
             Thread.Sleep(30);
-            bool valid2 = Get_robot_eeprom_parameters(false, 0, -1, 20, wait_for_param_recive);
+            bool params_valid = Get_robot_eeprom_parameters(false, 0, -1, 20, wait_for_param_recive);
             Thread.Sleep(30);
-            bool valid3 = Save_user_setting();
-            if (valid && valid2 && valid1)
+            Save_user_setting();
+            if (strings_valid && params_valid && default_params_valid)
             {
                 GlobalVariables.Received_all_robot_settings = true;
                 Robot_get_setting_enable = false;

@@ -66,9 +66,7 @@ namespace Server
 
         public static bool Set_robot_eeprom_param(int param_id, uint param_value, bool wait_for_ack = false, int max_waiting_time = LONG_TIME_FOR_ROBOT_RESPONSE)
         {
-            bool res = Robot_api.Robot_set_eeprom_param(param_id, param_value, wait_for_ack, max_waiting_time);
-
-            return res;
+            return Robot_api.Robot_set_eeprom_param(param_id, param_value, wait_for_ack, max_waiting_time);
         }
 
         public static bool Set_robot_eeprom_string(int eeprom_string_id, string eeprom_string_value)
@@ -177,11 +175,11 @@ namespace Server
 
         public static UInt32 Get_debug_bitmap()
         {
-            uint bit;
+            uint bitmap;
 
             // Stays 0 when no response arrives in time, so a timeout returns the same value as an
             // empty bitmap.
-            bit = 0;
+            bitmap = 0;
 
             //Send request for Get debug param
             Robot_api.Eeprom_params_received.Reset();
@@ -191,20 +189,20 @@ namespace Server
             if (Robot_api.Eeprom_params_received.WaitOne(LONG_TIME_FOR_ROBOT_RESPONSE))
             {
                 //Normal case
-                bit = (uint)RobotAPI.Requested_eeprom_param_value;
+                bitmap = (uint)RobotAPI.Requested_eeprom_param_value;
 
                 //Print bitmask value to log file
-                Add_line_to_log_file(MethodInfo.GetCurrentMethod().Name, bit.ToString());
+                Add_line_to_log_file(MethodInfo.GetCurrentMethod().Name, bitmap.ToString());
 
                 //Send event to GUI
-                Publish(new EepromParameterResponseEvent((short)Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"), (int)bit, "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"));
+                Publish(new EepromParameterResponseEvent((short)Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"), (int)bitmap, "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"));
             }
             else
             {
                 Add_line_to_log_file(MethodInfo.GetCurrentMethod().Name, "Debug Bitmap Not Found");
             }
 
-            return bit;
+            return bitmap;
         }
 
         public static void Add_new_debug_line_to_excel_file(GlobalVariables.DebugInfoType debug_info)
@@ -237,9 +235,9 @@ namespace Server
                     Debug_excel = new ExcelAPI();
                     Sheets_name = new Dictionary<string, int>();
                     Debug_selection_data_to_save = new List<GlobalVariables.DebugInfoType>();
-                    int seeting_sheet_index = Debug_excel.Create_excel_application("User Selection");
+                    int user_selection_sheet_index = Debug_excel.Create_excel_application("User Selection");
                     // Save_debug_file looks this sheet up by the exact name "User Selection".
-                    Sheets_name.Add("User Selection", seeting_sheet_index);
+                    Sheets_name.Add("User Selection", user_selection_sheet_index);
 
                     Debug_user_selection_table = new DataTable();
                     // Add_debug_row_to_excel reads and writes the "Time Stamp" column, so it must

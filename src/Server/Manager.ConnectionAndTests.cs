@@ -23,7 +23,7 @@ namespace Server
             var robot_check_connetion_retry_time = 150;
             // An HTTP client connection gets a 300 ms retry time instead of 150 ms per query.
             if (Robot_api.Get_robot_connection_type() == GlobalVariables.ConnectionType.Http_client) robot_check_connetion_retry_time = 300;
-            while (robot_lost_connection < 7 && is_robot_type_changed)
+            while (robot_lost_connection < MAX_LOST_CONNECTION_TO_ROBOT && is_robot_type_changed)
             {
                 robot_lost_connection++;
                 Add_line_to_log_file("Robot Lost Connection", "index - " + robot_lost_connection + ", check connection time -" + Robot_Check_connection_time);
@@ -141,7 +141,7 @@ namespace Server
 
                 // The connection check is restarted unless it is already enabled with a 2000 ms
                 // interval.
-                if (!Robot_connection_enable || (Robot_Check_connection_time != 2000)) Robot_check_connection(true);
+                if (!Robot_connection_enable || (Robot_Check_connection_time != ROBOT_CHECK_CONNECTION_ROBOT_CONNECTED_DEFAULT_TIME)) Robot_check_connection(true);
 
                 robot_lost_connection = 0;
                 Search_robot_enable = false;
@@ -213,7 +213,7 @@ namespace Server
             Priotity_connection = false;
             Work_offline = false;
             var user = string.Empty;
-            var path = string.Empty;
+            var connection_log = string.Empty;
 
             Database_api = new SqlAPI();
             // The counter is capped: it rises by one per call and stops at 6.
@@ -229,14 +229,14 @@ namespace Server
                         if (Check_http_connection(dns.Dns_path, dns.User_name, dns.Password))
                         {
                             Http_server_folder_path = dns.Dns_path;
-                            path += dns.Message;
+                            connection_log += dns.Message;
                             Remote_files_server_connection = true;
                             break;
                         }
                     }
 
                     if (!Remote_files_server_connection)
-                        path += "Remote server HTTP connection test fail." + Environment.NewLine;
+                        connection_log += "Remote server HTTP connection test fail." + Environment.NewLine;
                 }
                 else Remote_files_server_connection = true;
 
@@ -248,7 +248,7 @@ namespace Server
                     if (Check_ftp_connection(dns.Dns_path, dns.User_name, dns.Password))
                     {
                         Ftp_server_folder_path = dns.Dns_path;
-                        path += dns.Message;
+                        connection_log += dns.Message;
                         ftp_connection = true;
                         break;
                     }
@@ -257,7 +257,7 @@ namespace Server
                 // The file servers count as connected only when the FTP check passes too.
                 if (!ftp_connection)
                 {
-                    path += "Remote server FTP connection test fail." + Environment.NewLine;
+                    connection_log += "Remote server FTP connection test fail." + Environment.NewLine;
                     Remote_files_server_connection = false;
                 }
             }
@@ -280,7 +280,7 @@ namespace Server
                             Database_password = dns.Password,
                             Database_initial_catalog = Local_sql_server_path.Default_db
                         };
-                        path += dns.Message;
+                        connection_log += dns.Message;
                         Remote_sql_server_connection = true;
                         break;
                     }
@@ -288,7 +288,7 @@ namespace Server
 
                 if (!Remote_sql_server_connection)
                 {
-                    path += "SQL server connection test fail." + Environment.NewLine;
+                    connection_log += "SQL server connection test fail." + Environment.NewLine;
 
                     // A local database is tried only when no remote SQL server answers.
                     if (Check_local_sql_connection(Local_sql_server_path.Dns_path, Local_sql_server_path.User_name, Local_sql_server_path.Password))
@@ -317,7 +317,7 @@ namespace Server
                             };
                         }
                     }
-                    else path += "Local SQL connection test fail." + Environment.NewLine;
+                    else connection_log += "Local SQL connection test fail." + Environment.NewLine;
                 }
             }
             catch (Exception)
@@ -352,8 +352,8 @@ namespace Server
                     {
                         Remove_SQLExpress_changed_tables();
 
-                        DatabaseAPI tempAPI = new SqlAPI(true) { Database_initial_catalog = "(LocalDB)\\MTDSQLLocalDB" };
-                        Get_local_tables_to_upload(tempAPI);
+                        DatabaseAPI local_db_api = new SqlAPI(true) { Database_initial_catalog = "(LocalDB)\\MTDSQLLocalDB" };
+                        Get_local_tables_to_upload(local_db_api);
                     }
                 }
             }
@@ -361,7 +361,7 @@ namespace Server
             {
                 Network_connection = false;
                 Work_offline = false;
-                path += "Get sql table error" + Environment.NewLine;
+                connection_log += "Get sql table error" + Environment.NewLine;
                 Catch_exception(er, "Check_network_connection");
                 // This event is published on failure, and another is published at the end, so
                 // listeners can receive two updates.
@@ -373,18 +373,18 @@ namespace Server
             // are reachable.
             if (!Check_priority_connection())
             {
-                path += "Priority connection test fail.";
+                connection_log += "Priority connection test fail.";
                 Network_connection = false;
             }
             else
             {
-                path += "Priority connection test success.";
+                connection_log += "Priority connection test success.";
                 Priotity_connection = true;
             }
 
-            Add_line_to_log_file("Test Connection", path);
+            Add_line_to_log_file("Test Connection", connection_log);
             Publish(new ServerPropertiesEvent(GlobalVariables.Test_list, GlobalVariables.Software_version_table, user,
-                Network_connection, Work_offline, null, null, path));
+                Network_connection, Work_offline, null, null, connection_log));
             return Network_connection;
         }
 
@@ -494,12 +494,12 @@ namespace Server
                 }
                 else if (com_port == "Auto")
                 {
-                    Saerch_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
+                    Search_mode = GlobalVariables.SearchRobotComPortMode.all_ports;
                 }
 
                 else
                 {
-                    Saerch_mode = GlobalVariables.SearchRobotComPortMode.singel_port;
+                    Search_mode = GlobalVariables.SearchRobotComPortMode.singel_port;
                     Search_robot_com_ports = new List<string> { com_port };
                 }
             }
@@ -540,7 +540,7 @@ namespace Server
                     result = true;
                     Robot_info.Is_connected = true;
                     Robot_api = Devices[(int)device_type] as RobotAPI;
-                    var isAvailableTest = Robot_api.Communication_device.Try_open();
+                    Robot_api.Communication_device.Try_open();
                     Get_robot_eeprom_strings(0, 3, LONG_TIME_FOR_ROBOT_RESPONSE);
                     Robot_background_thread_pause_event.Set();
                     break;
@@ -691,14 +691,14 @@ namespace Server
         public static void Add_temp_test(GlobalVariables.Test test)
         {
             // Replaces any test with the same id, so ids stay unique in the list.
-            var temp = GlobalVariables.Test_list.Find(t => t.Test_id == test.Test_id);
-            if (temp != null) GlobalVariables.Test_list.Remove(temp);
+            var existing_test = GlobalVariables.Test_list.Find(t => t.Test_id == test.Test_id);
+            if (existing_test != null) GlobalVariables.Test_list.Remove(existing_test);
             GlobalVariables.Test_list.Add(test);
         }
 
         #endregion
 
-        public static bool Miscellaneous_send(GlobalVariables.TestDeviceType device, int miscellaneous_type, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Miscellaneous_send(GlobalVariables.TestDeviceType device, int miscellaneous_type, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             var result = (Devices[(int)device.Device_type] as RobotAPI).Robot_send_miscellaneous(miscellaneous_type, parameters, wait_for_ack, max_waiting_time);
             if (wait_for_ack) return result;
@@ -708,7 +708,7 @@ namespace Server
         /// <summary>
         /// The event is reset before the request, so a fast reply is not lost.
         /// </summary>
-        public static bool Eeprom_param_get(GlobalVariables.TestDeviceType device, int param_index, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Eeprom_param_get(GlobalVariables.TestDeviceType device, int param_index, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             var device_api = Devices[(int)device.Device_type] as RobotAPI;
             RobotAPI.Requested_eeprom_param_index = param_index;
@@ -717,7 +717,7 @@ namespace Server
             return device_api.Eeprom_params_received.WaitOne(max_waiting_time);
         }
 
-        public static bool Eeprom_param_set(GlobalVariables.TestDeviceType device, int param_id, uint param_value, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Eeprom_param_set(GlobalVariables.TestDeviceType device, int param_id, uint param_value, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             return (Devices[(int)device.Device_type] as RobotAPI).Robot_set_eeprom_param(param_id, param_value, wait_for_ack, max_waiting_time);
         }
@@ -734,13 +734,13 @@ namespace Server
             return (Devices[(int)device.Device_type] as RobotAPI).Response_info[Get_api_message_id("Eeprom_string_get")].api_parameters[param_id].parameter_string;
         }
 
-        public static bool Factory_defualt(GlobalVariables.TestDeviceType device, int factory_default, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Factory_defualt(GlobalVariables.TestDeviceType device, int factory_default, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             RobotAPI.FactoryDefaultType default_type = (RobotAPI.FactoryDefaultType)factory_default;
             return (Devices[(int)device.Device_type] as RobotAPI).Factory_default_performe(default_type, wait_for_ack, max_waiting_time);
         }
 
-        public static bool Device_send_api_message(GlobalVariables.TestDeviceType device, int api_message_id, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Device_send_api_message(GlobalVariables.TestDeviceType device, int api_message_id, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             List<byte> CommandArray = new List<byte>();
             // The event is reset before sending so that a reply left over from an earlier request
@@ -750,19 +750,19 @@ namespace Server
             // Packet layout: SOF, length, packet type, message id, serial id, a byte left out of
             // the checksum, the parameters, then the checksum. The length byte is patched in once
             // the parameters are added.
-            CommandArray.Add(170); //SOF
+            CommandArray.Add(GlobalVariables.API_MSG_PREAMBLE); //SOF
             CommandArray.Add(0);
-            CommandArray.Add(30); //packet type
+            CommandArray.Add(GlobalVariables.API_MSG_TYPE_UART); //packet type
             CommandArray.Add((byte)api_message_id); //API message ID
             CommandArray.Add(0); //serial ID
             CommandArray.Add(0); //Ignored by CRC
             CommandArray.AddRange(parameters);
             // The length counts the checksum byte that is about to be appended. With 2 parameters
             // the list holds 8 bytes here, so the length is 9.
-            CommandArray[1] = (byte)(CommandArray.Count + 1); //Length
+            CommandArray[GlobalVariables.COM_PACKET_INDEX_MESSAGE_SIZE] = (byte)(CommandArray.Count + 1); //Length
             // The checksum is computed over the bytes built so far, using the length value just
             // written.
-            CommandArray.Add(GlobalFunctions.Check_sum(CommandArray.ToArray(), CommandArray[1]));
+            CommandArray.Add(GlobalFunctions.Check_sum(CommandArray.ToArray(), CommandArray[GlobalVariables.COM_PACKET_INDEX_MESSAGE_SIZE]));
             (Devices[(int)device.Device_type] as RobotAPI).Robot_packet_send(CommandArray.ToArray());
 
             if ((Devices[(int)device.Device_type] as RobotAPI).Api_params_returned.WaitOne(max_waiting_time))
@@ -773,7 +773,7 @@ namespace Server
             return false;
         }
 
-        public static bool Telemetry_send(GlobalVariables.TestDeviceType device, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static bool Telemetry_send(GlobalVariables.TestDeviceType device, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             (Devices[(int)device.Device_type] as RobotAPI).Api_params_returned.Reset();
             (Devices[(int)device.Device_type] as RobotAPI).Robot_get_telemetry();
@@ -785,7 +785,7 @@ namespace Server
             return false;
         }
 
-        public static void Bit_send(GlobalVariables.TestDeviceType device, byte test_type, int test_id, Dictionary<int, string> param_to_change = null, bool wait_for_ack = false, int max_waiting_time = 500)
+        public static void Bit_send(GlobalVariables.TestDeviceType device, byte test_type, int test_id, Dictionary<int, string> param_to_change = null, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             Testing.Bit_test_pass = false;
             GlobalVariables.Bit_errors_messages = new List<string>();
@@ -942,15 +942,15 @@ namespace Server
         public static List<GlobalVariables.IDMessage> Get_bit_error_ids(GlobalVariables.BIT bit, int? error_number = null)
         {
             var result = new List<GlobalVariables.IDMessage>();
-            long number = 1;
+            long mask_bit = 1;
             if (bit.Error_messages == null) return result;
             if (error_number == null) return bit.Error_messages;
             for (var i = 0; i < bit.Error_messages.Count; i++)
             {
                 // The mask is tested against a 64-bit value shifted left once per message, so only
                 // the first 64 messages can ever be selected.
-                if ((error_number & number) != 0) result.Add(bit.Error_messages[i]);
-                number <<= 1;
+                if ((error_number & mask_bit) != 0) result.Add(bit.Error_messages[i]);
+                mask_bit <<= 1;
             }
 
             return result;
