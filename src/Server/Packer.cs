@@ -108,7 +108,7 @@ namespace Server
                     }
                     uint crc = 0;
                     // Polynomial and initial value must match what the device checks against.
-                    TalsaTecCrc rks = new TalsaTecCrc(0x04C11DB7, 0xFFFFFFFF);
+                    TalsaTecCrc image_crc = new TalsaTecCrc(0x04C11DB7, 0xFFFFFFFF);
                     List<byte> list_packer_file = new List<byte>();
                     long bin_file_size = new System.IO.FileInfo(packer_file.Bin_file).Length;
                     {
@@ -118,9 +118,9 @@ namespace Server
                         // Casting to int limits an image to under 2 GB.
                         data_array = reader.ReadBytes((int)reader.BaseStream.Length);
                         reader.Close();
-                        List<int> lengths = new List<int>(data_array.Length / 4);
-                        int start_address = 0;
-                        crc = (uint)rks.Crc_compute(data_array, ref start_address, ref lengths);
+                        List<int> word_crcs = new List<int>(data_array.Length / 4);
+                        int crc_place = 0;
+                        crc = image_crc.Crc_compute(data_array, ref crc_place, ref word_crcs);
                         // Target enum value truncated to one byte.
                         list_packer_file.Add((byte)(packer_file.Target).GetHashCode());
                         // MCU byte is always written as 1.
