@@ -67,10 +67,10 @@ namespace Server
                 // The date chars are picked by position from a fixed dd/MM/yyyy form.
                 current_date = DateTime.Now.Date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 List<char> header = new List<char>();
-                header.Add((char)' ');
-                header.Add((char)(' ')); //header size
+                header.Add(' ');
+                header.Add(' '); //header size
                 header.AddRange("MTD".ToCharArray());
-                header.Add((char)(' '));
+                header.Add(' ');
                 // Written as yyyyMMdd, e.g. 25/03/2024 becomes 20240325.
                 header.Add(current_date[6]);
                 header.Add(current_date[7]);
@@ -80,12 +80,12 @@ namespace Server
                 header.Add(current_date[4]);
                 header.Add(current_date[0]);
                 header.Add(current_date[1]);
-                header.Add((char)' ');
+                header.Add(' ');
                 header.AddRange(output_rks_file_name.ToCharArray());
-                header.Add((char)(' '));
-                header.Add((char)('1'));
-                header.Add((char)(' '));
-                header.Add((char)(' '));
+                header.Add(' ');
+                header.Add('1');
+                header.Add(' ');
+                header.Add(' ');
                 // The count is a single char, which stays one byte on write only below 128 images.
                 header.Add(Convert.ToChar(file_count));
                 // The length is taken after every char is in, so it counts itself and the count
@@ -124,7 +124,7 @@ namespace Server
                         // Target enum value truncated to one byte.
                         list_packer_file.Add((byte)(packer_file.Target).GetHashCode());
                         // MCU byte is always written as 1.
-                        list_packer_file.Add((byte)(1));
+                        list_packer_file.Add(1);
                         // BitConverter gives the host byte order, which is little-endian on .NET
                         // Framework on Windows; the reader uses the same.
                         byte[] byte_data = BitConverter.GetBytes(packer_file.Fbuff_offset);
@@ -197,11 +197,11 @@ namespace Server
                 FW_data_index += FBUFF_OFFSET_LEN;
                 file.target_offset = BitConverter.ToInt32(rks_file_data.Skip(FW_data_index).Take(FW_data_index + TARGET_OFFSET_LEN - FW_data_index).ToArray(), 0);
                 FW_data_index += TARGET_OFFSET_LEN;
-                file.major = (byte)rks_file_data[FW_data_index];
+                file.major = rks_file_data[FW_data_index];
                 FW_data_index += MAJOR_VERSION_LEN;
-                file.minor = (byte)rks_file_data[FW_data_index];
+                file.minor = rks_file_data[FW_data_index];
                 FW_data_index += MINOR_VERSION_LEN;
-                file.patch = (byte)rks_file_data[FW_data_index];
+                file.patch = rks_file_data[FW_data_index];
                 FW_data_index += PATCH_VERSION_LEN;
                 file.size = BitConverter.ToInt32(rks_file_data.Skip(FW_data_index).Take(FW_data_index + FW_SIZE_LEN - FW_data_index).ToArray(), 0);
                 FW_data_index += FW_SIZE_LEN;
