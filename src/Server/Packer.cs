@@ -40,7 +40,6 @@ namespace Server
             {
                 BinaryReader reader = new BinaryReader(new FileStream(DirectoryHelper.TempPath + "\\rk_decrypt_file.text", FileMode.Open, FileAccess.Read, FileShare.None));
                 reader.BaseStream.Position = 0;
-                decrypted_data = new byte[reader.BaseStream.Length];
                 decrypted_data = reader.ReadBytes((int)reader.BaseStream.Length);
                 reader.Close();
             }
@@ -114,9 +113,8 @@ namespace Server
                     {
                         BinaryReader reader = new BinaryReader(new FileStream(packer_file.Bin_file, FileMode.Open, FileAccess.Read, FileShare.None));
                         reader.BaseStream.Position = 0;
-                        byte[] data_array = new byte[reader.BaseStream.Length];
                         // Casting to int limits an image to under 2 GB.
-                        data_array = reader.ReadBytes((int)reader.BaseStream.Length);
+                        byte[] data_array = reader.ReadBytes((int)reader.BaseStream.Length);
                         reader.Close();
                         List<int> word_crcs = new List<int>(data_array.Length / 4);
                         int crc_place = 0;

@@ -189,8 +189,7 @@ namespace Server
                                     {
                                         _packet_stage = 0;
                                         count = 0;
-                                        List<byte> data_list = new List<byte>();
-                                        data_list = data.Skip(6).Take(size).ToList();
+                                        List<byte> data_list = data.Skip(6).Take(size).ToList();
 
                                         
                                             if (data[size + 6] == TalsaTecCrc.Encode(crc, data_list))
