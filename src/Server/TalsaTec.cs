@@ -529,10 +529,10 @@ namespace Server
 
                                 if (check_crc_per_block)
                                 {
-                                    TalsaTecCrc iTest = new TalsaTecCrc(0x04C11DB7, 0xFFFFFFFF);
-                                    byte[] temp =new byte [fwXstatus.Offset];
-                                    Array.Copy(file_data, file.start_addr, temp, 0, fwXstatus.Offset);
-                                    if (file.STM32 == 1) crc_at_offset = iTest.Crc_compute(temp,ref crc_place,ref crc_calc, "stm32fast", "big");
+                                    TalsaTecCrc image_crc = new TalsaTecCrc(0x04C11DB7, 0xFFFFFFFF);
+                                    byte[] sent_part =new byte [fwXstatus.Offset];
+                                    Array.Copy(file_data, file.start_addr, sent_part, 0, fwXstatus.Offset);
+                                    if (file.STM32 == 1) crc_at_offset = image_crc.Crc_compute(sent_part,ref crc_place,ref crc_calc, "stm32fast", "big");
                                 }
 
                                 // Only an STM32 image has a per-block CRC to compare.
