@@ -616,20 +616,20 @@ namespace Server
                                   
                                     int file_ptr = 0;
                                     // Room for data that does not compress (the deflate bound).
-                                    long file_part_size_lz4 = file_part_size + file_part_size / 10 + 128;
+                                    long file_part_size_compressed = file_part_size + file_part_size / 10 + 128;
 
-                                    byte[] file_part_lz4_buffer = new byte[file_part_size_lz4];
+                                    byte[] file_part_compressed_buffer = new byte[file_part_size_compressed];
                                     byte[] file_part_buffer = new byte[file_part_size];
 
                                     if (file.target == (int)GlobalVariables.PackerFile.PackerTargetType.Monitor)
                                     {
                                         System.Buffer.BlockCopy(file_data, application_ptr+file.start_addr, file_part_buffer, 0, file_part_size);
-                                        int result = TalsaTec.mz_compress(file_part_lz4_buffer, out file_part_size_lz4, file_part_buffer, file_part_size);
+                                        int result = mz_compress(file_part_compressed_buffer, out file_part_size_compressed, file_part_buffer, file_part_size);
                                         if (result!=0)
                                         {
                                             return TalsaTecResultType.Download_to_target_failed;
                                         }
-                                        file_part_size = (int)file_part_size_lz4;
+                                        file_part_size = (int)file_part_size_compressed;
                                         application_ptr = 0;
                                     }
 
@@ -652,7 +652,7 @@ namespace Server
                                         {
                                             for (int i = application_ptr; i < application_ptr + data_part_length; i++)
                                             {
-                                                file_raw_data.Add(file_part_lz4_buffer[i]);
+                                                file_raw_data.Add(file_part_compressed_buffer[i]);
                                             }
                                         }
                                         else
