@@ -109,7 +109,6 @@ namespace Server
             byte _packet_stage = 0;
             int count = 0;
             int size = 0;
-            int incoming_data_size = 0;
             int crc = 0;
             while (true)
             {
@@ -136,7 +135,6 @@ namespace Server
                                     data = new byte[505];
                                     count = 0;
                                     size = 0;
-                                    incoming_data_size = 0;
                                     crc = 0;
                                     data[COM_PACKET_INDEX_START_BYTE] = recived_byte;
                                     _packet_stage = 1;
@@ -171,7 +169,6 @@ namespace Server
                                 {
                                     count++;
                                     _packet_stage = 6;
-                                    incoming_data_size = recived_byte;
                                 }
                                 else
                                 {
@@ -242,7 +239,6 @@ namespace Server
 
         public bool Start_dfu(string robot_ble_name=null)
         {
-            Boolean success = false;
             Dfu_message = new DfuMessage();
             Dfu_message.StartDfu = new StartDfu();
             Dfu_message.StartDfu.Nop = true;
@@ -256,7 +252,7 @@ namespace Server
                 }
                 Thread.Sleep(500);
             }
-            return success;
+            return false;
 
         }
 
@@ -599,8 +595,7 @@ namespace Server
                                     int data_length = 256;
                                     int application_ptr = (int)fwXstatus.Offset;
                                     int fbuff_size = (int)(file.target == (int)GlobalVariables.PackerFile.PackerTargetType.Monitor ? fwXstatus.BlockSize*32 : fwXstatus.BlockSize);
-                                    int filesize = file.size;
-                                    int final_size = filesize - (application_ptr);
+                                    int final_size = file.size - (application_ptr);
                                     int file_part_size;
                                   
 
