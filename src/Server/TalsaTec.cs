@@ -130,7 +130,7 @@ namespace Server
                         switch (_packet_stage)
                         {
                             case 0:
-                                if (recived_byte == 170) // start byte
+                                if (recived_byte == GlobalVariables.API_MSG_PREAMBLE) // start byte
                                 {
                                     data = new byte[505];
                                     count = 0;
@@ -836,20 +836,20 @@ namespace Server
             int crc = TalsaTecCrc.Encode(50, packet_data.ToList());
             byte[] size = GlobalFunctions.Convert_short_value_to_byte_array((short)packet_data.Count());
             byte[] id = Get_id((int)DeviceCommunicationPackages.ThreeByte);
-            List<byte> OMA_DM_header = new List<byte>();
+            List<byte> packet = new List<byte>();
 
-            OMA_DM_header.Add((byte)170);
-            OMA_DM_header.Add(size[0]);
-            OMA_DM_header.Add(size[1]);
-            OMA_DM_header.Add(id[0]);
-            OMA_DM_header.Add(id[1]);
-            OMA_DM_header.Add(id[2]);
-            foreach (byte i in packet_data.ToList())
+            packet.Add(GlobalVariables.API_MSG_PREAMBLE);
+            packet.Add(size[0]);
+            packet.Add(size[1]);
+            packet.Add(id[0]);
+            packet.Add(id[1]);
+            packet.Add(id[2]);
+            foreach (byte data_byte in packet_data)
             {
-                OMA_DM_header.Add(i);
+                packet.Add(data_byte);
             }
-            OMA_DM_header.Add((byte)crc);
-            return OMA_DM_header.ToArray();
+            packet.Add((byte)crc);
+            return packet.ToArray();
             #endregion
         }
 
