@@ -855,33 +855,33 @@ namespace Server
 
 
 
-        public static byte[] Get_id(int boot_loader_id)
+        public static byte[] Get_id(int id_length)
         {
             byte[] protocol_boot_loader_id = new byte[(int)DeviceCommunicationPackages.ThreeByte];
             int bits = 0;
-            for (int address_pointer = 0; address_pointer < boot_loader_id; address_pointer++)
+            for (int byte_index = 0; byte_index < id_length; byte_index++)
             {
-                bits = 8 * (boot_loader_id - address_pointer - 1);
-                protocol_boot_loader_id[address_pointer] = ((byte)((50 >> bits) & 0xFF));
+                bits = 8 * (id_length - byte_index - 1);
+                protocol_boot_loader_id[byte_index] = ((byte)((50 >> bits) & 0xFF));
             }
             return protocol_boot_loader_id;
         }
 
-        public void Write_packet(byte[] arr)
+        public void Write_packet(byte[] packet)
         {
             incoming_packet_auto_reset_event.Reset();
             if (Manager.Get_connection_type(GlobalVariables.DeviceType.Robot) == GlobalVariables.ConnectionType.Ble)
             {
                 int ble_packet_size = 180;
-                for (int packet_offset = 0; packet_offset < arr.Length; packet_offset += ble_packet_size)
+                for (int packet_offset = 0; packet_offset < packet.Length; packet_offset += ble_packet_size)
                 {
-                    Communication_device.Write(arr, packet_offset, (arr.Length - packet_offset) > ble_packet_size ? ble_packet_size : (arr.Length - packet_offset));
+                    Communication_device.Write(packet, packet_offset, (packet.Length - packet_offset) > ble_packet_size ? ble_packet_size : (packet.Length - packet_offset));
                     Thread.Sleep(5);
                 }
             }
             else
             {
-                Communication_device.Write(arr, 0, arr.Length);
+                Communication_device.Write(packet, 0, packet.Length);
             }
         }
 
