@@ -13,7 +13,7 @@ using Target = Server.GlobalVariables.PackerFile.PackerTargetType;
 namespace Server.Tests
 {
     /// <summary>
-    /// Burning (issue 7, job 3): Burn_new_software_verion for RS/RC and RX/RT robots through the
+    /// Burning: Burn_new_software_verion for RS/RC and RX/RT robots through the
     /// programmer stand-ins (on the fixture's RX robot), for RK robots through DFU (on an RK robot
     /// the Manager is moved to), and Robot_burnning with its HTTP download.
     /// </summary>

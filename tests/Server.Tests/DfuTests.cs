@@ -10,7 +10,7 @@ using Target = Server.GlobalVariables.PackerFile.PackerTargetType;
 namespace Server.Tests
 {
     /// <summary>
-    /// DFU to an RK robot (issue 7, job 2): TalsaTec against an RK stand-in of its own, on a
+    /// DFU to an RK robot: TalsaTec against an RK stand-in of its own, on a
     /// serial link the Manager does not use.
     /// </summary>
     [Collection("Manager")]

@@ -10,7 +10,7 @@ using static Server.GlobalVariables;
 namespace Server.Tests
 {
     /// <summary>
-    /// Firmware packages (issue 7, job 1): .rks packing of .bin and .hex images, reading them back,
+    /// Firmware packages: .rks packing of .bin and .hex images, reading them back,
     /// the header rules, AES Crypt decryption.
     /// </summary>
     [Collection("Manager")]
