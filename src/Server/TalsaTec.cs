@@ -109,7 +109,6 @@ namespace Server
             byte _packet_stage = 0;
             int count = 0;
             int size = 0;
-            int incoming_data_size = 0;
             int crc = 0;
             while (true)
             {
@@ -131,12 +130,11 @@ namespace Server
                         switch (_packet_stage)
                         {
                             case 0:
-                                if (recived_byte == 170) // start byte
+                                if (recived_byte == GlobalVariables.API_MSG_PREAMBLE) // start byte
                                 {
                                     data = new byte[505];
                                     count = 0;
                                     size = 0;
-                                    incoming_data_size = 0;
                                     crc = 0;
                                     data[COM_PACKET_INDEX_START_BYTE] = recived_byte;
                                     _packet_stage = 1;
@@ -171,7 +169,6 @@ namespace Server
                                 {
                                     count++;
                                     _packet_stage = 6;
-                                    incoming_data_size = recived_byte;
                                 }
                                 else
                                 {
@@ -189,8 +186,7 @@ namespace Server
                                     {
                                         _packet_stage = 0;
                                         count = 0;
-                                        List<byte> data_list = new List<byte>();
-                                        data_list = data.Skip(6).Take(size).ToList();
+                                        List<byte> data_list = data.Skip(6).Take(size).ToList();
 
                                         
                                             if (data[size + 6] == TalsaTecCrc.Encode(crc, data_list))
@@ -243,7 +239,6 @@ namespace Server
 
         public bool Start_dfu(string robot_ble_name=null)
         {
-            Boolean success = false;
             Dfu_message = new DfuMessage();
             Dfu_message.StartDfu = new StartDfu();
             Dfu_message.StartDfu.Nop = true;
@@ -257,7 +252,7 @@ namespace Server
                 }
                 Thread.Sleep(500);
             }
-            return success;
+            return false;
 
         }
 
@@ -530,10 +525,10 @@ namespace Server
 
                                 if (check_crc_per_block)
                                 {
-                                    TalsaTecCrc iTest = new TalsaTecCrc(0x04C11DB7, 0xFFFFFFFF);
-                                    byte[] temp =new byte [fwXstatus.Offset];
-                                    Array.Copy(file_data, file.start_addr, temp, 0, fwXstatus.Offset);
-                                    if (file.STM32 == 1) crc_at_offset = iTest.Crc_compute(temp,ref crc_place,ref crc_calc, "stm32fast", "big");
+                                    TalsaTecCrc image_crc = new TalsaTecCrc(0x04C11DB7, 0xFFFFFFFF);
+                                    byte[] sent_part =new byte [fwXstatus.Offset];
+                                    Array.Copy(file_data, file.start_addr, sent_part, 0, fwXstatus.Offset);
+                                    if (file.STM32 == 1) crc_at_offset = image_crc.Crc_compute(sent_part,ref crc_place,ref crc_calc, "stm32fast", "big");
                                 }
 
                                 // Only an STM32 image has a per-block CRC to compare.
@@ -600,8 +595,7 @@ namespace Server
                                     int data_length = 256;
                                     int application_ptr = (int)fwXstatus.Offset;
                                     int fbuff_size = (int)(file.target == (int)GlobalVariables.PackerFile.PackerTargetType.Monitor ? fwXstatus.BlockSize*32 : fwXstatus.BlockSize);
-                                    int filesize = file.size;
-                                    int final_size = filesize - (application_ptr);
+                                    int final_size = file.size - (application_ptr);
                                     int file_part_size;
                                   
 
@@ -617,20 +611,20 @@ namespace Server
                                   
                                     int file_ptr = 0;
                                     // Room for data that does not compress (the deflate bound).
-                                    long file_part_size_lz4 = file_part_size + file_part_size / 10 + 128;
+                                    long file_part_size_compressed = file_part_size + file_part_size / 10 + 128;
 
-                                    byte[] file_part_lz4_buffer = new byte[file_part_size_lz4];
+                                    byte[] file_part_compressed_buffer = new byte[file_part_size_compressed];
                                     byte[] file_part_buffer = new byte[file_part_size];
 
                                     if (file.target == (int)GlobalVariables.PackerFile.PackerTargetType.Monitor)
                                     {
                                         System.Buffer.BlockCopy(file_data, application_ptr+file.start_addr, file_part_buffer, 0, file_part_size);
-                                        int result = TalsaTec.mz_compress(file_part_lz4_buffer, out file_part_size_lz4, file_part_buffer, file_part_size);
+                                        int result = mz_compress(file_part_compressed_buffer, out file_part_size_compressed, file_part_buffer, file_part_size);
                                         if (result!=0)
                                         {
                                             return TalsaTecResultType.Download_to_target_failed;
                                         }
-                                        file_part_size = (int)file_part_size_lz4;
+                                        file_part_size = (int)file_part_size_compressed;
                                         application_ptr = 0;
                                     }
 
@@ -653,7 +647,7 @@ namespace Server
                                         {
                                             for (int i = application_ptr; i < application_ptr + data_part_length; i++)
                                             {
-                                                file_raw_data.Add(file_part_lz4_buffer[i]);
+                                                file_raw_data.Add(file_part_compressed_buffer[i]);
                                             }
                                         }
                                         else
@@ -842,52 +836,52 @@ namespace Server
             int crc = TalsaTecCrc.Encode(50, packet_data.ToList());
             byte[] size = GlobalFunctions.Convert_short_value_to_byte_array((short)packet_data.Count());
             byte[] id = Get_id((int)DeviceCommunicationPackages.ThreeByte);
-            List<byte> OMA_DM_header = new List<byte>();
+            List<byte> packet = new List<byte>();
 
-            OMA_DM_header.Add((byte)170);
-            OMA_DM_header.Add(size[0]);
-            OMA_DM_header.Add(size[1]);
-            OMA_DM_header.Add(id[0]);
-            OMA_DM_header.Add(id[1]);
-            OMA_DM_header.Add(id[2]);
-            foreach (byte i in packet_data.ToList())
+            packet.Add(GlobalVariables.API_MSG_PREAMBLE);
+            packet.Add(size[0]);
+            packet.Add(size[1]);
+            packet.Add(id[0]);
+            packet.Add(id[1]);
+            packet.Add(id[2]);
+            foreach (byte data_byte in packet_data)
             {
-                OMA_DM_header.Add(i);
+                packet.Add(data_byte);
             }
-            OMA_DM_header.Add((byte)crc);
-            return OMA_DM_header.ToArray();
+            packet.Add((byte)crc);
+            return packet.ToArray();
             #endregion
         }
 
 
 
-        public static byte[] Get_id(int boot_loader_id)
+        public static byte[] Get_id(int id_length)
         {
             byte[] protocol_boot_loader_id = new byte[(int)DeviceCommunicationPackages.ThreeByte];
             int bits = 0;
-            for (int address_pointer = 0; address_pointer < boot_loader_id; address_pointer++)
+            for (int byte_index = 0; byte_index < id_length; byte_index++)
             {
-                bits = 8 * (boot_loader_id - address_pointer - 1);
-                protocol_boot_loader_id[address_pointer] = ((byte)((50 >> bits) & 0xFF));
+                bits = 8 * (id_length - byte_index - 1);
+                protocol_boot_loader_id[byte_index] = ((byte)((50 >> bits) & 0xFF));
             }
             return protocol_boot_loader_id;
         }
 
-        public void Write_packet(byte[] arr)
+        public void Write_packet(byte[] packet)
         {
             incoming_packet_auto_reset_event.Reset();
             if (Manager.Get_connection_type(GlobalVariables.DeviceType.Robot) == GlobalVariables.ConnectionType.Ble)
             {
                 int ble_packet_size = 180;
-                for (int packet_offset = 0; packet_offset < arr.Length; packet_offset += ble_packet_size)
+                for (int packet_offset = 0; packet_offset < packet.Length; packet_offset += ble_packet_size)
                 {
-                    Communication_device.Write(arr, packet_offset, (arr.Length - packet_offset) > ble_packet_size ? ble_packet_size : (arr.Length - packet_offset));
+                    Communication_device.Write(packet, packet_offset, (packet.Length - packet_offset) > ble_packet_size ? ble_packet_size : (packet.Length - packet_offset));
                     Thread.Sleep(5);
                 }
             }
             else
             {
-                Communication_device.Write(arr, 0, arr.Length);
+                Communication_device.Write(packet, 0, packet.Length);
             }
         }
 
