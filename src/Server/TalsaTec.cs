@@ -130,7 +130,7 @@ namespace Server
                         switch (_packet_stage)
                         {
                             case 0:
-                                if (recived_byte == GlobalVariables.API_MSG_PREAMBLE) // start byte
+                                if (recived_byte == 170) // start byte
                                 {
                                     data = new byte[505];
                                     count = 0;
@@ -838,7 +838,7 @@ namespace Server
             byte[] id = Get_id((int)DeviceCommunicationPackages.ThreeByte);
             List<byte> packet = new List<byte>();
 
-            packet.Add(GlobalVariables.API_MSG_PREAMBLE);
+            packet.Add(170);
             packet.Add(size[0]);
             packet.Add(size[1]);
             packet.Add(id[0]);
