@@ -1110,12 +1110,12 @@ namespace Server
                         }
                         else
                         {
-                            GlobalVariables.DialogsUserButton right_ok_button_text =
+                            GlobalVariables.DialogsUserButton skip_optional_button =
                                 command.Pass_user_message != "" && command.Pass_Image_Path != ""
                                     ? GlobalVariables.DialogsUserButton.Ok
                                     : GlobalVariables.DialogsUserButton.None;
                             await Send_test_message_event(command.Pass_user_message, command.Pass_Image_Path,
-                                GlobalVariables.DialogsUserButton.Ok, right_ok_button_text);
+                                GlobalVariables.DialogsUserButton.Ok, skip_optional_button);
                             // Next commands are looked up within the current loop. When nothing
                             // matches, Current_command becomes null, and the next iteration throws
                             // into the catch of Test_perform.
@@ -1125,19 +1125,19 @@ namespace Server
                         }
                         break;
                     case GlobalVariables.TestState.Pass:
-                        GlobalVariables.DialogsUserButton _ok_button_text =
+                        GlobalVariables.DialogsUserButton pass_optional_button =
                             command.Pass_user_message != "" && command.Pass_Image_Path != ""
                                 ? GlobalVariables.DialogsUserButton.Ok
                                 : GlobalVariables.DialogsUserButton.None;
                         await Send_test_message_event(command.Pass_user_message, command.Pass_Image_Path,
-                            GlobalVariables.DialogsUserButton.Ok, _ok_button_text);
+                            GlobalVariables.DialogsUserButton.Ok, pass_optional_button);
                         Current_test.Current_command = Current_test.Test_commands.Find(next_command =>
                             next_command.Command_id == command.Pass_next_command &&
                             next_command.Loop_id == Current_test.Loop_index);
                         break;
                     case GlobalVariables.TestState.Fail:
                         int next_command_id;
-                        GlobalVariables.DialogsUserButton fail_ok_button_text =
+                        GlobalVariables.DialogsUserButton fail_optional_button =
                             command.Fail_user_message != "" && command.Fail_Image_Path != ""
                                 ? GlobalVariables.DialogsUserButton.Ok
                                 : GlobalVariables.DialogsUserButton.None;
@@ -1146,7 +1146,7 @@ namespace Server
                         if (int.TryParse(command.Fail_next_command, out next_command_id))
                         {
                             await Send_test_message_event(command.Fail_user_message, command.Fail_Image_Path,
-                                GlobalVariables.DialogsUserButton.Ok, fail_ok_button_text);
+                                GlobalVariables.DialogsUserButton.Ok, fail_optional_button);
                             Current_test.Current_command = Current_test.Test_commands.Find(next_command =>
                                 next_command.Command_id == next_command_id && next_command.Loop_id == Current_test.Loop_index);
                         }
@@ -1185,7 +1185,7 @@ namespace Server
                                 // On a mapped fail branch, the Cancel button is always offered, so
                                 // the operator can stop the test when the command allows it.
                                 await Send_test_message_event(command.Fail_user_message, command.Fail_Image_Path,
-                                    fail_ok_button_text, GlobalVariables.DialogsUserButton.Cancel);
+                                    fail_optional_button, GlobalVariables.DialogsUserButton.Cancel);
                             }
                         }
                         break;
