@@ -75,7 +75,7 @@ namespace Server
             }
             else
             {
-                command_index = Current_test.Test_commands.FindIndex(command => command.Command_id == Current_test.Test_commands.Where(id => id.Loop_id == loop_id).Min(id => id.Command_id) && command.Loop_id == loop_id);
+                command_index = Current_test.Test_commands.FindIndex(command => command.Command_id == Current_test.Test_commands.Where(loop_command => loop_command.Loop_id == loop_id).Min(loop_command => loop_command.Command_id) && command.Loop_id == loop_id);
             }
             return Current_test.Test_commands[command_index];
         }
@@ -239,7 +239,7 @@ namespace Server
                                     // Is_sub_test changes how prompts are published. The sub test
                                     // always starts at loop 1, and its final state becomes this
                                     // command's result.
-                                    Current_test = GlobalVariables.Test_list.Find(Test => Test.Test_id == command.Internal_test_id);
+                                    Current_test = GlobalVariables.Test_list.Find(test => test.Test_id == command.Internal_test_id);
                                     Current_test.Loop_index = 1;
                                     Current_test.Current_command = Find_first_command(1);
                                     Current_test.Test_state = GlobalVariables.TestState.InProgress;
@@ -479,14 +479,14 @@ namespace Server
                                             // order.
                                             AteAPI.GardenType garden_type = (AteAPI.GardenType)ate_parameters[0];
                                             AteAPI.GardenLength garden_length = (AteAPI.GardenLength)ate_parameters[1];
-                                            AteAPI.WireThickness wire_thicknes = (AteAPI.WireThickness)ate_parameters[2];
-                                            Get_response = Manager.Set_garden_parameters(garden_type, garden_length, wire_thicknes, true);
+                                            AteAPI.WireThickness wire_thickness = (AteAPI.WireThickness)ate_parameters[2];
+                                            Get_response = Manager.Set_garden_parameters(garden_type, garden_length, wire_thickness, true);
                                             break;
                                         case AteAPI.MiscellaneousType.Switch_pneumatic_pistons:
-                                            AteAPI.PneumaticPistons Pneumatic_piston = (AteAPI.PneumaticPistons)ate_parameters[0];
+                                            AteAPI.PneumaticPistons pneumatic_piston = (AteAPI.PneumaticPistons)ate_parameters[0];
                                             // Any non-zero second byte opens the piston.
                                             bool open = ate_parameters[1] == 0 ? false : true;
-                                            Get_response = Manager.Switch_pneumatic_pistons(Pneumatic_piston, open);
+                                            Get_response = Manager.Switch_pneumatic_pistons(pneumatic_piston, open);
                                             break;
                                     }
                                     break;
@@ -1305,7 +1305,7 @@ namespace Server
                 string test_name = GlobalVariables.Test_list.Find(test => test.Test_id == command.Test_id).Test_name;
                 GlobalVariables.TestTreeType test_tree_type;
                 var retry_file_active = First_diagnostic_test.Show_in_tests;
-                var calibration_file_actIve = Current_test.Show_in_calibrations;
+                var calibration_file_active = Current_test.Show_in_calibrations;
                 foreach (GlobalVariables.TestCommandParam result in presentation_results)
                 {
                     // Unanswered parameters are published but not added to Test_tree.
@@ -1319,7 +1319,7 @@ namespace Server
                         test_tree_type.Response_time = result.Response_time;
 
 
-                        Manager.Publish(new UpdateTestTreeEvent(test_tree_type, Current_test.Loop_index,false, retry_file_active, calibration_file_actIve, command_end, Current_test), false);
+                        Manager.Publish(new UpdateTestTreeEvent(test_tree_type, Current_test.Loop_index,false, retry_file_active, calibration_file_active, command_end, Current_test), false);
                     }
                     else if (result.Result_values.GetType().IsGenericType)
                     {
@@ -1344,7 +1344,7 @@ namespace Server
 
                         Current_test.Test_tree.Add(test_tree_type);
                         Manager.Publish(new UpdateTestTreeEvent(test_tree_type, Current_test.Loop_index, false, retry_file_active,
-                            calibration_file_actIve, command_end, Current_test), false);
+                            calibration_file_active, command_end, Current_test), false);
                     }
                     else
                     {
@@ -1357,7 +1357,7 @@ namespace Server
 
                         Current_test.Test_tree.Add(test_tree_type);
                         Manager.Publish(new UpdateTestTreeEvent(test_tree_type, Current_test.Loop_index, false, retry_file_active,
-                            calibration_file_actIve, command_end, Current_test), false);
+                            calibration_file_active, command_end, Current_test), false);
                     }
                 }
             }
@@ -1453,7 +1453,7 @@ namespace Server
             if (Current_test.Current_command.internal_bit_command != null)
             {
                 Current_bit_user_message =
-                    Current_test.Current_command.internal_bit_command.Find(bum => bum.Message_id == bit_user_message.Message_id);
+                    Current_test.Current_command.internal_bit_command.Find(configured_message => configured_message.Message_id == bit_user_message.Message_id);
                 if (Current_bit_user_message != null)
                 {
                     if (Current_bit_user_message.Message == null || Current_bit_user_message.Message == "")
@@ -1576,7 +1576,7 @@ namespace Server
                 // Output values are attached to the parameter currently being sampled. Without
                 // one, the waiting flag is left raised.
                 if (Current_command_result == null) return;
-                Current_command_result.BIT_output_values = bit.Output_parameters.Select(outp => outp.Value).ToList();
+                Current_command_result.BIT_output_values = bit.Output_parameters.Select(output => output.Value).ToList();
                 if (Manager.Bit_time_out_reached)
                 {
                     GlobalVariables.Bit_errors_messages.Add("Timeout reached");
