@@ -133,8 +133,7 @@ namespace Server
             Cancellation_token.ThrowIfCancellationRequested();
             Current_test = test;
             Test_init();
-            var task = Task.Run(() => Test_perform());
-            return await task;
+            return await Task.Run(() => Test_perform());
         }
 
         private static async Task<GlobalVariables.TestState> Test_perform()
@@ -440,8 +439,7 @@ namespace Server
                                             // this flag) is awaited in Get_command_results.
                                             Manager.Wait_for_production_procedure_result = true;
                                             Get_response = true;
-                                            var production_procedure_test_event = new ProductionProcedureTestEvent(Production_procedures);
-                                            Manager.Publish(production_procedure_test_event, false);
+                                            Manager.Publish(new ProductionProcedureTestEvent(Production_procedures), false);
                                             break;
                                         case GlobalVariables.ProductionProceduresType.Set_ble_name:
                                             Get_response = true;
@@ -666,7 +664,7 @@ namespace Server
                                                     }
                                                     param_index = GlobalFunctions.Convert_byte_array_to_ushort_value(parameters_get.ToArray(), 0);
                                                     command.Test_param_list[i].Result_values =
-                                                        Manager.Eeprom_string_get(command.Device_type, (int)param_index);
+                                                        Manager.Eeprom_string_get(command.Device_type, param_index);
                                                     break;
                                                 case "Eeprom_param_get_default":
                                                     List<byte> parameters_get_default = null;
@@ -1152,8 +1150,7 @@ namespace Server
                         }
                         else
                         {
-                            var db_complex_string = new List<GlobalVariables.DBComplexStringParse>();
-                            db_complex_string = GlobalFunctions.Convert_db_complex_string_to_list(command.Fail_next_command);
+                            var db_complex_string = GlobalFunctions.Convert_db_complex_string_to_list(command.Fail_next_command);
                             var test_end = true;
                             // The first configured error id found among the latest BIT errors
                             // decides the branch. When no configured id matches, the test ends as
@@ -1584,8 +1581,7 @@ namespace Server
                 }
                 else if (!bit.Test_pass)
                 {
-                    var bit_errors = new List<GlobalVariables.IDMessage>();
-                    bit_errors = Manager.Get_bit_error_ids(bit, bit.Bit_error);
+                    var bit_errors = Manager.Get_bit_error_ids(bit, bit.Bit_error);
                     GlobalVariables.Bit_test_errors_bit = bit_errors.Select(err => err.ID).ToList();
                     GlobalVariables.Bit_errors_messages = bit_errors.Select(err => err.Message).ToList();
                     if (GlobalVariables.Bit_errors_messages.Count() == 0)
