@@ -286,13 +286,13 @@ namespace Server
                                             // releases Waiting_for_bit_result.
                                             Manager.Wait_for_bit_result = true;
                                             command.Bit_results = new GlobalVariables.BIT();
-                                            Manager.Bit_send(command.Device_type, command.Sub_api_message_type,command.Api_message_type, parameter_to_change, false, 500);
+                                            Manager.Bit_send(command.Device_type, command.Sub_api_message_type,command.Api_message_type, parameter_to_change, false, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             await Check_for_internal_command(command);
                                             Get_response = true;
                                             break;
                                         case "Telemetry":
                                             await Check_for_internal_command(command);
-                                            Get_response = Manager.Telemetry_send(command.Device_type, false, 500);
+                                            Get_response = Manager.Telemetry_send(command.Device_type, false, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             break;
                                         case "Miscellaneous":
                                             List<byte> parameters = null;
@@ -309,7 +309,7 @@ namespace Server
                                                 }
                                             }
                                             await Check_for_internal_command(command);
-                                            Get_response = Manager.Miscellaneous_send(command.Device_type, command.Api_message_type, parameters, true, 500);
+                                            Get_response = Manager.Miscellaneous_send(command.Device_type, command.Api_message_type, parameters, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             break;
                                         case "Eeprom_param_get":
                                         case "Eeprom_param_get_default":
@@ -332,7 +332,7 @@ namespace Server
                                             // Get_command_results decodes the same bytes again to
                                             // read the cached value.
                                             var param_index = GlobalFunctions.Convert_byte_array_to_ushort_value(parameters_get.ToArray(), 0);
-                                            Get_response = Manager.Eeprom_param_get(command.Device_type, param_index, false, 500);
+                                            Get_response = Manager.Eeprom_param_get(command.Device_type, param_index, false, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             break;
                                         case "Eeprom_string_get":
                                             await Check_for_internal_command(command);
@@ -378,13 +378,13 @@ namespace Server
                                             // here.
                                             param_index = GlobalFunctions.Convert_byte_array_to_ushort_value(parameters_set.ToArray(), 0);
                                             var param_value = (uint) GlobalFunctions.Convert_byte_array_to_ushort_value(parameters_set.ToArray(), 2);
-                                            Get_response = Manager.Eeprom_param_set(command.Device_type, param_index, param_value, true, 500);
+                                            Get_response = Manager.Eeprom_param_set(command.Device_type, param_index, param_value, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             break;
                                         case "Robot_configuration":
                                             // Counts as answered only when the reported robot type
                                             // is non-zero. Otherwise the retry loop sends the
                                             // request again.
-                                            if((int)Robot_api.Robot_get_type(false, 500) != 0)
+                                            if((int)Robot_api.Robot_get_type(false, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE) != 0)
                                             {
                                                 Get_response = true;
                                             }
@@ -404,7 +404,7 @@ namespace Server
                                                 }
                                             }
                                             await Check_for_internal_command(command);
-                                            Get_response = Manager.Device_send_api_message(command.Device_type, command.Api_message_id, parameters_default, true, 500);
+                                            Get_response = Manager.Device_send_api_message(command.Device_type, command.Api_message_id, parameters_default, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             // Commands configured not to wait for a result count
                                             // as answered even when the send reported failure.
                                             if (!command.Wait_for_result)
@@ -1083,7 +1083,7 @@ namespace Server
                 // just above, so a canceled command only ends the test when its pass target is -1.
                 if (Current_test.Test_mode == GlobalVariables.TestMode.Ignor_fail)
                 {
-                    test_state = command.Pass_next_command == -1
+                    test_state = command.Pass_next_command == TEST_END_SIGN
                         ? GlobalVariables.TestState.Finish_Success
                         : GlobalVariables.TestState.Pass;
                 }
@@ -1094,7 +1094,7 @@ namespace Server
                     case GlobalVariables.TestState.Skip:
                         // A skipped command with pass target -1 either starts the next loop or
                         // finishes the test.
-                        if (command.Pass_next_command == -1)
+                        if (command.Pass_next_command == TEST_END_SIGN)
                         {
                             if (Current_test.Required_loops > Current_test.Loop_index)
                             {
