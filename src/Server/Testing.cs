@@ -155,7 +155,7 @@ namespace Server
                     Response_time_stopwatch.Restart();
                     if (Current_test.Current_command.Command_enable)
                     {
-                        await Test_command_performe(Current_test.Current_command);
+                        await Test_command_perform(Current_test.Current_command);
                         Cancellation_token.ThrowIfCancellationRequested();
                         await Get_command_results(Current_test.Current_command);
                         Cancellation_token.ThrowIfCancellationRequested();
@@ -172,7 +172,7 @@ namespace Server
                     {
                         break;
                     }
-                    await handle_diagnostic_find_next_command(Current_test.Current_command);
+                    await Handle_diagnostic_find_next_command(Current_test.Current_command);
 
                     // The command's Delay is applied after moving on, and only when the next
                     // command is enabled.
@@ -206,7 +206,7 @@ namespace Server
             Current_test.Robot_info = Manager.Robot_info;
         }
 
-        private static async Task Test_command_performe(GlobalVariables.TestCommand command, bool show_user_message = true)
+        private static async Task Test_command_perform(GlobalVariables.TestCommand command, bool show_user_message = true)
         {
             try
             {
@@ -554,7 +554,7 @@ namespace Server
                             Update_test_tree(command);
                             Get_response = false;
                             await Task.Delay(Current_test.Current_command.Delay);
-                            await Test_command_performe(command, false);
+                            await Test_command_perform(command, false);
                         }
                         await Task.Delay(command.Test_param_list[i].Sampling_delay);
                         command.Test_param_list[i].Result_string = "";
@@ -1069,7 +1069,7 @@ namespace Server
             }
         }
 
-        private static async Task handle_diagnostic_find_next_command(GlobalVariables.TestCommand command)
+        private static async Task Handle_diagnostic_find_next_command(GlobalVariables.TestCommand command)
         {
             try
             {
@@ -1287,7 +1287,7 @@ namespace Server
                 var internal_command_to_run = Current_test.Test_commands.Find(internal_command =>
                     internal_command.Command_id == command.Internal_command_id && internal_command.Loop_id == Current_test.Loop_index);
                 await Task.Delay(internal_command_to_run.Delay);
-                await Test_command_performe(internal_command_to_run, true);
+                await Test_command_perform(internal_command_to_run, true);
             }
         }
 
@@ -1498,7 +1498,7 @@ namespace Server
                         if (Current_bit_user_message.Internal_command_id != 0)
                         {
                             Get_response = false;
-                            await Test_command_performe(Current_test.Test_commands.Find(command => command.Command_id == Current_bit_user_message.Internal_command_id && command.Loop_id == Current_test.Loop_index), true);
+                            await Test_command_perform(Current_test.Test_commands.Find(command => command.Command_id == Current_bit_user_message.Internal_command_id && command.Loop_id == Current_test.Loop_index), true);
                         }
                         if (Current_bit_user_message.Show_message)
                             await Send_test_message_event(Current_bit_user_message.Message, Current_bit_user_message.Image_path, Current_bit_user_message.OK_button_text, Current_bit_user_message.Cancel_button_text);
