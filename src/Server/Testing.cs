@@ -1296,14 +1296,13 @@ namespace Server
             try
             {
                 if (Current_test.Test_state == GlobalVariables.TestState.Canceled) return;
-                List<GlobalVariables.TestCommandParam> presentation_results = command.Test_param_list;
                 // Test_name comes from the global test list by the command's Test_id, so sub test
                 // commands show their own test's name.
                 string test_name = GlobalVariables.Test_list.Find(test => test.Test_id == command.Test_id).Test_name;
                 GlobalVariables.TestTreeType test_tree_type;
                 var retry_file_active = First_diagnostic_test.Show_in_tests;
                 var calibration_file_active = Current_test.Show_in_calibrations;
-                foreach (GlobalVariables.TestCommandParam result in presentation_results)
+                foreach (GlobalVariables.TestCommandParam result in command.Test_param_list)
                 {
                     // Unanswered parameters are published but not added to Test_tree.
                     if (result.Result_values == null)
@@ -1382,8 +1381,8 @@ namespace Server
                     Manager.Publish(new TestResultEvent(Current_test, message, image_path, ok_button_text, cancel_button_text, false, false), false);
                     Current_test.Test_state = state;
                 }
-                // Waits for the operator unless both buttons are None (the zero value).
-                if (ok_button_text != 0 || cancel_button_text != 0)
+                // Waits for the operator unless both buttons are None.
+                if (ok_button_text != GlobalVariables.DialogsUserButton.None || cancel_button_text != GlobalVariables.DialogsUserButton.None)
                 {
                     await Waiting_for_user_resonse();
                 }
