@@ -75,7 +75,7 @@ namespace Server
             }
             else
             {
-                command_index = Current_test.Test_commands.FindIndex(command => command.Command_id == Current_test.Test_commands.Where(id => id.Loop_id == loop_id).Min(id => id.Command_id) && command.Loop_id == loop_id);
+                command_index = Current_test.Test_commands.FindIndex(command => command.Command_id == Current_test.Test_commands.Where(loop_command => loop_command.Loop_id == loop_id).Min(loop_command => loop_command.Command_id) && command.Loop_id == loop_id);
             }
             return Current_test.Test_commands[command_index];
         }
@@ -133,8 +133,7 @@ namespace Server
             Cancellation_token.ThrowIfCancellationRequested();
             Current_test = test;
             Test_init();
-            var task = Task.Run(() => Test_perform());
-            return await task;
+            return await Task.Run(() => Test_perform());
         }
 
         private static async Task<GlobalVariables.TestState> Test_perform()
@@ -156,7 +155,7 @@ namespace Server
                     Response_time_stopwatch.Restart();
                     if (Current_test.Current_command.Command_enable)
                     {
-                        await Test_command_performe(Current_test.Current_command);
+                        await Test_command_perform(Current_test.Current_command);
                         Cancellation_token.ThrowIfCancellationRequested();
                         await Get_command_results(Current_test.Current_command);
                         Cancellation_token.ThrowIfCancellationRequested();
@@ -173,7 +172,7 @@ namespace Server
                     {
                         break;
                     }
-                    await handle_diagnostic_find_next_command(Current_test.Current_command);
+                    await Handle_diagnostic_find_next_command(Current_test.Current_command);
 
                     // The command's Delay is applied after moving on, and only when the next
                     // command is enabled.
@@ -207,7 +206,7 @@ namespace Server
             Current_test.Robot_info = Manager.Robot_info;
         }
 
-        private static async Task Test_command_performe(GlobalVariables.TestCommand command, bool show_user_message = true)
+        private static async Task Test_command_perform(GlobalVariables.TestCommand command, bool show_user_message = true)
         {
             try
             {
@@ -239,7 +238,7 @@ namespace Server
                                     // Is_sub_test changes how prompts are published. The sub test
                                     // always starts at loop 1, and its final state becomes this
                                     // command's result.
-                                    Current_test = GlobalVariables.Test_list.Find(Test => Test.Test_id == command.Internal_test_id);
+                                    Current_test = GlobalVariables.Test_list.Find(test => test.Test_id == command.Internal_test_id);
                                     Current_test.Loop_index = 1;
                                     Current_test.Current_command = Find_first_command(1);
                                     Current_test.Test_state = GlobalVariables.TestState.InProgress;
@@ -287,13 +286,13 @@ namespace Server
                                             // releases Waiting_for_bit_result.
                                             Manager.Wait_for_bit_result = true;
                                             command.Bit_results = new GlobalVariables.BIT();
-                                            Manager.Bit_send(command.Device_type, command.Sub_api_message_type,command.Api_message_type, parameter_to_change, false, 500);
+                                            Manager.Bit_send(command.Device_type, command.Sub_api_message_type,command.Api_message_type, parameter_to_change, false, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             await Check_for_internal_command(command);
                                             Get_response = true;
                                             break;
                                         case "Telemetry":
                                             await Check_for_internal_command(command);
-                                            Get_response = Manager.Telemetry_send(command.Device_type, false, 500);
+                                            Get_response = Manager.Telemetry_send(command.Device_type, false, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             break;
                                         case "Miscellaneous":
                                             List<byte> parameters = null;
@@ -310,7 +309,7 @@ namespace Server
                                                 }
                                             }
                                             await Check_for_internal_command(command);
-                                            Get_response = Manager.Miscellaneous_send(command.Device_type, command.Api_message_type, parameters, true, 500);
+                                            Get_response = Manager.Miscellaneous_send(command.Device_type, command.Api_message_type, parameters, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             break;
                                         case "Eeprom_param_get":
                                         case "Eeprom_param_get_default":
@@ -333,7 +332,7 @@ namespace Server
                                             // Get_command_results decodes the same bytes again to
                                             // read the cached value.
                                             var param_index = GlobalFunctions.Convert_byte_array_to_ushort_value(parameters_get.ToArray(), 0);
-                                            Get_response = Manager.Eeprom_param_get(command.Device_type, param_index, false, 500);
+                                            Get_response = Manager.Eeprom_param_get(command.Device_type, param_index, false, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             break;
                                         case "Eeprom_string_get":
                                             await Check_for_internal_command(command);
@@ -379,13 +378,13 @@ namespace Server
                                             // here.
                                             param_index = GlobalFunctions.Convert_byte_array_to_ushort_value(parameters_set.ToArray(), 0);
                                             var param_value = (uint) GlobalFunctions.Convert_byte_array_to_ushort_value(parameters_set.ToArray(), 2);
-                                            Get_response = Manager.Eeprom_param_set(command.Device_type, param_index, param_value, true, 500);
+                                            Get_response = Manager.Eeprom_param_set(command.Device_type, param_index, param_value, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             break;
                                         case "Robot_configuration":
                                             // Counts as answered only when the reported robot type
                                             // is non-zero. Otherwise the retry loop sends the
                                             // request again.
-                                            if((int)Robot_api.Robot_get_type(false, 500) != 0)
+                                            if((int)Robot_api.Robot_get_type(false, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE) != 0)
                                             {
                                                 Get_response = true;
                                             }
@@ -405,7 +404,7 @@ namespace Server
                                                 }
                                             }
                                             await Check_for_internal_command(command);
-                                            Get_response = Manager.Device_send_api_message(command.Device_type, command.Api_message_id, parameters_default, true, 500);
+                                            Get_response = Manager.Device_send_api_message(command.Device_type, command.Api_message_id, parameters_default, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
                                             // Commands configured not to wait for a result count
                                             // as answered even when the send reported failure.
                                             if (!command.Wait_for_result)
@@ -440,8 +439,7 @@ namespace Server
                                             // this flag) is awaited in Get_command_results.
                                             Manager.Wait_for_production_procedure_result = true;
                                             Get_response = true;
-                                            var production_procedure_test_event = new ProductionProcedureTestEvent(Production_procedures);
-                                            Manager.Publish(production_procedure_test_event, false);
+                                            Manager.Publish(new ProductionProcedureTestEvent(Production_procedures), false);
                                             break;
                                         case GlobalVariables.ProductionProceduresType.Set_ble_name:
                                             Get_response = true;
@@ -479,14 +477,14 @@ namespace Server
                                             // order.
                                             AteAPI.GardenType garden_type = (AteAPI.GardenType)ate_parameters[0];
                                             AteAPI.GardenLength garden_length = (AteAPI.GardenLength)ate_parameters[1];
-                                            AteAPI.WireThickness wire_thicknes = (AteAPI.WireThickness)ate_parameters[2];
-                                            Get_response = Manager.Set_garden_parameters(garden_type, garden_length, wire_thicknes, true);
+                                            AteAPI.WireThickness wire_thickness = (AteAPI.WireThickness)ate_parameters[2];
+                                            Get_response = Manager.Set_garden_parameters(garden_type, garden_length, wire_thickness, true);
                                             break;
                                         case AteAPI.MiscellaneousType.Switch_pneumatic_pistons:
-                                            AteAPI.PneumaticPistons Pneumatic_piston = (AteAPI.PneumaticPistons)ate_parameters[0];
+                                            AteAPI.PneumaticPistons pneumatic_piston = (AteAPI.PneumaticPistons)ate_parameters[0];
                                             // Any non-zero second byte opens the piston.
                                             bool open = ate_parameters[1] == 0 ? false : true;
-                                            Get_response = Manager.Switch_pneumatic_pistons(Pneumatic_piston, open);
+                                            Get_response = Manager.Switch_pneumatic_pistons(pneumatic_piston, open);
                                             break;
                                     }
                                     break;
@@ -556,7 +554,7 @@ namespace Server
                             Update_test_tree(command);
                             Get_response = false;
                             await Task.Delay(Current_test.Current_command.Delay);
-                            await Test_command_performe(command, false);
+                            await Test_command_perform(command, false);
                         }
                         await Task.Delay(command.Test_param_list[i].Sampling_delay);
                         command.Test_param_list[i].Result_string = "";
@@ -666,7 +664,7 @@ namespace Server
                                                     }
                                                     param_index = GlobalFunctions.Convert_byte_array_to_ushort_value(parameters_get.ToArray(), 0);
                                                     command.Test_param_list[i].Result_values =
-                                                        Manager.Eeprom_string_get(command.Device_type, (int)param_index);
+                                                        Manager.Eeprom_string_get(command.Device_type, param_index);
                                                     break;
                                                 case "Eeprom_param_get_default":
                                                     List<byte> parameters_get_default = null;
@@ -1071,7 +1069,7 @@ namespace Server
             }
         }
 
-        private static async Task handle_diagnostic_find_next_command(GlobalVariables.TestCommand command)
+        private static async Task Handle_diagnostic_find_next_command(GlobalVariables.TestCommand command)
         {
             try
             {
@@ -1085,7 +1083,7 @@ namespace Server
                 // just above, so a canceled command only ends the test when its pass target is -1.
                 if (Current_test.Test_mode == GlobalVariables.TestMode.Ignor_fail)
                 {
-                    test_state = command.Pass_next_command == -1
+                    test_state = command.Pass_next_command == TEST_END_SIGN
                         ? GlobalVariables.TestState.Finish_Success
                         : GlobalVariables.TestState.Pass;
                 }
@@ -1096,7 +1094,7 @@ namespace Server
                     case GlobalVariables.TestState.Skip:
                         // A skipped command with pass target -1 either starts the next loop or
                         // finishes the test.
-                        if (command.Pass_next_command == -1)
+                        if (command.Pass_next_command == TEST_END_SIGN)
                         {
                             if (Current_test.Required_loops > Current_test.Loop_index)
                             {
@@ -1110,12 +1108,12 @@ namespace Server
                         }
                         else
                         {
-                            GlobalVariables.DialogsUserButton right_ok_button_text =
+                            GlobalVariables.DialogsUserButton skip_optional_button =
                                 command.Pass_user_message != "" && command.Pass_Image_Path != ""
                                     ? GlobalVariables.DialogsUserButton.Ok
                                     : GlobalVariables.DialogsUserButton.None;
                             await Send_test_message_event(command.Pass_user_message, command.Pass_Image_Path,
-                                GlobalVariables.DialogsUserButton.Ok, right_ok_button_text);
+                                GlobalVariables.DialogsUserButton.Ok, skip_optional_button);
                             // Next commands are looked up within the current loop. When nothing
                             // matches, Current_command becomes null, and the next iteration throws
                             // into the catch of Test_perform.
@@ -1125,19 +1123,19 @@ namespace Server
                         }
                         break;
                     case GlobalVariables.TestState.Pass:
-                        GlobalVariables.DialogsUserButton _ok_button_text =
+                        GlobalVariables.DialogsUserButton pass_optional_button =
                             command.Pass_user_message != "" && command.Pass_Image_Path != ""
                                 ? GlobalVariables.DialogsUserButton.Ok
                                 : GlobalVariables.DialogsUserButton.None;
                         await Send_test_message_event(command.Pass_user_message, command.Pass_Image_Path,
-                            GlobalVariables.DialogsUserButton.Ok, _ok_button_text);
+                            GlobalVariables.DialogsUserButton.Ok, pass_optional_button);
                         Current_test.Current_command = Current_test.Test_commands.Find(next_command =>
                             next_command.Command_id == command.Pass_next_command &&
                             next_command.Loop_id == Current_test.Loop_index);
                         break;
                     case GlobalVariables.TestState.Fail:
                         int next_command_id;
-                        GlobalVariables.DialogsUserButton fail_ok_button_text =
+                        GlobalVariables.DialogsUserButton fail_optional_button =
                             command.Fail_user_message != "" && command.Fail_Image_Path != ""
                                 ? GlobalVariables.DialogsUserButton.Ok
                                 : GlobalVariables.DialogsUserButton.None;
@@ -1146,14 +1144,13 @@ namespace Server
                         if (int.TryParse(command.Fail_next_command, out next_command_id))
                         {
                             await Send_test_message_event(command.Fail_user_message, command.Fail_Image_Path,
-                                GlobalVariables.DialogsUserButton.Ok, fail_ok_button_text);
+                                GlobalVariables.DialogsUserButton.Ok, fail_optional_button);
                             Current_test.Current_command = Current_test.Test_commands.Find(next_command =>
                                 next_command.Command_id == next_command_id && next_command.Loop_id == Current_test.Loop_index);
                         }
                         else
                         {
-                            var db_complex_string = new List<GlobalVariables.DBComplexStringParse>();
-                            db_complex_string = GlobalFunctions.Convert_db_complex_string_to_list(command.Fail_next_command);
+                            var db_complex_string = GlobalFunctions.Convert_db_complex_string_to_list(command.Fail_next_command);
                             var test_end = true;
                             // The first configured error id found among the latest BIT errors
                             // decides the branch. When no configured id matches, the test ends as
@@ -1185,7 +1182,7 @@ namespace Server
                                 // On a mapped fail branch, the Cancel button is always offered, so
                                 // the operator can stop the test when the command allows it.
                                 await Send_test_message_event(command.Fail_user_message, command.Fail_Image_Path,
-                                    fail_ok_button_text, GlobalVariables.DialogsUserButton.Cancel);
+                                    fail_optional_button, GlobalVariables.DialogsUserButton.Cancel);
                             }
                         }
                         break;
@@ -1290,7 +1287,7 @@ namespace Server
                 var internal_command_to_run = Current_test.Test_commands.Find(internal_command =>
                     internal_command.Command_id == command.Internal_command_id && internal_command.Loop_id == Current_test.Loop_index);
                 await Task.Delay(internal_command_to_run.Delay);
-                await Test_command_performe(internal_command_to_run, true);
+                await Test_command_perform(internal_command_to_run, true);
             }
         }
 
@@ -1299,14 +1296,13 @@ namespace Server
             try
             {
                 if (Current_test.Test_state == GlobalVariables.TestState.Canceled) return;
-                List<GlobalVariables.TestCommandParam> presentation_results = command.Test_param_list;
                 // Test_name comes from the global test list by the command's Test_id, so sub test
                 // commands show their own test's name.
                 string test_name = GlobalVariables.Test_list.Find(test => test.Test_id == command.Test_id).Test_name;
                 GlobalVariables.TestTreeType test_tree_type;
                 var retry_file_active = First_diagnostic_test.Show_in_tests;
-                var calibration_file_actIve = Current_test.Show_in_calibrations;
-                foreach (GlobalVariables.TestCommandParam result in presentation_results)
+                var calibration_file_active = Current_test.Show_in_calibrations;
+                foreach (GlobalVariables.TestCommandParam result in command.Test_param_list)
                 {
                     // Unanswered parameters are published but not added to Test_tree.
                     if (result.Result_values == null)
@@ -1319,7 +1315,7 @@ namespace Server
                         test_tree_type.Response_time = result.Response_time;
 
 
-                        Manager.Publish(new UpdateTestTreeEvent(test_tree_type, Current_test.Loop_index,false, retry_file_active, calibration_file_actIve, command_end, Current_test), false);
+                        Manager.Publish(new UpdateTestTreeEvent(test_tree_type, Current_test.Loop_index,false, retry_file_active, calibration_file_active, command_end, Current_test), false);
                     }
                     else if (result.Result_values.GetType().IsGenericType)
                     {
@@ -1344,7 +1340,7 @@ namespace Server
 
                         Current_test.Test_tree.Add(test_tree_type);
                         Manager.Publish(new UpdateTestTreeEvent(test_tree_type, Current_test.Loop_index, false, retry_file_active,
-                            calibration_file_actIve, command_end, Current_test), false);
+                            calibration_file_active, command_end, Current_test), false);
                     }
                     else
                     {
@@ -1357,7 +1353,7 @@ namespace Server
 
                         Current_test.Test_tree.Add(test_tree_type);
                         Manager.Publish(new UpdateTestTreeEvent(test_tree_type, Current_test.Loop_index, false, retry_file_active,
-                            calibration_file_actIve, command_end, Current_test), false);
+                            calibration_file_active, command_end, Current_test), false);
                     }
                 }
             }
@@ -1385,8 +1381,8 @@ namespace Server
                     Manager.Publish(new TestResultEvent(Current_test, message, image_path, ok_button_text, cancel_button_text, false, false), false);
                     Current_test.Test_state = state;
                 }
-                // Waits for the operator unless both buttons are None (the zero value).
-                if (ok_button_text != 0 || cancel_button_text != 0)
+                // Waits for the operator unless both buttons are None.
+                if (ok_button_text != GlobalVariables.DialogsUserButton.None || cancel_button_text != GlobalVariables.DialogsUserButton.None)
                 {
                     await Waiting_for_user_resonse();
                 }
@@ -1453,7 +1449,7 @@ namespace Server
             if (Current_test.Current_command.internal_bit_command != null)
             {
                 Current_bit_user_message =
-                    Current_test.Current_command.internal_bit_command.Find(bum => bum.Message_id == bit_user_message.Message_id);
+                    Current_test.Current_command.internal_bit_command.Find(configured_message => configured_message.Message_id == bit_user_message.Message_id);
                 if (Current_bit_user_message != null)
                 {
                     if (Current_bit_user_message.Message == null || Current_bit_user_message.Message == "")
@@ -1501,7 +1497,7 @@ namespace Server
                         if (Current_bit_user_message.Internal_command_id != 0)
                         {
                             Get_response = false;
-                            await Test_command_performe(Current_test.Test_commands.Find(command => command.Command_id == Current_bit_user_message.Internal_command_id && command.Loop_id == Current_test.Loop_index), true);
+                            await Test_command_perform(Current_test.Test_commands.Find(command => command.Command_id == Current_bit_user_message.Internal_command_id && command.Loop_id == Current_test.Loop_index), true);
                         }
                         if (Current_bit_user_message.Show_message)
                             await Send_test_message_event(Current_bit_user_message.Message, Current_bit_user_message.Image_path, Current_bit_user_message.OK_button_text, Current_bit_user_message.Cancel_button_text);
@@ -1576,7 +1572,7 @@ namespace Server
                 // Output values are attached to the parameter currently being sampled. Without
                 // one, the waiting flag is left raised.
                 if (Current_command_result == null) return;
-                Current_command_result.BIT_output_values = bit.Output_parameters.Select(outp => outp.Value).ToList();
+                Current_command_result.BIT_output_values = bit.Output_parameters.Select(output => output.Value).ToList();
                 if (Manager.Bit_time_out_reached)
                 {
                     GlobalVariables.Bit_errors_messages.Add("Timeout reached");
@@ -1584,8 +1580,7 @@ namespace Server
                 }
                 else if (!bit.Test_pass)
                 {
-                    var bit_errors = new List<GlobalVariables.IDMessage>();
-                    bit_errors = Manager.Get_bit_error_ids(bit, bit.Bit_error);
+                    var bit_errors = Manager.Get_bit_error_ids(bit, bit.Bit_error);
                     GlobalVariables.Bit_test_errors_bit = bit_errors.Select(err => err.ID).ToList();
                     GlobalVariables.Bit_errors_messages = bit_errors.Select(err => err.Message).ToList();
                     if (GlobalVariables.Bit_errors_messages.Count() == 0)
